@@ -1,0 +1,9 @@
+/// <summary>
+/// Has no state or behaviour beyond construction.
+/// </summary>
+internal class EmptyType
+{
+	public EmptyType()
+	{
+	}
+}
