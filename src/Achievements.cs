@@ -621,7 +621,7 @@ public class Achievements : MonoBehaviour
 		// Leaderboard wins count only when there is exactly one local player, and Carrot Hunt wins
 		// also need more than one player in the game.
 		if (winner.local && game.playerLocalCount == 1) {
-			if (game.gameMode == ActualGame.GameMode.Deathmatch) {
+			if (game.gameMode == ActualGame.GameMode.DeathMatch) {
 				int dm_won = Achievements.IncrementInteger(LDB_DM_WON, true);
 				OpenFeintIF.SetHighScore(LDB_DM_WON, dm_won);
 			} else if (game.gameMode == ActualGame.GameMode.CarrotHunt && game.playerList.Count > 1) {
@@ -631,7 +631,7 @@ public class Achievements : MonoBehaviour
 		}
 		
 		// Deathmatch: "Master bunny": won without ever being dominated
-		if (game.gameMode == ActualGame.GameMode.Deathmatch && ((Deathmatch)game.rules).killLimit >= 10) {
+		if (game.gameMode == ActualGame.GameMode.DeathMatch && ((Deathmatch)game.rules).killLimit >= 10) {
 			if (winner.local && !dominated.ContainsKey(winner)) {
 				Unlock(ACH_DOMINATEKILLS, true);
 			}

@@ -1,5 +1,4 @@
 using System;
-using CellWorld;
 using UnityEngine;
 
 /// <summary>

@@ -58,7 +58,7 @@ public class Carrot : PhysicCellEntity {
 		
 		// Only the server broadcasts; clients reach here through ReceiveCarrotTakenFromServer, so
 		// they never re-send.
-		if(world.game.isServer && world.game.onlineGame)
+		if(rules.game.isServer && rules.game.onlineGame)
 		{
 			Messenger.GetMessenger().SendCaptureCarrot(taker.playerID, carrotId);
 		}
@@ -72,7 +72,7 @@ public class Carrot : PhysicCellEntity {
 	{
 
 		// Captures are decided on the server only; clients wait for the server message.
-		if(collider is Rabbit && world.game.isServer)
+		if(collider is Rabbit && rules.game.isServer)
 		{
 			if(rules.game.phase == ActualGame.GamePhase.Playing && !isTaken)		
 				CaptureCarrot(((Rabbit)collider).player);		
@@ -138,7 +138,7 @@ public class Carrot : PhysicCellEntity {
 	
 	public void ReceiveCarrotTakenFromServer(int playerId)
 	{
-		Player player = world.game.GetPlayer(playerId);
+		Player player = rules.game.GetPlayer(playerId);
 		
 		if(player)
 		{

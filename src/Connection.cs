@@ -198,12 +198,12 @@ public class Connection : MonoBehaviour
 		loadingMessage.active = true;
 		// When no mode string matches, the game falls back to Deathmatch.
 		nextGameMode = (PlayerPrefs.GetString("GAME_MODE") == "GAME_MODE_CARROTHUNT"? ActualGame.GameMode.CarrotHunt : 
-                        PlayerPrefs.GetString("GAME_MODE") == "GAME_MODE_DEATHMATCH"? ActualGame.GameMode.Deathmatch : 
+                        PlayerPrefs.GetString("GAME_MODE") == "GAME_MODE_DEATHMATCH"? ActualGame.GameMode.DeathMatch : 
                         PlayerPrefs.GetString("GAME_MODE") == "GAME_MODE_SURVIVAL"? ActualGame.GameMode.Survival : 
                         PlayerPrefs.GetString("CUSTOM_GAME_MODE") == "GAME_MODE_CARROTHUNT"? ActualGame.GameMode.CarrotHunt : 
-                        PlayerPrefs.GetString("CUSTOM_GAME_MODE") == "GAME_MODE_DEATHMATCH"? ActualGame.GameMode.Deathmatch : 
+                        PlayerPrefs.GetString("CUSTOM_GAME_MODE") == "GAME_MODE_DEATHMATCH"? ActualGame.GameMode.DeathMatch : 
                         PlayerPrefs.GetString("CUSTOM_GAME_MODE") == "GAME_MODE_SURVIVAL"? ActualGame.GameMode.Survival : 
-                        ActualGame.GameMode.Deathmatch
+                        ActualGame.GameMode.DeathMatch
                        );
 		// Every map except MAP_FALL is taken to have teleports; this only decides whether the
 		// teleport help page shows.
@@ -296,7 +296,7 @@ public class Connection : MonoBehaviour
 		{
 			if(game.pauseMenu.helpDisplayed && game.pauseMenu.helpOverlayIsBlack)
 			{
-				if (game.gameMode == ActualGame.GameMode.Deathmatch)
+				if (game.gameMode == ActualGame.GameMode.DeathMatch)
 				{
 					helpPage_Deathmatch.active = true;
 				}
@@ -326,7 +326,7 @@ public class Connection : MonoBehaviour
 		{
 			if(menuOverlayIsBlack)
 			{
-				if (nextGameMode == ActualGame.GameMode.Deathmatch)
+				if (nextGameMode == ActualGame.GameMode.DeathMatch)
 				{
 					helpPage_Deathmatch.active = true;
 				}

@@ -208,7 +208,7 @@ public class GameHUD : MonoBehaviour {
 		{
 			switch (this.game.inputMethod)
 			{
-			case ActualGame.InputMethod.ThreeButtons :
+			case ActualGame.InputMethod.ArrowsLeft :
 				if(ui_controls_1P_arrows)
 					ui_controls_1P_arrows.SetActiveRecursively(active);
 				break;
@@ -219,7 +219,7 @@ public class GameHUD : MonoBehaviour {
 			}
 			
 		}
-		else if (this.game.playerLocalCount == 2 && this.game.inputMethod == ActualGame.InputMethod.ThreeButtons)
+		else if (this.game.playerLocalCount == 2 && this.game.inputMethod == ActualGame.InputMethod.ArrowsLeft)
 		{
 			if(ui_controls_2P_arrows)
 				ui_controls_2P_arrows.SetActiveRecursively(active);

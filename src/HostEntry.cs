@@ -43,8 +43,8 @@ public class HostEntry : MonoBehaviour {
 			String gameName = hostData.gameName;
 			
 			creator.Text = GamePublicName.GetCreatorName(gameName);
-			// _r doubles as a graphic index: 1 for training, 2 otherwise.
-			mode._r = (GamePublicName.GetGameMode(gameName) == GameMode.Training) ? 1 : 2;
+			// _r doubles as a graphic index: 1 for deathmatch, 2 otherwise.
+			mode._r = (GamePublicName.GetGameMode(gameName) == ActualGame.GameMode.DeathMatch) ? 1 : 2;
 			map._r = GamePublicName.GetMapId(gameName);
 			timeLimit.setValue (GamePublicName.GetTimeLimit(gameName)+"'");
 			// Kill limit is shown only for mode 1; blank spaces otherwise.

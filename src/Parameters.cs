@@ -1,4 +1,3 @@
-using UITypes;
 using UnityEngine;
 
 public class Parameters

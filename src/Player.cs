@@ -275,7 +275,7 @@ public class Player : MonoBehaviour {
 			if(actualGame.phase == ActualGame.GamePhase.Waiting)
 				return;
 			
-			if(actualGame.gameMode == ActualGame.GameMode.Deathmatch) {
+			if(actualGame.gameMode == ActualGame.GameMode.DeathMatch) {
 				world.SpawnRabbit(this, false);
 			} else if(actualGame.gameMode == ActualGame.GameMode.CarrotHunt) {
 				world.SpawnRabbit(this, false);

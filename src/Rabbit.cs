@@ -278,7 +278,7 @@ public class Rabbit: PhysicCellEntity
     public virtual void CheckForTeleport() {
         // Only starts a teleport when none is active, the rabbit is not airborne (Void) and the
         // player holds the teleport input.
-        if (!teleportActive && env != CellWorld.Env.Void && player.GetTeleport()) {
+        if (!teleportActive && env != CellWorld.Env.Air && player.GetTeleport()) {
 			// Do not Teleport if the game is not playing
 			if (! (world.game is ActualGame) || ((ActualGame)world.game).rules.PlayerCanMove(player))
 			{
@@ -618,7 +618,7 @@ public class Rabbit: PhysicCellEntity
 			// jumpSpeed every frame, with no jump state.
 			if (inWater && waterDepth > 0.5f)
 				ctrlSpeed.y = jumpSpeed * 0.7f;
-			else if (!isJumping && arch.env != CellWorld.Env.Void && ! jumpCeilingCancel) {			// <= |
+			else if (!isJumping && arch.env != CellWorld.Env.Air && ! jumpCeilingCancel) {			// <= |
 				jumpStartTime = Time.time;															// <= |
 				isJumping = true;																	// <= |
 				jumpEnded = false;																	// <= |
@@ -652,7 +652,7 @@ public class Rabbit: PhysicCellEntity
 				return;
 			if (inWater && waterDepth > 0.5f)
 				ctrlSpeed.y = jumpSpeed * 0.7f;
-			else if (!isJumping && env != CellWorld.Env.Void && ! jumpCeilingCancel) {				// <= |
+			else if (!isJumping && env != CellWorld.Env.Air && ! jumpCeilingCancel) {				// <= |
 				jumpStartTime = Time.time;															// <= |
 				isJumping = true;																	// <= |
 				jumpEnded = false;																	// <= |
@@ -759,7 +759,7 @@ public class Rabbit: PhysicCellEntity
 		} else {
 			// Running needs real input for local players, so sliding alone shows idle. Remote
 			// non-AI rabbits animate from speed only.
-			if (Mathf.Abs(speed.x) > 0.6f && env != CellWorld.Env.Void
+			if (Mathf.Abs(speed.x) > 0.6f && env != CellWorld.Env.Air
 			 && (player.GetLateralControl() != 0f 
 			  || !player.local && ! player.isAI))
 			{
@@ -775,7 +775,7 @@ public class Rabbit: PhysicCellEntity
 			}
 			else
 			{
-				if (env == CellWorld.Env.Void)
+				if (env == CellWorld.Env.Air)
 				{
 					if (speed.y > 0f)
 					{
@@ -929,7 +929,7 @@ public class Rabbit: PhysicCellEntity
 			if (((ActualGame)world.game).gameMode == ActualGame.GameMode.CarrotHunt) {
 				if (player.carrotIdList.Count > maxCount)
 					maxCount = player.carrotIdList.Count;
-			} else if (((ActualGame)world.game).gameMode == ActualGame.GameMode.Deathmatch) {
+			} else if (((ActualGame)world.game).gameMode == ActualGame.GameMode.DeathMatch) {
 				if (player.deathmatchPoints > maxCount)
 					maxCount = player.deathmatchPoints;
 			}
@@ -962,7 +962,7 @@ public class Rabbit: PhysicCellEntity
 					ownerHalo = null;
 				}
 			}
-		} else if (((ActualGame)world.game).gameMode == ActualGame.GameMode.Deathmatch) {
+		} else if (((ActualGame)world.game).gameMode == ActualGame.GameMode.DeathMatch) {
 			if (maxCount > 0 && player.deathmatchPoints == maxCount) {
 				if (!leaderHalo) {
 					leaderHalo = (GameObject)Instantiate(leaderHaloPrefab, transform.position + new Vector3(0, 0, 0.25f), Quaternion.identity);
@@ -1083,7 +1083,7 @@ public class Rabbit: PhysicCellEntity
 
 		base.Update();
 		
-		if (env != CellWorld.Env.Void)
+		if (env != CellWorld.Env.Air)
 			player.ResetAirDistance();
 		else
 			player.airDistance += (pos_-pos).magnitude;

@@ -101,7 +101,7 @@ public class RotateButtonSprite : UnityEngine.MonoBehaviour
     public void EnableAndSetStyle(bool enable)
     {
         Enable(enable);
-        SetStyle(enable ? StartMenu.ButtonStyle.SelectedButton : StartMenu.ButtonStyle.UnselectedButton);
+        SetStyle(enable ? StartMenu.ButtonStyle.Active : StartMenu.ButtonStyle.Inactive);
     }
 
     public string getChoice()

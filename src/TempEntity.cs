@@ -1,5 +1,4 @@
 using UnityEngine;
-using CellWorld;
 
 public class TempEntity : MonoBehaviour
 {
