@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -242,11 +243,18 @@ namespace UnityEngine
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
 		readonly Task<string> task;
+		/// <summary>Requests not answered yet: the host gives them real time.</summary>
+		internal static int inFlight;
 		public WWW(string url)
 		{
 			string host = Environment.GetEnvironmentVariable("GAME_WEB_HOST");
 			if (!string.IsNullOrEmpty(host)) url = host.TrimEnd('/') + new Uri(url).PathAndQuery;
-			task = Task.Run(() => client.GetStringAsync(url));
+			Interlocked.Increment(ref inFlight);
+			task = Task.Run(async () =>
+			{
+				try { return await client.GetStringAsync(url); }
+				finally { Interlocked.Decrement(ref inFlight); }
+			});
 		}
 		public bool isDone { get { return task.IsCompleted; } }
 		public string error

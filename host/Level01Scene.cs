@@ -1,0 +1,6 @@
+using UnityEngine;
+
+static class Level01Scene
+{
+	public static void Build() { }
+}

@@ -1,0 +1,187 @@
+// The host program: it plays the Unity player's part. It registers a builder per scene, starts at the first
+// scene (or the one named), runs frames, feeds input from a script file or standard input, and prints what the
+// game logs and what is on screen.
+//   Host [SCENE] [--script FILE] [--platform NAME] [--realtime]
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+	static bool realtime;
+
+	public static int Main(string[] args)
+	{
+		string scene = Scenes.First, script = null;
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--script") script = args[++i];
+			else if (args[i] == "--platform") Application.platform = ParsePlatform(args[++i]);
+			else if (args[i] == "--realtime") realtime = true;
+			else scene = args[i];
+		}
+		Scenes.Register();
+		Engine.LoadScene(scene, false);
+		TextReader input = script != null ? new StreamReader(script) : Console.In;
+		Run(input);
+		return 0;
+	}
+
+	static RuntimePlatform ParsePlatform(string name)
+	{
+		RuntimePlatform p = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), name, true);
+		if (p == RuntimePlatform.OSXEditor || p == RuntimePlatform.WindowsEditor)
+			throw new ArgumentException("The platform is a player platform, never an editor: " + name);
+		return p;
+	}
+
+	/// <summary>Runs the commands until the input ends, "quit", or the game quits.</summary>
+	public static void Run(TextReader input)
+	{
+		Frames(2);
+		string line;
+		while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#")) continue;
+			Console.WriteLine("> " + line);
+			if (!Command(line)) break;
+		}
+		Application.Quit();
+		Engine.Broadcast("OnApplicationQuit");
+	}
+
+	static bool Command(string line)
+	{
+		string[] w = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		string arg = w.Length > 1 ? w[1] : "";
+		switch (w[0])
+		{
+			case "tap": Tap(arg); break;
+			case "touch":
+				{
+					float[] p = arg.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+					Press(new Vector2(p[0], p[1]));
+					break;
+				}
+			case "swipe":
+				{
+					float[] p = arg.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+					Swipe(new Vector2(p[0], p[1]), new Vector2(p[2], p[3]));
+					break;
+				}
+			case "key": Input.PressKey(Key(arg)); Frames(1); Input.ReleaseKey(Key(arg)); Frames(1); break;
+			case "hold":
+				{
+					string[] p = arg.Split(' ');
+					KeyCode k = Key(p[0]);
+					Input.PressKey(k);
+					Wait(float.Parse(p[1], CultureInfo.InvariantCulture));
+					Input.ReleaseKey(k);
+					Frames(1);
+					break;
+				}
+			case "type": Type(arg); break;
+			case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
+			case "show": Show(); break;
+			case "quit": return false;
+			default: Console.WriteLine("Unknown command: " + w[0]); break;
+		}
+		return true;
+	}
+
+	static KeyCode Key(string name) { return (KeyCode)Enum.Parse(typeof(KeyCode), name, true); }
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n && !Engine.QuitRequested; i++)
+		{
+			DateTime start = DateTime.UtcNow;
+			Engine.Frame();
+			// Background requests get real time to answer, as they would while a device draws frames.
+			if (realtime || WWW.inFlight > 0)
+			{
+				int ms = (int)(Time.Step * 1000 - (DateTime.UtcNow - start).TotalMilliseconds);
+				if (ms > 0) Thread.Sleep(realtime ? ms : 2);
+			}
+		}
+	}
+
+	public static void Wait(float seconds) { Frames(Math.Max(1, (int)Math.Round(seconds / Time.Step))); }
+
+	static bool Touchscreen
+	{
+		get { return Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer; }
+	}
+
+	/// <summary>A press and release at a screen point: a touch on phones, the left mouse button elsewhere.</summary>
+	public static void Press(Vector2 p)
+	{
+		Input.Press(p, Touchscreen);
+		Frames(1);
+		Input.Release();
+		Frames(2);
+	}
+
+	static void Swipe(Vector2 from, Vector2 to)
+	{
+		const int steps = 10;
+		for (int i = 0; i <= steps; i++)
+		{
+			Input.Press(from + (to - from) * ((float)i / steps), Touchscreen);
+			Frames(1);
+		}
+		Input.Release();
+		Frames(2);
+	}
+
+	static UITextField focused;
+
+	/// <summary>Taps the named active object at its place on screen; the game's own hit test decides.</summary>
+	public static void Tap(string name)
+	{
+		GameObject go = GameObject.Find(name);
+		if (!go)
+		{
+			Console.WriteLine("No active object named " + name);
+			return;
+		}
+		Vector2? p = Screens.PointOf(go);
+		if (p == null)
+		{
+			Console.WriteLine(name + " has no place on screen");
+			return;
+		}
+		if (go.GetComponent<UITextField>()) focused = go.GetComponent<UITextField>();
+		Press(p.Value);
+	}
+
+	/// <summary>Types into the focused text field (the UI manager's focus, or the last field tapped).</summary>
+	static void Type(string text)
+	{
+		UITextField field = null;
+		foreach (GameObject go in Engine.AllObjects())
+		{
+			UIManager ui = go.GetComponent<UIManager>();
+			if (ui && ui.FocusObject) field = ui.FocusObject;
+		}
+		field = field ?? (focused ? focused : null);
+		if (field == null)
+		{
+			Console.WriteLine("No text field has the focus");
+			return;
+		}
+		field.Text = text;
+		Frames(2);
+	}
+
+	/// <summary>Prints the active objects that hold text or a sprite state.</summary>
+	public static void Show()
+	{
+		foreach (string line in Screens.Describe()) Console.WriteLine("  " + line);
+	}
+}

@@ -1,0 +1,69 @@
+// Where things are on the screen, for the host's tap command, and what is on it, for show.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+static class Screens
+{
+	/// <summary>The screen point at the middle of a button, measured the way its own hit test measures it.</summary>
+	public static Vector2? PointOf(GameObject go)
+	{
+		PixelButton pb = go.GetComponent<PixelButton>();
+		if (pb && pb.cam && pb.packedSprite)
+		{
+			Camera c = pb.cam.GetComponent<Camera>();
+			float aspect = (float)Screen.width / Screen.height;
+			Vector3 p = go.transform.position;
+			return new Vector2((p.x + c.orthographicSize * aspect) / (2 * c.orthographicSize * aspect) * Screen.width,
+				(p.y + c.orthographicSize) / (2 * c.orthographicSize) * Screen.height);
+		}
+		InputRegion region = go.GetComponent<InputRegion>();
+		if (region)
+		{
+			// Button and ButtonSprite work out their region when they are tested.
+			bool wasEnabled = true;
+			if (region is Button) { wasEnabled = ((Button)region).buttonEnabled; ((Button)region).buttonEnabled = true; }
+			if (region is ButtonSprite) { wasEnabled = ((ButtonSprite)region).buttonEnabled; ((ButtonSprite)region).buttonEnabled = true; }
+			region.IsTouched();
+			if (region is Button) ((Button)region).buttonEnabled = wasEnabled;
+			if (region is ButtonSprite) ((ButtonSprite)region).buttonEnabled = wasEnabled;
+			return new Vector2((region.posx + region.sizex / 2) * Screen.width, (region.posy + region.sizey / 2) * Screen.height);
+		}
+		SpriteRoot sprite = go.GetComponent<SpriteRoot>();
+		if (sprite && sprite.renderCamera)
+		{
+			Camera c = sprite.renderCamera;
+			float aspect = (float)Screen.width / Screen.height;
+			Vector3 p = go.transform.position - c.transform.position;
+			return new Vector2((p.x + c.orthographicSize * aspect) / (2 * c.orthographicSize * aspect) * Screen.width,
+				(p.y + c.orthographicSize) / (2 * c.orthographicSize) * Screen.height);
+		}
+		return null;
+	}
+
+	static string Path(GameObject go)
+	{
+		return go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;
+	}
+
+	/// <summary>One line per active object that shows text, digits or a sprite state.</summary>
+	public static IEnumerable<string> Describe()
+	{
+		foreach (GameObject go in Engine.AllObjects())
+		{
+			if (!go.active) continue;
+			List<string> parts = new List<string>();
+			SpriteText text = go.GetComponent<SpriteText>();
+			if (text && !string.IsNullOrEmpty(text.Text)) parts.Add("text \"" + text.Text + "\"");
+			UITextField field = go.GetComponent<UITextField>();
+			if (field) parts.Add("field \"" + field.Text + "\"");
+			TextDisplayer digits = go.GetComponent<TextDisplayer>();
+			if (digits && !string.IsNullOrEmpty(digits.currentValue)) parts.Add("value \"" + digits.currentValue + "\"");
+			PixelTextDisplayer pdigits = go.GetComponent<PixelTextDisplayer>();
+			if (pdigits && !string.IsNullOrEmpty(pdigits.currentValue)) parts.Add("value \"" + pdigits.currentValue + "\"");
+			PackedSprite sprite = go.GetComponent<PackedSprite>();
+			if (sprite && sprite.playingAnim != "") parts.Add("sprite " + sprite.playingAnim);
+			if (parts.Count > 0) yield return Path(go) + ": " + string.Join(", ", parts);
+		}
+	}
+}

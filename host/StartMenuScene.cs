@@ -1,0 +1,6 @@
+using UnityEngine;
+
+static class StartMenuScene
+{
+	public static void Build() { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+static class UpgradeScene
+{
+	public static void Build() { }
+}
