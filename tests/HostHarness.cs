@@ -1,0 +1,86 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+
+/// <summary>Runs the host program in this process, as a player would: a scene, then commands; returns what it printed.</summary>
+static class HostHarness
+{
+	static string webRoot;
+	static Process web;
+
+	/// <summary>A copy of stubs/www served on this machine for the run's web requests; tests may change it.</summary>
+	public static string WebRoot
+	{
+		get
+		{
+			if (webRoot != null) return webRoot;
+			webRoot = Path.Combine(Path.GetTempPath(), "game-www-" + Guid.NewGuid().ToString("N"));
+			string src = Path.Combine(RepoRoot, "stubs", "www");
+			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(webRoot, Path.GetRelativePath(src, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			web = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory " + webRoot)
+				{ RedirectStandardError = true, RedirectStandardOutput = true });
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { web.Kill(); } catch { } };
+			Environment.SetEnvironmentVariable("GAME_WEB_HOST", "http://127.0.0.1:" + port);
+			for (int i = 0; i < 100; i++)
+			{
+				try { new TcpClient("127.0.0.1", port).Close(); break; }
+				catch (SocketException) { System.Threading.Thread.Sleep(50); }
+			}
+			return webRoot;
+		}
+	}
+
+	public static string RepoRoot
+	{
+		get
+		{
+			string d = AppContext.BaseDirectory;
+			while (!File.Exists(Path.Combine(d, "src", "Game.csproj"))) d = Path.GetDirectoryName(d);
+			return d;
+		}
+	}
+
+	/// <summary>Forgets the device's preferences (a fresh install).</summary>
+	public static void FreshDevice()
+	{
+		string dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
+		if (Directory.Exists(dir)) Directory.Delete(dir, true);
+		PlayerPrefs.Reload();
+		MyTapjoy.isUpgraded = false;
+	}
+
+	/// <summary>Starts the program at a scene and runs the commands (one per line); returns its output.</summary>
+	public static string Run(string scene, string commands, RuntimePlatform platform = RuntimePlatform.Android)
+	{
+		_ = WebRoot;
+		Engine.Reset();
+		PlayerPrefs.Reload();
+		Application.platform = platform;
+		TextWriter old = Console.Out;
+		StringWriter output = new StringWriter();
+		Console.SetOut(output);
+		try
+		{
+			Scenes.Register();
+			Engine.LoadScene(scene, false);
+			Program.Run(new StringReader(commands));
+		}
+		finally
+		{
+			Console.SetOut(old);
+		}
+		return output.ToString();
+	}
+}
