@@ -31,7 +31,7 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		Material own;
+		[System.NonSerialized] Material own;
 		/// <summary>Each renderer gets its own material on first use, as in Unity.</summary>
 		public Material material
 		{

@@ -260,7 +260,6 @@ namespace UnityEngine
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
 			GameObject clone = CloneTree(src, null, map);
 			clone.name = src.name + "(Clone)";
-			foreach (Component c in clone.components) c.name = clone.name;
 			if (position.HasValue) clone.transform.localPosition = position.Value;
 			if (rotation.HasValue) clone.transform.localRotation = rotation.Value;
 			foreach (var pair in map)

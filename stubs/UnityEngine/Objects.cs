@@ -8,7 +8,8 @@ namespace UnityEngine
 {
 	public class Object
 	{
-		public string name { get; set; }
+		string _name;
+		public virtual string name { get { return _name; } set { _name = value; } }
 		internal bool destroyed;
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -57,7 +58,6 @@ namespace UnityEngine
 		internal void Attach(Component c)
 		{
 			c.gameObject = this;
-			c.name = name;
 			components.Add(c);
 		}
 
@@ -119,6 +119,8 @@ namespace UnityEngine
 	public class Component : Object
 	{
 		public GameObject gameObject { get; internal set; }
+		/// <summary>A component's name is its object's name.</summary>
+		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 		public Transform transform { get { return gameObject.transform; } }
 		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
