@@ -12,6 +12,9 @@ static class NetworkPrefabs
 		messenger.gameObject.AddComponent<NetworkView>().observed = messenger;
 		messenger.streamerPrefab = Observed<Streamer>("Streamer");
 		messenger.multiStreamerPrefab = Observed<MultiStreamer>("MultiStreamer");
+		Network.RegisterPrefab(messenger);
+		Network.RegisterPrefab(messenger.streamerPrefab);
+		Network.RegisterPrefab(messenger.multiStreamerPrefab);
 		return messenger;
 	}
 

@@ -102,11 +102,12 @@ public static class Program
 		{
 			DateTime start = DateTime.UtcNow;
 			Engine.Frame();
-			// Background requests get real time to answer, as they would while a device draws frames.
-			if (realtime || WWW.inFlight > 0)
+			// Background requests, and peers on the network, get real time, as they would while a device draws frames.
+			bool paced = realtime || Network.isClient || Network.connections.Length > 0;
+			if (paced || WWW.inFlight > 0)
 			{
 				int ms = (int)(Time.Step * 1000 - (DateTime.UtcNow - start).TotalMilliseconds);
-				if (ms > 0) Thread.Sleep(realtime ? ms : 2);
+				if (ms > 0) Thread.Sleep(paced ? ms : 2);
 			}
 		}
 	}
@@ -141,13 +142,20 @@ public static class Program
 
 	static UITextField focused;
 
-	/// <summary>Taps the named active object at its place on screen; the game's own hit test decides.</summary>
+	/// <summary>Taps the named active object at its place on screen (the one on screen when several have the name);
+	/// the game's own hit test decides.</summary>
 	public static void Tap(string name)
 	{
-		GameObject go = GameObject.Find(name);
+		GameObject go = Screens.Find(name);
 		if (!go)
 		{
 			Console.WriteLine("No active object named " + name);
+			return;
+		}
+		// A text field takes the focus; no script tests a press on it, and one would fall through to what is behind.
+		if (go.GetComponent<UITextField>())
+		{
+			focused = go.GetComponent<UITextField>();
 			return;
 		}
 		Vector2? p = Screens.PointOf(go);
@@ -156,7 +164,6 @@ public static class Program
 			Console.WriteLine(name + " has no place on screen");
 			return;
 		}
-		if (go.GetComponent<UITextField>()) focused = go.GetComponent<UITextField>();
 		Press(p.Value);
 	}
 
