@@ -103,11 +103,10 @@ public static class Program
 			DateTime start = DateTime.UtcNow;
 			Engine.Frame();
 			// Background requests, and peers on the network, get real time, as they would while a device draws frames.
-			bool paced = realtime || Network.isClient || Network.connections.Length > 0;
-			if (paced || WWW.inFlight > 0)
+			if (realtime || WWW.inFlight > 0 || Network.isClient || Network.connections.Length > 0)
 			{
 				int ms = (int)(Time.Step * 1000 - (DateTime.UtcNow - start).TotalMilliseconds);
-				if (ms > 0) Thread.Sleep(paced ? ms : 2);
+				if (ms > 0) Thread.Sleep(ms);
 			}
 		}
 	}

@@ -640,8 +640,8 @@ public class Achievements : MonoBehaviour
 		if (game.gameMode == ActualGame.GameMode.CarrotHunt && game.playerList.Count > 1) {
 			// "Peaceful carrot eater": Won in a carrot hunt with more than 1 player, without killing or being killed
 			if (winner.local) {
-				// No kill time recorded for the winner means they made no kill in this game.
-				if (!killTimes.ContainsKey(winner)) {
+				// No kill or death time recorded for the winner means they neither killed nor died in this game.
+				if (!killTimes.ContainsKey(winner) && !dieTimes.ContainsKey(winner)) {
 					Unlock(ACH_WINNOKILLS, true);
 				}
 			

@@ -296,6 +296,7 @@ public class Connection : MonoBehaviour
 		{
 			if(game.pauseMenu.helpDisplayed && game.pauseMenu.helpOverlayIsBlack)
 			{
+				game.pauseMenu.HideButtons();
 				if (game.gameMode == ActualGame.GameMode.DeathMatch)
 				{
 					helpPage_Deathmatch.active = true;

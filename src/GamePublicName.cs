@@ -94,7 +94,7 @@ public class GamePublicName
 
 	public static int GetMapId(string gameName)
 	{
-		if(gameName.Length < 12) {
+		if(gameName.Length < 13) {
 			throw new GameNameException("Game name (" + gameName + ") is too short");
 		}
 

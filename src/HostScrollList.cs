@@ -425,7 +425,10 @@ public class HostScrollList : MonoBehaviour
             // Rows past the end of hostList are emptied, so a short list shows blank rows instead
             // of stale hosts.
             if (index < hostList.Count)
+            {
                 hostEntry.SetHost(hostList[index].hostData);
+                if (hostList[index].alreadyPinged) hostEntry.SetPing(hostList[index].lastPing);
+            }
             else
                 hostEntry.Empty();
             index++;

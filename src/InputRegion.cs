@@ -76,7 +76,7 @@ public class InputRegion : MonoBehaviour
 		}
 		
 		if(!found)
-			return center;
+			return _center;
 		
 		float x = closestTouch.position.x/Screen.width;
 		float y = closestTouch.position.y/Screen.height;

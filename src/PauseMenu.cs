@@ -145,7 +145,6 @@ public class PauseMenu : MonoBehaviour
 
     public void Unpause()
     {
-        this.game.isInPause = false;
         if (!this.game.isInPause)
         {
             return;

@@ -135,12 +135,12 @@ public class PhysicCellEntity : CellEntity
 	{
 		// Applies the impulse once, without setting jumpPadActive, so it is not held over
 		// jumpPadDuration.
-		if (jumpPadDir == 0)
+		if (dir == 0)
 		{
 			speed.y = jumpPadUpSpeed;
 			posy += 0.5f;
 		}
-		else if (jumpPadDir > 0)
+		else if (dir > 0)
 		{
 			speed.x = jumpPadDiagSpeed.x;
 			speed.y = jumpPadDiagSpeed.y;
@@ -437,7 +437,7 @@ public class PhysicCellEntity : CellEntity
 		else if (env == CellWorld.Env.Ice)
 			LimitSpeed(iceMaxSpeed);
 		else if (env == CellWorld.Env.Ground)
-			LimitSpeed(airMaxSpeed);
+			LimitSpeed(groundMaxSpeed);
 		else if (env == CellWorld.Env.Water)
 		{
 			if (speed.x > waterMaxHSpeed)

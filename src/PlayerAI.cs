@@ -589,7 +589,7 @@ public class PlayerAI : Player
 								else if (Mathf.Abs(curPos.x - checkpoint_tmp.x) > 1)
 								{
 									CellWorld.JumpPad jp = world.GetJumpPad(curPos.x, curPos.y);
-									if (jp != null && Mathf.Abs(curPos.x - checkpoint_tmp.y) <= 3)
+									if (jp != null && Mathf.Abs(curPos.x - checkpoint_tmp.x) <= 3)
 									{
 										moveType = MoveType.FloatingObstacle;
 									}
@@ -1993,7 +1993,7 @@ public class PlayerAI : Player
 		}
 		// While still rising the hold timer keeps restarting, so the jump button is held through
 		// the rise and released jumpTime after the rabbit starts to fall.
-		if (jumping && rabbit.speed.y < 0f)
+		if (jumping && rabbit.speed.y > 0f)
 		{
 			jumpStartTime = Time.time;
 		}
@@ -2100,7 +2100,7 @@ public class PlayerAI : Player
 		{
 			Model sym = new Model(this.width, this.height);
 			bool isSymmetric = true;
-			if ((width % 2 == 1) || (height % 2 == 1) || startX != width/2 || endX != width/2) isSymmetric = false;
+			if ((width % 2 == 0) || startX != width/2 || endX != width/2) isSymmetric = false;
 			for (int i = 0; i < width; ++i)
 			{
 				for (int j = 0; j < height; ++j)

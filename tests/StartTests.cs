@@ -6,7 +6,7 @@ public class StartTests
 	public void VersionGateStaysClosed()
 	{
 		HostHarness.FreshDevice();
-		string output = HostHarness.Run(Scenes.First, "wait 1\nshow\n");
+		string output = HostHarness.Run(Scenes.First, "wait 2\nshow\n");
 		Assert.Contains("This beta version has expired", output);
 		Assert.DoesNotContain("LoadLevel SplashScreen", output);
 	}

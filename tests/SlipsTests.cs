@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class PauseMenuSlipTests
+{
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void UnpauseBringsBackAmbientSoundsWhenFxAreOn(bool fx)
+	{
+		Engine.Reset();
+		ActualGame game = TestStage.Idle<ActualGame>("Game");
+		PauseMenu menu = TestStage.Idle<PauseMenu>("PauseMenu");
+		menu.game = game;
+		GameObject water = new GameObject("SoundLocator_water");
+		water.active = false; // as Pause left it
+		game.ambientSoundGameObject = new List<GameObject> { water };
+		game.FXSoundOn = fx;
+		game.isInPause = true;
+
+		menu.Unpause();
+
+		Assert.Equal(fx, water.active);
+		Assert.False(game.isInPause);
+	}
+
+	static T Widget<T>(string name) where T : PixelButton, new()
+	{
+		GameObject go = new GameObject(name);
+		go.active = false;
+		T button = go.AddComponent<T>();
+		button.packedSprite = go.AddComponent<PackedSprite>();
+		go.active = true;
+		return button;
+	}
+
+	[Fact]
+	public void HelpPagesHideThePauseButtonsUntilTheyClose()
+	{
+		Engine.Reset();
+		ActualGame game = TestStage.Idle<ActualGame>("Game");
+		game.gameMode = ActualGame.GameMode.CarrotHunt;
+		game.world = TestStage.Idle<CellWorld>("World");
+		PauseMenu menu = game.pauseMenu = TestStage.Idle<PauseMenu>("PauseMenu");
+		PixelButton[] buttons = {
+			menu.restartButton = Widget<PixelButton>("Restart"),
+			menu.backToMenuButton = Widget<PixelButton>("Menu"),
+			menu.helpButton = Widget<PixelButton>("Help"),
+			menu.toggleMusicButton = Widget<PixelTickBox>("Music"),
+			menu.toggleFxButton = Widget<PixelTickBox>("Fx"),
+			menu.showScoreButton = Widget<PixelButton>("Score"),
+			menu.resumeButton = Widget<PixelButton>("Resume"),
+		};
+		Connection connection = TestStage.Idle<Connection>("Connection");
+		connection.game = game;
+		connection.joinLeaveMessages = new List<SpriteText>();
+		connection.helpPage_CarrotHunt = new GameObject("Help carrot hunt");
+		connection.helpPage_Deathmatch = new GameObject("Help deathmatch");
+		connection.helpPage_Survival = new GameObject("Help survival");
+		connection.helpPage_Teleport = new GameObject("Help teleport");
+		connection.helpPage_Back = new GameObject("Help back");
+
+		menu.helpDisplayed = menu.helpOverlayIsBlack = true;
+		connection.Update();
+		Assert.True(connection.helpPage_CarrotHunt.active);
+		Assert.All(buttons, b => Assert.False(b.gameObject.active));
+
+		menu.helpDisplayed = false;
+		connection.Update();
+		Assert.False(connection.helpPage_CarrotHunt.active);
+		Assert.All(buttons, b => Assert.True(b.gameObject.active));
+	}
+}
+
+public class PhysicCellEntitySlipTests
+{
+	static PhysicCellEntity Body()
+	{
+		Engine.Reset();
+		PhysicCellEntity body = TestStage.Idle<PhysicCellEntity>("Body");
+		body.world = TestStage.Idle<CellWorld>("World");
+		return body;
+	}
+
+	/// <summary>A client receives the pad's direction from the server; its own jumpPadDir was never set.</summary>
+	[Theory]
+	[InlineData(1, 6f, 6f)]
+	[InlineData(-1, -6f, 6f)]
+	[InlineData(0, 0f, 12f)]
+	public void NetworkJumpPadLaunchesAlongTheReceivedDirection(int dir, float x, float y)
+	{
+		PhysicCellEntity body = Body();
+
+		body.JumpPadNetwork(dir, 0f);
+
+		Assert.Equal(new Vector2(x, y), body.speed);
+	}
+
+	[Theory]
+	[InlineData(CellWorld.Env.Ground, 3f)]
+	[InlineData(CellWorld.Env.Ice, 5f)]
+	public void SpeedOnFloorIsCappedByThatFloorsLimit(CellWorld.Env env, float cap)
+	{
+		PhysicCellEntity body = Body();
+		body.env = env;
+		body.speed = new Vector2(8f, 0f);
+
+		body.DoSpeedLimit();
+
+		Assert.Equal(cap, body.speed.x, 4);
+	}
+}
+
+public class PlayerAISlipTests
+{
+	[Fact]
+	public void JumpIsHeldWhileRisingAndReleasedOnceFalling()
+	{
+		Engine.Reset();
+		PlayerAI ai = TestStage.Idle<PlayerAI>("Bot");
+		ai.rabbit = TestStage.Idle<Rabbit>("Rabbit");
+		ai.world = TestStage.Idle<CellWorld>("World");
+		typeof(PlayerAI).GetField("actualGame", BindingFlags.NonPublic | BindingFlags.Instance)
+			.SetValue(ai, TestStage.Idle<ActualGame>("Game"));
+		ai.jumpType = PlayerAI.JumpType.Weak; // held at most 0.03 s, less than a frame
+		ai.startJump();
+
+		Engine.Frame();
+		ai.rabbit.speed.y = 5f;
+		Assert.True(ai.GetJump());
+
+		Engine.Frame();
+		ai.rabbit.speed.y = -5f;
+		Assert.False(ai.GetJump());
+	}
+
+	/// <summary>A move (all air cells) is stored once when its mirror is itself, i.e. it starts and ends in the middle column.</summary>
+	[Theory]
+	[InlineData(1, 2, 0, 0, 0, 1, true)]  // straight up
+	[InlineData(3, 3, 1, 2, 1, 0, true)]  // straight down, three wide
+	[InlineData(3, 2, 1, 0, 2, 1, false)] // up and right
+	[InlineData(2, 2, 0, 0, 1, 1, false)] // even width: no middle column
+	public void MirrorOfAMoveIsNullOnlyWhenItIsTheSameMove(int width, int height, int sx, int sy, int ex, int ey, bool same)
+	{
+		Type model = typeof(PlayerAI).GetNestedType("Model", BindingFlags.NonPublic);
+		object move = Activator.CreateInstance(model, width, height);
+		model.GetField("startX").SetValue(move, sx);
+		model.GetField("startY").SetValue(move, sy);
+		model.GetField("endX").SetValue(move, ex);
+		model.GetField("endY").SetValue(move, ey);
+
+		object mirror = model.GetMethod("generateSymmetricCopy").Invoke(move, null);
+
+		Assert.Equal(same, mirror == null);
+	}
+}
+
+public class InputJoystickSlipTests
+{
+	[Fact]
+	public void JoystickRestsWhenNothingTouchesIt()
+	{
+		Engine.Reset();
+		Input.Release();
+		Engine.Frame();
+		InputJoystick joystick = TestStage.Idle<InputJoystick>("Joystick");
+		joystick.validRegion = TestStage.Idle<InputRegion>("Region");
+		joystick.center = joystick.controlTouch = new Vector2(0.5f, 0.5f);
+
+		Assert.Equal(0f, joystick.GetAxis(InputJoystick.Axis.Horizontal));
+		Assert.Equal(new Vector2(0.5f, 0.5f), joystick.controlTouch);
+	}
+}
+
+public class HostScrollListSlipTests
+{
+	class MeasuredList : HostScrollList
+	{
+		public void AddMeasured(HostData host, int ping)
+		{
+			hostList.Add(new PingableHostData(host) { lastPing = ping, alreadyPinged = true });
+		}
+	}
+
+	static TextDisplayer Digits(string name)
+	{
+		TextDisplayer digits = TestStage.Idle<TextDisplayer>(name);
+		for (int i = 1; i <= 4; i++)
+		{
+			GameObject slot = new GameObject("Text0" + i);
+			slot.transform.parent = digits.transform;
+			slot.AddComponent<Renderer>();
+			slot.AddComponent<Button>();
+		}
+		return digits;
+	}
+
+	[Fact]
+	public void RowShowsItsHostsMeasuredPing()
+	{
+		Engine.Reset();
+		HostEntry row = TestStage.Idle<HostEntry>("Row");
+		row.creator = TestStage.Idle<SpriteText>("Creator");
+		row.mode = TestStage.Idle<Button>("Mode");
+		row.map = TestStage.Idle<Button>("Map");
+		row.timeLimit = Digits("Time");
+		row.nbKills = Digits("Kills");
+		row.nbAI = Digits("AI");
+		row.nbConnectedPlayers = Digits("Connected");
+		row.nbPlayers = Digits("Players");
+		row.ping = Digits("Ping");
+		MeasuredList list = TestStage.Idle<MeasuredList>("List");
+		list.upButton = TestStage.Idle<ButtonSprite>("Up");
+		list.downButton = TestStage.Idle<ButtonSprite>("Down");
+		list.upButton.packedSprite = list.downButton.packedSprite = TestStage.Idle<PackedSprite>("Arrows");
+		list.entryList = new[] { row };
+		list.AddMeasured(new HostData { gameName = "Alice   .1.01.05.20.0.1.3.1. 42" }, 42);
+
+		list.ShiftList(0);
+
+		Assert.Equal("Alice   ", row.creator.Text);
+		Assert.Equal("42", row.ping.currentValue);
+	}
+}
+
+public class AchievementsSlipTests
+{
+	[Fact]
+	public void CarrotHuntWinnerWhoWasKilledIsNotAPeacefulEater()
+	{
+		Engine.Reset();
+		Achievements.NewGame();
+		PlayerPrefs.DeleteKey(Achievements.ACH_WINNOKILLS);
+		ActualGame game = TestStage.Idle<ActualGame>("Game");
+		game.gameMode = ActualGame.GameMode.CarrotHunt;
+		Player winner = TestStage.Idle<Player>("Winner");
+		winner.local = true;
+		Player bot = TestStage.Idle<Player>("Bot");
+		game.playerList.Add(winner);
+		game.playerList.Add(bot);
+		Achievements.KillAchievements(game, bot, winner);
+
+		Achievements.WinAchievements(game, winner);
+
+		Assert.False(Achievements.AchievementIsUnlocked(Achievements.ACH_WINNOKILLS));
+	}
+}
