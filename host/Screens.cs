@@ -17,6 +17,10 @@ static class Screens
 			return new Vector2((p.x + c.orthographicSize * aspect) / (2 * c.orthographicSize * aspect) * Screen.width,
 				(p.y + c.orthographicSize) / (2 * c.orthographicSize) * Screen.height);
 		}
+		// A menu rabbit's touch test fills in its InputRegion around the rabbit, through the menu camera.
+		Rabbit rabbit = go.GetComponent<Rabbit>();
+		StartMenu menu = rabbit && rabbit.world ? rabbit.world.game as StartMenu : null;
+		if (menu) rabbit.isTouched(menu.cam);
 		InputRegion region = go.GetComponent<InputRegion>();
 		if (region)
 		{
@@ -39,6 +43,21 @@ static class Screens
 				(p.y + c.orthographicSize) / (2 * c.orthographicSize) * Screen.height);
 		}
 		return null;
+	}
+
+	/// <summary>The active object of that name (a clone's "(Clone)" may be left off): the first one on screen, else
+	/// the first one.</summary>
+	public static GameObject Find(string name)
+	{
+		GameObject first = null;
+		foreach (GameObject go in Engine.AllObjects())
+		{
+			if (!go.active || go.name != name && go.name != name + "(Clone)") continue;
+			first = first ?? go;
+			Vector2? p = PointOf(go);
+			if (p != null && p.Value.x > 0 && p.Value.x < Screen.width && p.Value.y > 0 && p.Value.y < Screen.height) return go;
+		}
+		return first;
 	}
 
 	static string Path(GameObject go)
