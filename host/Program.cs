@@ -75,6 +75,16 @@ public static class Program
 					break;
 				}
 			case "key": Input.PressKey(Key(arg)); Frames(1); Input.ReleaseKey(Key(arg)); Frames(1); break;
+			case "keys":
+				{
+					// Several keys pressed together for one frame, e.g. "keys LeftControl+E".
+					KeyCode[] ks = arg.Split('+').Select(Key).ToArray();
+					foreach (KeyCode k in ks) Input.PressKey(k);
+					Frames(1);
+					foreach (KeyCode k in ks) Input.ReleaseKey(k);
+					Frames(1);
+					break;
+				}
 			case "hold":
 				{
 					string[] p = arg.Split(' ');
@@ -163,6 +173,7 @@ public static class Program
 			Console.WriteLine(name + " has no place on screen");
 			return;
 		}
+		if (p.Value.x < 0 || p.Value.x > Screen.width || p.Value.y < 0 || p.Value.y > Screen.height) { Console.WriteLine("OFFSCREEN " + name); return; }
 		Press(p.Value);
 	}
 

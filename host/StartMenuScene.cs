@@ -1,6 +1,197 @@
+// The "StartMenu" scene (shared/game-map.md §2.4): the menu with its inspector fields, its perspective camera
+// and the HUD camera, the overlay, the first-time choice, notifications, the quit dialog, the credits, help
+// pages, music, and the prefabs it instantiates (panels, world, menu players and rabbits). Names that
+// MenuSceneDestroyer removes, or that the scripts find, are the scripts' own.
 using UnityEngine;
+using W = MenuWidgets;
 
 static class StartMenuScene
 {
-	public static void Build() { }
+	/// <summary>The menu world's level, a Resources text file.</summary>
+	public const string MenuLevel = "Levels/menu";
+
+	static CellWorld world;
+	static PlayerAIMenu player;
+	static Rabbit rabbit;
+	static InputAbstraction inputNone;
+
+	public static void Build()
+	{
+		// Built first, so that each frame the menu reads its touches before the buttons drawn over it.
+		StartMenu menu = Make.Add<StartMenu>("StartMenu");
+		Transform root = menu.transform;
+
+		// The menu camera looks along +z at the panel strip; panel n is centred at x = 22*(n+0.5).
+		Camera cam = Make.Add<Camera>("MenuMainCamera", null, 33f, 7.5f, -27f);
+		cam.fov = 33.4f;
+		MenuCameraScript camScript = cam.gameObject.AddComponent<MenuCameraScript>();
+		camScript.menu = menu;
+		menu.cam = cam.transform;
+
+		// The menu's pixel buttons measure themselves against this camera, centred on the origin.
+		Camera hud = Make.OrthoCamera("Hud Camera");
+
+		// In front of the menu camera, so it goes with it.
+		MenuScreenOverlay overlay = Make.Add<MenuScreenOverlay>("MenuScreenOverlay", cam.transform, 0f, 0f, 1f);
+		overlay.menu = menu;
+		overlay.blackOverlayObject = Make.Obj("BlackOverlay", overlay.transform);
+		overlay.blackOverlayObject.AddComponent<Renderer>();
+
+		FirstChoice(menu, hud);
+		menu.notificationDisplayer = Notifications(hud);
+		menu.quitYesNo = Quit(hud.transform);
+		Credits(camScript);
+
+		menu.uiManager = Make.Add<UIManager>("UIManager");
+		menu.musicGameObject = Make.Add<AudioSource>("MainMusic", null, 0f, 0f, 0f, false);
+		menu.musicGameObject.clip = new AudioClip { name = "MainTheme" };
+		menu.clickSound = Make.Add<AudioSource>("ClickSound", root);
+
+		menu.helpPageMode = HelpPage("HelpPage_Mode", hud.transform, "Deathmatch, Carrot Hunt or Survival: choose how to play");
+		menu.helpPageCustom = HelpPage("HelpPage_Custom", hud.transform, "Set up your own game: bots, guests, time and kills");
+		menu.helpPageJoin = HelpPage("HelpPage_Join", hud.transform, "Pick a game in the list and join it");
+		menu.helpPageBack = HelpPage("HelpPage_MenuBack", hud.transform, "Touch the screen to go back");
+
+		menu.playerInputNone = InputNone();
+		menu.playerMenuPrefab = Player();
+		menu.rabbitMenuPrefab = Rabbit();
+		menu.rabbitMenuCount = 25;
+		menu.worldMenuPrefab = World();
+		MenuPanels.Wire(menu);
+	}
+
+	static void FirstChoice(StartMenu menu, Camera hud)
+	{
+		FirstTimeChooser chooser = Make.Add<FirstTimeChooser>("FirstChoice");
+		Transform t = chooser.transform;
+		chooser.menu = menu;
+		W.Text("FirstChoice_Question", t, 0f, 2f, "Cute or bloody: how do you like your rabbits?");
+		chooser.cuteButton = Make.PixelButton("Button_Cute", t, hud, -3f, -1f, 4f, 2f);
+		W.Label(chooser.cuteButton.gameObject, "Cute");
+		chooser.bloodyButton = Make.PixelButton("Button_Bloody", t, hud, 3f, -1f, 4f, 2f);
+		W.Label(chooser.bloodyButton.gameObject, "Bloody");
+		chooser.cuteSound = Make.Add<AudioSource>("CuteSound", t);
+		chooser.bloodySound = Make.Add<AudioSource>("BloodySound", t);
+	}
+
+	static NotificationDisplayer Notifications(Camera hud)
+	{
+		NotificationDisplayer n = Make.Add<NotificationDisplayer>("NotificationDisplayer");
+		GameObject display = Make.Obj("Notification", n.transform);
+		Transform t = display.transform;
+		n.displayOnOff = display;
+		n.line1 = Make.Text("Notification_Line1", t, 0f, 2f);
+		n.line2 = Make.Text("Notification_Line2", t, 0f, 1f);
+		n.line3 = Make.Text("Notification_Line3", t, 0f, 0f);
+		n.OKButton = Make.PixelButton("Button_Notification_OK", t, hud, -4.5f, -3f, 3f, 1.2f);
+		W.Label(n.OKButton.gameObject, "OK");
+		n.URLButton = Make.PixelButton("Button_Notification_URL", t, hud, 0f, -3f, 3f, 1.2f);
+		W.Label(n.URLButton.gameObject, "More...");
+		n.NotNowButton = Make.PixelButton("Button_Notification_NotNow", t, hud, 4.5f, -3f, 3f, 1.2f);
+		W.Label(n.NotNowButton.gameObject, "Not now");
+		W.Hidden(display);
+		return n;
+	}
+
+	/// <summary>The quit dialog, drawn by the HUD camera (and gone with it when a game loads).</summary>
+	static QuitYesNo Quit(Transform hud)
+	{
+		QuitYesNo q = Make.Add<QuitYesNo>("QuitYesNo", hud);
+		Camera cam = hud.GetComponent<Camera>();
+		Transform t = q.transform;
+		W.Text("Quit_Question", t, 0f, 1f, "Quit the game?");
+		q.YesButton = Make.PixelButton("Button_Quit_Yes", t, cam, -3f, -2f, 3f, 1.2f);
+		W.Label(q.YesButton.gameObject, "Yes");
+		q.NoButton = Make.PixelButton("Button_Quit_No", t, cam, 3f, -2f, 3f, 1.2f);
+		W.Label(q.NoButton.gameObject, "No");
+		q.displayOnOff = q.gameObject;
+		W.Hidden(q.gameObject);
+		return q;
+	}
+
+	/// <summary>Above the main panel: the splash the camera climbs to, and the credits that then roll down.</summary>
+	static void Credits(MenuCameraScript camScript)
+	{
+		GameObject splash = Make.Obj("CreditsSplash", null, 33f, 28f);
+		splash.transform.localScale = new Vector3(22f, 8f, 1f);
+		camScript.creditsSplash = splash.transform;
+		SpriteText credits = W.Text("Credits", null, 33f, 20f,
+			"Credits: game, code, art and sounds by the makers. Their site: the link below. Thanks for playing!", false);
+		camScript.creditsTransform = credits.transform;
+		// Looked up by name in StartMenu.Awake, so it is active from the start, out of the menu's view.
+		W.Box("Button_Credits_AlleNia", null, 30f, 24f, 6f, 1.5f);
+	}
+
+	static GameObject HelpPage(string name, Transform hud, string text)
+	{
+		return W.Text(name, hud, 0f, 0f, text, false).gameObject;
+	}
+
+	// ---- prefabs, built once ----
+
+	static InputAbstraction InputNone()
+	{
+		if (inputNone) return inputNone;
+		return inputNone = Make.Prefab(Make.Add<InputAbstraction>("PlayerInputNone"));
+	}
+
+	static Player Player()
+	{
+		if (player) return player;
+		return player = Make.Prefab(Make.Add<PlayerAIMenu>("PlayerMenu"));
+	}
+
+	/// <summary>A menu rabbit: the Rabbit, the InputRegion its touch test fills in, a model, and the splashes
+	/// and guts of its death.</summary>
+	static Rabbit Rabbit()
+	{
+		if (rabbit) return rabbit;
+		Rabbit r = Make.Add<Rabbit>("Rabbit");
+		r.gameObject.AddComponent<InputRegion>();
+		r.size = new Vector2(0.8f, 0.8f);
+		GameObject model = Make.Obj("RabbitModel", r.transform);
+		Animation anim = model.AddComponent<Animation>();
+		anim.clips.AddRange(new[] { "run", "jumpup", "jumpdown", "swim", "idle", "win", "lose_loop" });
+		model.AddComponent<Renderer>();
+		r.animatedModel = model;
+		r.displayModel = model;
+
+		GameObject gore = Make.Obj("GoreSplash");
+		Make.Sprite(gore, "Blood").playAnimOnStart = true;
+		r.goreSplashPrefab = Make.Prefab(gore);
+		GameObject nogore = Make.Obj("NoGoreSplash");
+		nogore.AddComponent<ParticleRenderer>();
+		Make.Sprite(nogore, "Stars").playAnimOnStart = true;
+		r.nogoreSplashPrefab = Make.Prefab(nogore);
+		RabbitGuts guts = Make.Add<RabbitGuts>("RabbitGuts");
+		guts.size = new Vector2(0.2f, 0.2f);
+		r.gutPrefabList.Add(Make.Prefab(guts));
+		r.gutProbaList.Add(1f);
+		r.gutSpreadList.Add(new Vector2(3f, 3f));
+		return rabbit = Make.Prefab(r);
+	}
+
+	/// <summary>The menu world: the level file behind the panels, drawn by "World_Menu_Beautiful".</summary>
+	static CellWorld World()
+	{
+		if (world) return world;
+		CellWorld w = Make.Add<CellWorld>("WorldMenu");
+		w.levelPath = MenuLevel;
+		w.apparence = CellWorld.Apparence.Beautiful;
+		w.beautifulWorldPrefab = Make.Prefab(Make.Obj("World_Menu_Beautiful"));
+		w.cellGroundPrefab = Make.Prefab(Make.Obj("Cell_Ground"));
+		w.cellWaterPrefab = Make.Prefab(Make.Obj("Cell_Water"));
+		w.cellIcePrefab = Make.Prefab(Make.Obj("Cell_Ice"));
+		w.jumpPadPrefab = Make.Prefab(Make.Obj("JumpPad_Up"));
+		w.jumpPadLeftPrefab = Make.Prefab(Make.Obj("JumpPad_Left"));
+		w.jumpPadRightPrefab = Make.Prefab(Make.Obj("JumpPad_Right"));
+		w.carrotSpawnerPrefab = Make.Prefab(Make.Obj("CarrotSpawner"));
+		w.teleportPrefab = Make.Prefab(Make.Obj("Teleport"));
+		w.spawnerPrefab = Make.Prefab(Make.Obj("Spawner"));
+		Carrot carrot = Make.Add<Carrot>("Carrot");
+		carrot.carrotModel = Make.Obj("CarrotModel", carrot.transform);
+		carrot.carrotModel.AddComponent<Animation>().clips.AddRange(new[] { "CARROT_SPAWN", "CARROT_IDLE" });
+		w.carrotPrefab = Make.Prefab(carrot);
+		return world = Make.Prefab(w);
+	}
 }

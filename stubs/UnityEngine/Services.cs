@@ -119,7 +119,8 @@ namespace UnityEngine
 	{
 		/// <summary>Set by the host from its platform setting; never an editor.</summary>
 		public static RuntimePlatform platform = RuntimePlatform.Android;
-		public static string dataPath = Path.Combine(AppContext.BaseDirectory, "Data");
+		/// <summary>The player's data folder; like a player's, it exists.</summary>
+		public static string dataPath = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Data")).FullName;
 		public static string loadedLevelName { get; internal set; }
 		public static void LoadLevel(string name) { Engine.RequestLoad(name, false); }
 		public static void LoadLevelAdditive(string name) { Engine.RequestLoad(name, true); }
