@@ -173,7 +173,12 @@ public static class Program
 			Console.WriteLine(name + " has no place on screen");
 			return;
 		}
-		if (p.Value.x < 0 || p.Value.x > Screen.width || p.Value.y < 0 || p.Value.y > Screen.height) { Console.WriteLine("OFFSCREEN " + name); return; }
+		// A finger cannot touch outside the screen, though a button's own hit test would take the point.
+		if (p.Value.x < 0 || p.Value.x > Screen.width || p.Value.y < 0 || p.Value.y > Screen.height)
+		{
+			Console.WriteLine(name + " is not on screen");
+			return;
+		}
 		Press(p.Value);
 	}
 

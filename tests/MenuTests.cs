@@ -74,6 +74,8 @@ public class MenuTests
 		Assert.Equal("MapPanel", Panel);
 		Then("tap Button_Banner_Main; wait 1.5; key Return; wait 1.5");
 		Assert.Equal("OnlinePanel", Panel);
+		Then("key Escape; wait 1.5; key Menu; wait 1.5");
+		Assert.Equal("OptionsPanel", Panel);
 	}
 
 	[Fact]
