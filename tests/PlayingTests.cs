@@ -196,14 +196,7 @@ public class PlayingTests
 	{
 		string saved = Path.Combine(Application.dataPath, "savedlevel.txt");
 		File.Delete(saved);
-		Launch("Survival", "", RuntimePlatform.LinuxPlayer);
-		Input.PressKey(KeyCode.LeftControl);
-		Then("key E\n");
-		Input.ReleaseKey(KeyCode.LeftControl);
-		Then("key Alpha3\ntouch 400 240\n");
-		Input.PressKey(KeyCode.LeftControl);
-		Then("key S\n");
-		Input.ReleaseKey(KeyCode.LeftControl);
+		Launch("Survival", "keys LeftControl+E\nkey Alpha3\ntouch 400 240\nkeys LeftControl+S\n", RuntimePlatform.LinuxPlayer);
 		string[] before = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "Levels", "spring.txt")).Split('\n');
 		string[] after = File.ReadAllText(saved).Split('\n');
 		var changed = before.SelectMany((row, y) => row.Select((c, x) => (c, after[y][x]))).Where(p => p.Item1 != p.Item2);
