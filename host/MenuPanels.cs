@@ -141,7 +141,7 @@ static class MenuPanels
 		W.Sprite("Button_Info", t, 18.8f, 13f, 1.2f, 1.2f, "?");
 		HostScrollList list = Make.Add<HostScrollList>("HostList", t);
 		Transform l = list.transform;
-		list.titleBar = W.Text("TitleBar", l, 3f, 12.6f, "Creator  Mode  Map  Time  Kills  Bots  Players").gameObject;
+		list.titleBar = W.Text("TitleBar", l, 3f, 12.6f, "Creator  Mode Map Time Kills Bots Players Ping").gameObject;
 		list.entryList = new HostEntry[5];
 		for (int i = 0; i < 5; i++) list.entryList[i] = Entry("HostEntry" + (i + 1), l, 11.2f - 1.3f * i);
 		list.selectionHalo = W.Hidden(Make.Obj("SelectionHalo", l, 3f, 11.2f)).transform;
@@ -161,20 +161,22 @@ static class MenuPanels
 		return Make.Prefab(p);
 	}
 
-	/// <summary>A row of the host list: the host's values and a row-wide background to select it.</summary>
+	/// <summary>A row of the host list: the host's values (bots, players in, places and ping in milliseconds) and a
+	/// row-wide background to select it.</summary>
 	static HostEntry Entry(string name, Transform parent, float y)
 	{
 		HostEntry e = Make.Add<HostEntry>(name, parent, 0f, y);
 		Transform t = e.transform;
 		e.background = W.Box("Background", t, 3f, 0f, 14.6f, 1.1f);
-		e.creator = Make.Text("Creator", t, 3.5f, 0.5f);
-		e.mode = W.Box("Mode", t, 7f, 0.1f, 0.9f, 0.9f);
-		e.map = W.Box("Map", t, 8.4f, 0.1f, 0.9f, 0.9f);
-		e.timeLimit = W.Digits("TimeLimit", t, 9.8f, 0.1f, 2);
-		e.nbKills = W.Digits("NbKills", t, 11.4f, 0.1f, 2);
-		e.nbAI = W.Digits("NbAI", t, 13f, 0.1f, 2);
-		e.nbConnectedPlayers = W.Digits("NbConnectedPlayers", t, 14.6f, 0.1f, 2);
-		e.nbPlayers = W.Digits("NbPlayers", t, 16.2f, 0.1f, 2);
+		e.creator = Make.Text("Creator", t, 3.2f, 0.5f);
+		e.mode = W.Box("Mode", t, 6.4f, 0.1f, 0.9f, 0.9f);
+		e.map = W.Box("Map", t, 7.5f, 0.1f, 0.9f, 0.9f);
+		e.timeLimit = W.Digits("TimeLimit", t, 8.6f, 0.1f, 2);
+		e.nbKills = W.Digits("NbKills", t, 10.3f, 0.1f, 2);
+		e.nbAI = W.Digits("NbAI", t, 12f, 0.1f, 1);
+		e.nbConnectedPlayers = W.Digits("NbConnectedPlayers", t, 12.9f, 0.1f, 1);
+		e.nbPlayers = W.Digits("NbPlayers", t, 13.7f, 0.1f, 1);
+		e.ping = W.Digits("Ping", t, 14.6f, 0.1f, 3);
 		return e;
 	}
 

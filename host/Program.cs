@@ -2,6 +2,9 @@
 // scene (or the one named), runs frames, feeds input from a script file or standard input, and prints what the
 // game logs and what is on screen.
 //   Host [SCENE] [--script FILE] [--platform NAME] [--realtime]
+// Settings from the environment: GAME_WEB_HOST and GAME_PREFS_DIR (read by the engine stand-in), GAME_MASTER_SERVER_PORT
+// (the master server's port; its address comes from the web stand-in) and GAME_PORT (the port of this machine that
+// stands for the game's fixed port 25001).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +16,13 @@ using UnityEngine;
 public static class Program
 {
 	static bool realtime;
+
+	static Program()
+	{
+		int port;
+		if (int.TryParse(Environment.GetEnvironmentVariable("GAME_MASTER_SERVER_PORT"), out port)) MasterServer.port = port;
+		if (int.TryParse(Environment.GetEnvironmentVariable("GAME_PORT"), out port)) Network.gamePortHere = port;
+	}
 
 	public static int Main(string[] args)
 	{
@@ -44,7 +54,7 @@ public static class Program
 	{
 		Frames(2);
 		string line;
-		while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+		while (!Engine.QuitRequested && (line = NextLine(input)) != null)
 		{
 			line = line.Trim();
 			if (line.Length == 0 || line.StartsWith("#")) continue;
@@ -53,6 +63,22 @@ public static class Program
 		}
 		Application.Quit();
 		Engine.Broadcast("OnApplicationQuit");
+	}
+
+	/// <summary>The next command. When they come from standard input, in real time or while a network session is up,
+	/// the frames go on until one comes, as a device's do while its player does nothing.</summary>
+	static string NextLine(TextReader input)
+	{
+		if (input != Console.In) return input.ReadLine();
+		System.Threading.Tasks.Task<string> next = System.Threading.Tasks.Task.Run(() => input.ReadLine());
+		while (!next.Wait(0) && (realtime || Network.active) && !Engine.QuitRequested)
+		{
+			DateTime start = DateTime.UtcNow;
+			Frames(1);
+			int ms = (int)(Time.Step * 1000 - (DateTime.UtcNow - start).TotalMilliseconds);
+			if (ms > 0) Thread.Sleep(ms);
+		}
+		return next.IsCompleted || !Engine.QuitRequested ? next.Result : null;
 	}
 
 	static bool Command(string line)
@@ -98,6 +124,7 @@ public static class Program
 			case "type": Type(arg); break;
 			case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
 			case "show": Show(); break;
+			case "rabbits": Rabbits(); break;
 			case "quit": return false;
 			default: Console.WriteLine("Unknown command: " + w[0]); break;
 		}
@@ -199,6 +226,17 @@ public static class Program
 		}
 		field.Text = text;
 		Frames(2);
+	}
+
+	/// <summary>Prints where each player's rabbit is in the game and the carrots it carries (what show has no text for).</summary>
+	static void Rabbits()
+	{
+		GameObject go = GameObject.Find("Game");
+		ActualGame game = go ? go.GetComponent<ActualGame>() : null;
+		if (!game) return;
+		foreach (Player p in game.playerList)
+			Console.WriteLine("  " + p.GetName() + (p.rabbit ? string.Format(CultureInfo.InvariantCulture, ": rabbit at {0:0.00} {1:0.00}", p.rabbit.pos.x, p.rabbit.pos.y) : ": no rabbit") +
+				(p.carrotIdList.Count > 0 ? ", carrying " + p.carrotIdList.Count : ""));
 	}
 
 	/// <summary>Prints the active objects that hold text or a sprite state.</summary>

@@ -65,7 +65,8 @@ static class Scenes
 		c.masterServerManager = Make.Add<MasterServerManager>("MasterServerManager");
 		c.messengerPrefab = NetworkPrefabs.Messenger();
 
-		Make.Add<ConnectionTester>("ConnectionTester");
+		// ConnectionTester keeps no DontDestroyOnLoad of its own; its object lives on like the others here.
+		Object.DontDestroyOnLoad(Make.Add<ConnectionTester>("ConnectionTester").gameObject);
 
 		GameObject services = Make.Obj("Services");
 		MyTapjoy tapjoy = services.AddComponent<MyTapjoy>();

@@ -1,7 +1,7 @@
 // Stand-in for the Unity master server, the lobby that lists the hosted games. It listens on 127.0.0.1 at the port
 // given as the first argument (23466 by default), keeps the game each connection registered (dropping it when the
 // connection closes), and answers the list of games of a type. One line is printed per registration, unregistration
-// and list request.
+// and list request (a connection's list requests only when their answer changes: the game asks several times a second).
 // Wire, as in stubs/UnityEngine/Network.cs: a frame is a 4-byte little-endian length, then the payload: one type
 // byte and the fields written by BinaryWriter (little-endian numbers, strings with a 7-bit length prefix, UTF-8).
 //   20 register(string type, string name, int port, int players, int limit, bool update)
@@ -51,6 +51,7 @@ static class Program
 	static void Serve(TcpClient client)
 	{
 		string from = client.Client.RemoteEndPoint.ToString();
+		string lastList = null;
 		try
 		{
 			client.NoDelay = true;
@@ -88,7 +89,9 @@ static class Program
 					string gameType = r.ReadString();
 					List<Game> list;
 					lock (games) list = games.Values.Where(g => g.type == gameType).ToList();
-					Console.WriteLine("list " + gameType + " for " + from + ": " + list.Count + " game(s)");
+					string answer = "list " + gameType + " for " + from + ": " + list.Count + " game(s)" + string.Concat(list.Select(g => ", '" + g.name + "' " + g.players + "/" + g.limit));
+					if (answer != lastList) Console.WriteLine(answer);
+					lastList = answer;
 					Send(stream, HostList, w =>
 					{
 						w.Write(gameType);

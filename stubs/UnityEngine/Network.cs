@@ -15,7 +15,9 @@
 //   8 rpc(int viewId, string name, int sender, double time, byte to: 0 server/1 others/2 one player, int player,
 //         bool buffered, int count, count x (byte tag i/f/s/b/v/n/p, value))
 //   9 state(int viewId, int sender, double time, int length, bytes)
-// The host registers the network prefabs by name with Network.RegisterPrefab before any peer instantiates them.
+// The host registers the network prefabs by name with Network.RegisterPrefab before any peer instantiates them,
+// and may give the game's fixed port (25001) another port of this machine (gamePortHere), so that runs side by side
+// do not collide.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -361,8 +363,14 @@ namespace UnityEngine
 	{
 		enum PeerType { Disconnected, Server, Connecting, Client }
 
-		/// <summary>The port a Ping falls back to when ICMP is not allowed: the game's port.</summary>
+		/// <summary>The game's fixed port (Connection listens and connects there); a Ping falls back to it when ICMP is
+		/// not allowed.</summary>
 		internal const int GamePort = 25001;
+		/// <summary>A host setting: the port of this machine that stands for the game's fixed port, so that runs side by
+		/// side each have their own. A server asked to listen on 25001 listens there; a connection or a Ping to 25001
+		/// goes there. Other ports are taken as they are.</summary>
+		public static int gamePortHere = GamePort;
+		internal static int Here(int port) { return port == GamePort ? gamePortHere : port; }
 		/// <summary>State updates are sent every this many frames (15 a second with a 1/30 s step, Unity's default rate).</summary>
 		internal const int StateFrames = 2;
 
@@ -434,6 +442,7 @@ namespace UnityEngine
 				Debug.LogError("Network.InitializeServer: already " + (peerType == PeerType.Server ? "a server" : "connected") + "; call Network.Disconnect first");
 				return NetworkConnectionError.AlreadyConnectedToServer;
 			}
+			listenPort = Here(listenPort);
 			TcpListener l = new TcpListener(IPAddress.Any, listenPort);
 			try { l.Start(); }
 			catch (SocketException e)
@@ -467,6 +476,7 @@ namespace UnityEngine
 			if (peerType != PeerType.Disconnected) return NetworkConnectionError.AlreadyConnectedToServer;
 			if (string.IsNullOrEmpty(ip)) return NetworkConnectionError.EmptyConnectTarget;
 			if (port <= 0 || port > 65535) return NetworkConnectionError.IncorrectParameters;
+			port = Here(port);
 			session++;
 			int s = session;
 			peerType = PeerType.Connecting;
@@ -1172,7 +1182,7 @@ namespace UnityEngine
 			{
 				try
 				{
-					if (!tcp.ConnectAsync(address, Network.GamePort).Wait(2000)) return;
+					if (!tcp.ConnectAsync(address, Network.Here(Network.GamePort)).Wait(2000)) return;
 				}
 				catch (AggregateException e) when (e.InnerException is SocketException && ((SocketException)e.InnerException).SocketErrorCode == SocketError.ConnectionRefused) { }
 				catch (Exception) { return; }
