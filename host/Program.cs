@@ -52,7 +52,7 @@ public static class Program
 	/// <summary>Runs the commands until the input ends, "quit", or the game quits.</summary>
 	public static void Run(TextReader input)
 	{
-		Frames(2);
+		Frames(1);
 		string line;
 		while (!Engine.QuitRequested && (line = NextLine(input)) != null)
 		{

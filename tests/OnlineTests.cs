@@ -440,6 +440,7 @@ public class OnlineTests : IDisposable
 		Here(Script());
 		IEnumerable<string> Script()
 		{
+			yield return "wait 0.1";
 			PackedSprite join = GameObject.Find("Button_Main_JoinGame").GetComponent<PackedSprite>();
 			// The lobby's address is known: the master server is taken as reachable until it does not answer.
 			foreach (string c in Until(() => join.playingAnim == "Connected", "Connected", null)) yield return c;

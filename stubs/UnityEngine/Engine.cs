@@ -21,8 +21,6 @@ namespace UnityEngine
 		public static bool QuitRequested;
 		/// <summary>Called on the main thread at the start of each frame (the network stand-in delivers here).</summary>
 		public static event Action BeforeFrame;
-		/// <summary>Called after a scene was loaded, with its name.</summary>
-		public static event Action<string> SceneLoaded;
 
 		internal static List<GameObject> SceneObjects()
 		{
@@ -76,7 +74,6 @@ namespace UnityEngine
 			List<GameObject> built = new List<GameObject>(loadedDuringBuild);
 			loadedDuringBuild.Clear();
 			Wake(built);
-			SceneLoaded?.Invoke(name);
 		}
 
 		static void Wake(List<GameObject> list)
@@ -218,8 +215,7 @@ namespace UnityEngine
 			pendingDestroy.Add(new KeyValuePair<float, Object>(Time.time + delay, obj));
 		}
 
-		/// <summary>Destroys at once (the host's own clean-up).</summary>
-		public static void DestroyNow(Object obj)
+		static void DestroyNow(Object obj)
 		{
 			if (obj.destroyed) return;
 			GameObject go = obj as GameObject;

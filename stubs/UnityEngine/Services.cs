@@ -86,7 +86,6 @@ namespace UnityEngine
 				touchList[i] = t;
 			}
 		}
-		public static void MoveMouse(Vector2 position) { mousePosition = new Vector3(position.x, position.y, 0f); }
 
 		internal static void NextFrame()
 		{
