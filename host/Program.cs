@@ -61,7 +61,7 @@ public static class Program
 			Console.WriteLine("> " + line);
 			if (!Command(line)) break;
 		}
-		Application.Quit();
+		if (!Engine.QuitRequested) Application.Quit();
 		Engine.Broadcast("OnApplicationQuit");
 	}
 

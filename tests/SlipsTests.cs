@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -155,6 +156,32 @@ public class PlayerAISlipTests
 		object mirror = model.GetMethod("generateSymmetricCopy").Invoke(move, null);
 
 		Assert.Equal(same, mirror == null);
+	}
+
+	/// <summary>On the spring pad at (23,3), a checkpoint 2 columns right and 4 rows up is a floating-obstacle move, not an oblique jump.</summary>
+	[Fact]
+	public void JumpPadToACheckpointTwoColumnsAwayIsAFloatingObstacleMove()
+	{
+		HostHarness.FreshDevice();
+		PlayerPrefs.SetInt("GORE", 0);
+		PlayerPrefs.SetString("USER_PROFILE_NAME", "Alice");
+		HostHarness.Run("SplashScreen", "wait 1\ntap Button_Main_CreateGame\nwait 1.5\ntap Button_Mode_DeathMatch\nwait 1.5\n" +
+			"tap Button_Map_Spring\nwait 1.5\ntap Summary_Play\nwait 3\ntap ScoreBoard_Start\nwait 1\n");
+		PlayerAI ai = GameObject.Find("Game").GetComponent<ActualGame>().playerList.OfType<PlayerAI>().First(p => p.rabbit);
+		Action<string, object> set = (n, v) => typeof(PlayerAI).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ai, v);
+		ai.rabbit.pos = new Vector2(23.5f, 3.5f);
+		set("positionTarget", new PlayerAI.IntPair(25, 7)); // its first step from the pad is (25,7) itself
+		set("rabbitTarget", null);
+		ai.behavior = PlayerAI.Behavior.Explorer;
+		ai.behaviorEndTime = Time.time + 100f;
+		ai.inMove = false;
+		ai.lastComputationTime = -1f;
+		PlayerAI.lastFrameWithComputation = -1;
+
+		ai.Update();
+
+		Assert.True(ai.inMove);
+		Assert.Equal(PlayerAI.MoveType.FloatingObstacle, ai.moveType);
 	}
 }
 
