@@ -2,8 +2,8 @@
 // given as the first argument (23466 by default), keeps the game each connection registered (dropping it when the
 // connection closes), and answers the list of games of a type. One line is printed per registration, unregistration
 // and list request (a connection's list requests only when their answer changes: the game asks several times a second).
-// Wire, as in stubs/UnityEngine/Network.cs: a frame is a 4-byte little-endian length, then the payload: one type
-// byte and the fields written by BinaryWriter (little-endian numbers, strings with a 7-bit length prefix, UTF-8).
+// Wire: stubs/UnityEngine/Wire.cs, compiled in here and shared with the game's side. A frame is a 4-byte
+// little-endian length, then the payload: one type byte and the fields written by BinaryWriter (little-endian numbers, strings with a 7-bit length prefix, UTF-8).
 //   20 register(string type, string name, int port, int players, int limit, bool update)
 //   21 register result(int MasterServerEvent: 0 no name, 1 no type, 3 succeeded), not sent for an update
 //   22 unregister()
@@ -16,10 +16,12 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using UnityEngine;
 
 static class Program
 {
-	const byte Register = 20, RegisterResult = 21, Unregister = 22, RequestList = 23, HostList = 24;
+	const byte Register = Wire.MsRegister, RegisterResult = Wire.MsRegisterResult, Unregister = Wire.MsUnregister,
+		RequestList = Wire.MsRequestList, HostList = Wire.MsHostList;
 	const int RegistrationFailedGameName = 0, RegistrationFailedGameType = 1, RegistrationSucceeded = 3;
 
 	class Game
@@ -58,10 +60,10 @@ static class Program
 			NetworkStream stream = client.GetStream();
 			while (true)
 			{
-				byte[] payload = Read(stream);
+				byte[] payload = Wire.Read(stream, 1 << 20);
 				if (payload == null) break;
-				BinaryReader r = new BinaryReader(new MemoryStream(payload));
-				byte type = r.ReadByte();
+				BinaryReader r = Wire.Reader(payload);
+				byte type = payload[0];
 				if (type == Register)
 				{
 					Game g = new Game { type = r.ReadString(), name = r.ReadString(), port = r.ReadInt32(), players = r.ReadInt32(), limit = r.ReadInt32() };
@@ -124,42 +126,7 @@ static class Program
 
 	static void Send(NetworkStream stream, byte type, Action<BinaryWriter> body)
 	{
-		MemoryStream ms = new MemoryStream();
-		BinaryWriter w = new BinaryWriter(ms);
-		w.Write(0);
-		w.Write(type);
-		body(w);
-		w.Flush();
-		byte[] frame = ms.ToArray();
-		BitConverter.GetBytes(frame.Length - 4).CopyTo(frame, 0);
+		byte[] frame = Wire.Frame(type, body);
 		stream.Write(frame, 0, frame.Length);
-	}
-
-	static byte[] Read(Stream s)
-	{
-		byte[] head = ReadExactly(s, 4);
-		if (head == null) return null;
-		int length = BitConverter.ToInt32(head, 0);
-		if (length < 1 || length > 1 << 20) throw new IOException("bad frame length");
-		byte[] payload = ReadExactly(s, length);
-		if (payload == null) throw new IOException("connection closed inside a frame");
-		return payload;
-	}
-
-	static byte[] ReadExactly(Stream s, int n)
-	{
-		byte[] b = new byte[n];
-		int got = 0;
-		while (got < n)
-		{
-			int r = s.Read(b, got, n - got);
-			if (r == 0)
-			{
-				if (got == 0) return null;
-				throw new IOException("connection closed inside a frame");
-			}
-			got += r;
-		}
-		return b;
 	}
 }
