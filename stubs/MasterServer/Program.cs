@@ -3,7 +3,8 @@
 // connection closes), and answers the list of games of a type. One line is printed per registration, unregistration
 // and list request (a connection's list requests only when their answer changes: the game asks several times a second).
 // Wire: stubs/UnityEngine/Wire.cs, compiled in here and shared with the game's side. A frame is a 4-byte
-// little-endian length, then the payload: one type byte and the fields written by BinaryWriter (little-endian numbers, strings with a 7-bit length prefix, UTF-8).
+// little-endian length, then the payload: one type byte and the fields written by BinaryWriter (little-endian
+// numbers, strings with a 7-bit length prefix, UTF-8).
 //   20 register(string type, string name, int port, int players, int limit, bool update)
 //   21 register result(int MasterServerEvent: 0 no name, 1 no type, 3 succeeded), not sent for an update
 //   22 unregister()
