@@ -411,6 +411,19 @@ public class OnlineTests : IDisposable
 			bob.Send("key Escape\nwait 1\ntap Pause_BackToMenu");
 			foreach (string c in Until(() => !InGame("Bob"), "Bob gone", bob)) yield return c;
 			Assert.True(Hud("Bob leaves the game"));
+
+			// A second match hosted in the same run takes Bob again (each Messenger copy keeps its own maps).
+			yield return "key Escape";
+			yield return "wait 1";
+			yield return "tap Pause_BackToMenu";
+			yield return "wait 1";
+			foreach (string c in Host("DeathMatch")) yield return c;
+			bob.Send(JoinByIP);
+			foreach (string c in Until(() => InGame("Bob"), "Bob in the second game", bob)) yield return c;
+			Assert.True(Hud("Bob joins the game"));
+			yield return "tap ScoreBoard_Start";
+			foreach (string c in Until(() => Game.playerList.First(p => p.GetName() == "Bob").rabbit, "Bob's rabbit", bob)) yield return c;
+			foreach (string c in AskUntil(bob, "rabbits", r => r.Contains("Alice: rabbit at"), "Alice's rabbit there", after)) yield return c;
 		}
 	}
 

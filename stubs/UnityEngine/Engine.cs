@@ -311,8 +311,9 @@ namespace UnityEngine
 			if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
 			if (t.IsValueType) return t.Namespace == "UnityEngine";
 			if (t.IsArray) return Serializable(t.GetElementType());
-			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
-			return t.IsClass && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t);
+			if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
+			// Unity serializes a [Serializable] class of the scripts' own, never a library's (no dictionary, set or queue).
+			return t.IsClass && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly;
 		}
 
 		static object Remap(object value, Dictionary<Object, Object> map)
@@ -332,6 +333,14 @@ namespace UnityEngine
 				System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(value.GetType());
 				foreach (object o in (System.Collections.IList)value) list.Add(Remap(o, map));
 				return list;
+			}
+			if (value.GetType().IsClass && !(value is string))
+			{
+				// A serializable class is copied by value, its public fields as a script's.
+				object copy = Activator.CreateInstance(value.GetType(), true);
+				foreach (FieldInfo f in value.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+					if (!f.IsInitOnly && !f.IsNotSerialized && Serializable(f.FieldType)) f.SetValue(copy, Remap(f.GetValue(value), map));
+				return copy;
 			}
 			return value;
 		}
