@@ -52,9 +52,10 @@ static class HostHarness
 		}
 	}
 
-	/// <summary>Forgets the device's preferences (a fresh install).</summary>
-	public static void FreshDevice()
+	/// <summary>Forgets the device's preferences (a fresh install) and makes it a device of that platform.</summary>
+	public static void FreshDevice(RuntimePlatform platform = RuntimePlatform.Android)
 	{
+		Application.platform = platform;
 		string dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
 		if (Directory.Exists(dir)) Directory.Delete(dir, true);
 		PlayerPrefs.Reload();

@@ -36,7 +36,7 @@ public class MenuTests
 	}
 
 	/// <summary>A device where the first choice (cute) was made before.</summary>
-	static void Chosen() { HostHarness.FreshDevice(); PlayerPrefs.SetInt("GORE", 0); }
+	static void Chosen(RuntimePlatform platform = RuntimePlatform.Android) { HostHarness.FreshDevice(platform); PlayerPrefs.SetInt("GORE", 0); }
 
 	static StartMenu Menu { get { return GameObject.Find("StartMenu").GetComponent<StartMenu>(); } }
 	static string Panel { get { return Menu.panelArray[Menu.currentPosition].name; } }
@@ -184,6 +184,17 @@ public class MenuTests
 	}
 
 	[Fact]
+	public void LinuxPlayersFullVersionLeavesAndroidLite()
+	{
+		Chosen(RuntimePlatform.LinuxPlayer);
+		Run("show", RuntimePlatform.LinuxPlayer);
+		Assert.True(PlayerPrefs.HasKey("UPGRADED"));
+		string android = Run("show");
+		Assert.Contains("Top_Locked: text \"Lite version\"", android);
+		Assert.DoesNotContain("Full version", android);
+	}
+
+	[Fact]
 	public void UpgradedCustomControlsStoreTheirKeysWithinSixPlayers()
 	{
 		Chosen();
@@ -218,7 +229,7 @@ public class MenuTests
 	[Fact]
 	public void PlayerNameIsCleanedAndStored()
 	{
-		Chosen();
+		Chosen(RuntimePlatform.WindowsWebPlayer);
 		// On a web player the menu gives the name field the focus by itself.
 		string output = Run("tap Button_Main_Profile; wait 1.5; type Bob <the> #1 Rabbit!; wait 0.2; show", RuntimePlatform.WindowsWebPlayer);
 		Assert.Equal("Bob the 1 Rabbit!", Str("USER_PROFILE_NAME"));
@@ -230,7 +241,7 @@ public class MenuTests
 	{
 		Chosen();
 		Assert.Contains("[OpenFeint] dashboard opened", Run("tap Button_Main_OpenFeint; wait 0.5"));
-		Chosen();
+		Chosen(RuntimePlatform.LinuxPlayer);
 		Assert.DoesNotContain("dashboard opened", Run("tap Button_Main_OpenFeint; wait 0.5", RuntimePlatform.LinuxPlayer));
 	}
 

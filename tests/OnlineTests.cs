@@ -106,7 +106,7 @@ public class OnlineTests : IDisposable
 	{
 		string prefs = Path.Combine(Path.GetTempPath(), "game-peer-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(prefs);
-		File.WriteAllText(Path.Combine(prefs, "playerprefs.txt"), "s\tUSER_PROFILE_NAME\t" + name + "\ni\tGORE\t0\ns\tSERVER_IP\t" + serverIP + "\n");
+		File.WriteAllText(Path.Combine(prefs, "playerprefs-LinuxPlayer.txt"), "s\tUSER_PROFILE_NAME\t" + name + "\ni\tGORE\t0\ns\tSERVER_IP\t" + serverIP + "\n");
 		_ = HostHarness.WebRoot;
 		Started peer = Start(new Started(Path.Combine(AppContext.BaseDirectory, "Host.dll"), "SplashScreen --platform LinuxPlayer --realtime", new Dictionary<string, string>
 		{
@@ -147,7 +147,7 @@ public class OnlineTests : IDisposable
 	/// from the script, which may look at the game and the other programs between two of them.</summary>
 	static void Here(IEnumerable<string> script, string name = "Alice")
 	{
-		HostHarness.FreshDevice();
+		HostHarness.FreshDevice(RuntimePlatform.LinuxPlayer);
 		PlayerPrefs.SetString("USER_PROFILE_NAME", name);
 		PlayerPrefs.SetInt("GORE", 0);
 		_ = HostHarness.WebRoot;

@@ -21,7 +21,7 @@ public class PlayingTests
 	/// <summary>Hosts a game of that mode on the spring map from the menu (cute chosen before), then runs the commands.</summary>
 	static string Launch(string mode, string then, RuntimePlatform platform = RuntimePlatform.Android)
 	{
-		HostHarness.FreshDevice();
+		HostHarness.FreshDevice(platform);
 		PlayerPrefs.SetInt("GORE", 0);
 		PlayerPrefs.SetString("USER_PROFILE_NAME", "Alice");
 		Engine.BeforeFrame += Hand;

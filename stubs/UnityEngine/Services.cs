@@ -140,7 +140,8 @@ namespace UnityEngine
 		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 	}
 
-	/// <summary>Kept in a file, like a device's preferences, in the folder that GAME_PREFS_DIR names.</summary>
+	/// <summary>Kept in a file, like a device's preferences, in the folder that GAME_PREFS_DIR names: one file per
+	/// platform, as each device has its own.</summary>
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, object> values;
@@ -151,7 +152,7 @@ namespace UnityEngine
 			{
 				string dir = Environment.GetEnvironmentVariable("GAME_PREFS_DIR");
 				if (string.IsNullOrEmpty(dir)) dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".game-prefs");
-				return Path.Combine(dir, "playerprefs.txt");
+				return Path.Combine(dir, "playerprefs-" + Application.platform + ".txt");
 			}
 		}
 
@@ -237,8 +238,8 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A real HTTP GET in the background. GAME_WEB_HOST (e.g. http://127.0.0.1:8000) names the server on
-	/// this machine that stands in for the game's web hosts: the request goes there with the same path.</summary>
+	/// <summary>A real HTTP GET in the background. GAME_WEB_HOST (http://127.0.0.1:8765 when unset) names the server
+	/// on this machine that stands in for the game's web hosts: the request goes there with the same path.</summary>
 	public class WWW
 	{
 		static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
@@ -248,7 +249,8 @@ namespace UnityEngine
 		public WWW(string url)
 		{
 			string host = Environment.GetEnvironmentVariable("GAME_WEB_HOST");
-			if (!string.IsNullOrEmpty(host)) url = host.TrimEnd('/') + new Uri(url).PathAndQuery;
+			if (string.IsNullOrEmpty(host)) host = "http://127.0.0.1:8765";
+			url = host.TrimEnd('/') + new Uri(url).PathAndQuery;
 			Interlocked.Increment(ref inFlight);
 			task = Task.Run(async () =>
 			{
