@@ -21,10 +21,11 @@ static class MenuPanels
 		menu.mapPanelPrefab = map ? map : (map = Map());
 		menu.summaryPanelPrefab = summary ? summary : (summary = Summary());
 		menu.onlinePanelPrefab = online ? online : (online = Online());
-		menu.bannerCreate = bannerCreate ? bannerCreate : (bannerCreate = Banner("BannerCreate", "Main", "Mode", "Map", "Summary"));
-		menu.bannerCustom = bannerCustom ? bannerCustom : (bannerCustom = Banner("BannerCustom", "Main", "Mode", "Custom", "Map", "Summary"));
+		// The Menu key adds the options panel to any layout from the main panel: each banner has its icon.
+		menu.bannerCreate = bannerCreate ? bannerCreate : (bannerCreate = Banner("BannerCreate", "Main", "Mode", "Map", "Summary", "Options"));
+		menu.bannerCustom = bannerCustom ? bannerCustom : (bannerCustom = Banner("BannerCustom", "Main", "Mode", "Custom", "Map", "Summary", "Options"));
 		menu.bannerProfile = bannerProfile ? bannerProfile : (bannerProfile = Banner("BannerProfile", "Main", "Options"));
-		menu.bannerJoin = bannerJoin ? bannerJoin : (bannerJoin = Banner("BannerJoin", "Main", "Online"));
+		menu.bannerJoin = bannerJoin ? bannerJoin : (bannerJoin = Banner("BannerJoin", "Main", "Online", "Options"));
 		// The field's name and the layout say "CustomAfterJoin", MenuPanel's case says "BannerCreateAfterJoin";
 		// the prefab takes the name the case matches. The layout is never asked for.
 		menu.bannerCustomAfterJoin = bannerCustomAfterJoin ? bannerCustomAfterJoin :

@@ -169,7 +169,8 @@ public class HostScrollList : MonoBehaviour
         UpdateIPFromField();
         UpdateNameFilterFromField();
 
-        if (menu.currentPosition == 2)
+        // Keys wait while the camera moves sideways, so the Return that brought the menu here is not taken again.
+        if (menu.currentPosition == 2 && !((MenuCameraScript)menu.cam.GetComponent(typeof(MenuCameraScript))).IsMovingHorizontally())
         {
             if (Input.GetKeyDown(KeyCode.DownArrow)) MoveDown();
             if (Input.GetKeyDown(KeyCode.UpArrow)) MoveUp();

@@ -1167,7 +1167,7 @@ public class StartMenu : GameIF
 		// The menu key opens options only from the main panel.
 		if(Input.GetKeyDown(KeyCode.Menu) && !showingCredits && currentPosition==1) 
 		{
-			Profile();
+			gotoPanel(optionsPanelPrefab);
 		}
 		
 	}

@@ -76,6 +76,11 @@ public class MenuTests
 		Assert.Equal("OnlinePanel", Panel);
 		Then("key Escape; wait 1.5; key Menu; wait 1.5");
 		Assert.Equal("OptionsPanel", Panel);
+		// Return on the main panel opens the join panel each time; the Menu key opens the options from any layout.
+		Then("key Escape; wait 1.5; key Escape; wait 1.5; key Return; wait 1.5");
+		Assert.Equal("OnlinePanel", Panel);
+		Then("key Escape; wait 1.5; tap Button_Main_CreateGame; wait 1.5; key Escape; wait 1.5; key Menu; wait 1.5");
+		Assert.Equal("OptionsPanel", Panel);
 	}
 
 	[Fact]
