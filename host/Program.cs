@@ -125,6 +125,9 @@ public static class Program
 			case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
 			case "show": Show(); break;
 			case "rabbits": Rabbits(); break;
+			// The app sent to the background (a phone's home key, the offer wall) and brought back.
+			case "pause": Engine.Broadcast("OnApplicationPause", true); Frames(1); break;
+			case "resume": Engine.Broadcast("OnApplicationPause", false); Frames(1); break;
 			case "quit": return false;
 			default: Console.WriteLine("Unknown command: " + w[0]); break;
 		}

@@ -82,6 +82,10 @@ static class Screens
 			if (pdigits && !string.IsNullOrEmpty(pdigits.currentValue)) parts.Add("value \"" + pdigits.currentValue + "\"");
 			PackedSprite sprite = go.GetComponent<PackedSprite>();
 			if (sprite && sprite.playingAnim != "") parts.Add("sprite " + sprite.playingAnim);
+			// Icons whose picture the game picks by a number set on the button (_r), not by text.
+			Button icon = go.GetComponent<Button>();
+			HostEntry row = go.transform.parent ? go.transform.parent.GetComponent<HostEntry>() : null;
+			if (icon && (go.name == "Summary_Mode" || row && (icon == row.mode || icon == row.map))) parts.Add("picture " + icon._r);
 			if (parts.Count > 0) yield return Path(go) + ": " + string.Join(", ", parts);
 		}
 	}

@@ -157,6 +157,7 @@ public class MenuTests
 		Assert.Equal("SummaryPanel", Panel);
 		Assert.Contains("Winter Valley\", sprite On", output);
 		Assert.Contains("Summary_Map: sprite Winter", output);
+		Assert.Contains("Summary_Mode: picture 3", output);
 		Assert.Contains("Summary_Value_SurvivalRecord: value \"0\"", output);
 		Assert.Equal(Parameters.colorIconActive, GameObject.Find("Button_Mode_Survival").GetComponent<PackedSprite>().color);
 
@@ -171,11 +172,13 @@ public class MenuTests
 	{
 		Chosen();
 		string output = Run("tap Button_Main_CreateGame; wait 1.5; tap Button_Mode_Custom; wait 1.5; tap NumericalButton_Custom_NbKills_More; " +
-			"tap Button_Custom_Validate; wait 1.5; tap Button_Custom_Upgrade; wait 1; show; tap Button_Upgrade_Tapjoy; wait 1; " +
+			"tap Button_Custom_Validate; wait 1.5; tap Button_Custom_Upgrade; wait 1; show; tap Button_Upgrade_Tapjoy; wait 1; pause; resume; " +
 			"tap Button_Upgrade_Buy; wait 1; show; tap Button_Upgrade_Back; wait 1");
 		Assert.Equal(10, Int("CUSTOM_DM_KILL_COUNT"));
 		Assert.Contains("Upgrade_Balance: text \"Current balance: 0\"", output);
 		Assert.Contains("showOfferWall()", output);
+		// Back from the offer wall, the balance is asked again.
+		Assert.Contains("fetchTapPoints()", After(output, "resume").Split("\n> ")[0]);
 		Assert.Contains("text \"Purchase failed, sorry!\"", output);
 		Assert.Contains("[scene] LoadLevel StartMenu", After(output, "tap Button_Upgrade_Back"));
 		Assert.Null(GameObject.Find("UpgradeScreen"));

@@ -258,6 +258,8 @@ public class OnlineTests : IDisposable
 
 	// ---- the jobs ----
 
+	static int Lines(string output, string start) { return output.Split('\n').Count(l => l.StartsWith(start)); }
+
 	[Fact]
 	public void PresetMatchRegistersUnderItsPublicName()
 	{
@@ -269,10 +271,15 @@ public class OnlineTests : IDisposable
 			foreach (string c in Host("DeathMatch")) yield return c;
 			foreach (string c in Until(() => ms.Output.Contains("register "), "the registration", ms)) yield return c;
 			name = Game.GetMasterServerID();
+			// Sent to the background, the game leaves the list until it comes back.
+			yield return "pause";
+			foreach (string c in Until(() => ms.Output.Contains("unregister "), "the unregistration while paused", ms)) yield return c;
+			yield return "resume";
+			foreach (string c in Until(() => Lines(ms.Output, "register ") == 2, "the registration on resume", ms)) yield return c;
 			yield return "tap PauseButton";
 			yield return "wait 1";
 			yield return "tap Pause_BackToMenu";
-			foreach (string c in Until(() => ms.Output.Contains("unregister "), "the unregistration", ms)) yield return c;
+			foreach (string c in Until(() => Lines(ms.Output, "unregister ") == 2, "the unregistration", ms)) yield return c;
 		}
 		Assert.Matches(@"^Alice   \.1\.01\.03\.10\.2\.1\.3\.[1-4]\. \d+$", name);
 		string listed = " '" + name + "' at 127.0.0.1:" + Network.gamePortHere + ", players 1/4\n";
@@ -351,6 +358,8 @@ public class OnlineTests : IDisposable
 			foreach (string c in Ask(bob, "wait 0.6\nshow", reply)) yield return c;
 			Assert.Contains("HostEntry1/Creator: text \"Alice   \"", reply.Text);
 			Assert.Contains("HostEntry1/NbKills: value \"10\"", reply.Text);
+			Assert.Contains("HostEntry1/Mode: picture 1", reply.Text);
+			Assert.Contains("HostEntry1/Map: picture 1", reply.Text);
 			Assert.Contains("Button_Main_JoinGame: text \"Join game\", sprite Connected", reply.Text);
 			bob.Send("tap Button_Online_Join");
 			foreach (string c in Until(() => InGame("Bob"), "Bob in the game", bob)) yield return c;
