@@ -29,45 +29,57 @@ static class GamePrefabs
 	{
 		return Cached("Rabbit", () =>
 		{
-			Rabbit r = Make.Add<Rabbit>("Rabbit");
-			r.size = new Vector2(0.8f, 0.8f);
+			Rabbit r = NewRabbit();
 			r.colliding = true;
 			r.solid = true;
-			r.animatedModel = Make.Obj("RabbitModel", r.transform);
-			Anim(r.animatedModel, "run", "jumpup", "jumpdown", "swim", "idle", "win", "lose_loop");
-			r.displayModel = Make.Obj("RabbitMesh", r.animatedModel.transform);
-			r.displayModel.AddComponent<Renderer>();
-			Transform t = r.transform;
-			r.audioGroundHit = Sound("Sound_GroundHit", t);
-			r.audioJump = Sound("Sound_Jump", t);
-			r.audioJump2 = Sound("Sound_Jump2", t);
-			r.audioCarrotCapture = Sound("Sound_CarrotCapture", t);
-			r.audioSwim = Sound("Sound_Swim", t);
-			r.audioLeaveWater = Sound("Sound_LeaveWater", t);
-			r.audioJumpPad = Sound("Sound_JumpPad", t);
-			r.audioTeleport = Sound("Sound_Teleport", t);
-			r.audioSplash = Sound("Sound_Splash", t);
-			r.localSpawnFXPrefab = Fx("LocalSpawnFX", Arrows);
-			r.localTeleportFXPrefab = Fx("LocalTeleportFX", Arrows);
-			r.goreSplashPrefab = Fx("GoreSplash", go => go.AddComponent<ParticleEmitter>());
-			r.nogoreSplashPrefab = Fx("NoGoreSplash", go => { go.AddComponent<ParticleEmitter>(); go.AddComponent<ParticleRenderer>(); });
-			r.gutPrefabList.Add(Gut("Gut_Small", 0.2f));
-			r.gutPrefabList.Add(Gut("Gut_Big", 0.35f));
-			r.gutProbaList.AddRange(new[] { 0.7f, 0.3f });
-			r.gutSpreadList.AddRange(new[] { new Vector2(3f, 4f), new Vector2(2f, 3f) });
-			r.leaderHaloPrefab = Fx("LeaderHalo", null);
-			r.ownerHaloPrefab = Fx("OwnerHalo", null);
-			r.captureHaloPrefab = Fx("CaptureHalo", null);
-			r.decorationHaloPrefab = Fx("DecorationHalo", null);
-			r.decorationTrailPrefab = Fx("DecorationTrail", null);
-			r.decorationStarsPrefab = Fx("DecorationStars", null);
-			r.waterSplashPrefab = Fx("WaterSplash", Temp);
-			r.waterRipplePrefab = Fx("WaterRipple", null);
-			r.iceHitPrefab = Fx("IceHit", Temp);
-			r.groundLeavePrefab = Fx("GroundLeave", Temp);
-			r.iceLeavePrefab = Fx("IceLeave", Temp);
 			return r;
 		});
+	}
+
+	/// <summary>A rabbit (the game's, and the menu's): its model, sounds, effects, guts, halos and decorations.</summary>
+	public static Rabbit NewRabbit()
+	{
+		Rabbit r = Make.Add<Rabbit>("Rabbit");
+		r.size = new Vector2(0.8f, 0.8f);
+		r.animatedModel = Make.Obj("RabbitModel", r.transform);
+		r.animatedModel.AddComponent<Animation>().clip = "run";
+		r.displayModel = Make.Obj("RabbitMesh", r.animatedModel.transform);
+		r.displayModel.AddComponent<Renderer>();
+		Transform t = r.transform;
+		r.audioGroundHit = Sound("Sound_GroundHit", t);
+		r.audioJump = Sound("Sound_Jump", t);
+		r.audioJump2 = Sound("Sound_Jump2", t);
+		r.audioCarrotCapture = Sound("Sound_CarrotCapture", t);
+		r.audioSwim = Sound("Sound_Swim", t);
+		r.audioLeaveWater = Sound("Sound_LeaveWater", t);
+		r.audioJumpPad = Sound("Sound_JumpPad", t);
+		r.audioTeleport = Sound("Sound_Teleport", t);
+		r.audioSplash = Sound("Sound_Splash", t);
+		r.localSpawnFXPrefab = Fx("LocalSpawnFX", Arrows);
+		r.localTeleportFXPrefab = Fx("LocalTeleportFX", Arrows);
+		r.goreSplashPrefab = Fx("GoreSplash", go => { go.AddComponent<ParticleEmitter>(); Make.Sprite(go, "Blood").playAnimOnStart = true; });
+		r.nogoreSplashPrefab = Fx("NoGoreSplash", go =>
+		{
+			go.AddComponent<ParticleEmitter>();
+			go.AddComponent<ParticleRenderer>();
+			Make.Sprite(go, "Stars").playAnimOnStart = true;
+		});
+		r.gutPrefabList.Add(Gut("Gut_Small", 0.2f));
+		r.gutPrefabList.Add(Gut("Gut_Big", 0.35f));
+		r.gutProbaList.AddRange(new[] { 0.7f, 0.3f });
+		r.gutSpreadList.AddRange(new[] { new Vector2(3f, 4f), new Vector2(2f, 3f) });
+		r.leaderHaloPrefab = Fx("LeaderHalo", null);
+		r.ownerHaloPrefab = Fx("OwnerHalo", null);
+		r.captureHaloPrefab = Fx("CaptureHalo", null);
+		r.decorationHaloPrefab = Fx("DecorationHalo", null);
+		r.decorationTrailPrefab = Fx("DecorationTrail", null);
+		r.decorationStarsPrefab = Fx("DecorationStars", null);
+		r.waterSplashPrefab = Fx("WaterSplash", Temp);
+		r.waterRipplePrefab = Fx("WaterRipple", null);
+		r.iceHitPrefab = Fx("IceHit", Temp);
+		r.groundLeavePrefab = Fx("GroundLeave", Temp);
+		r.iceLeavePrefab = Fx("IceLeave", Temp);
+		return r;
 	}
 
 	/// <summary>The local player's spawn and teleport marks: "Child", "Particles" and four arrows.</summary>
@@ -109,13 +121,6 @@ static class GamePrefabs
 
 	static void Temp(GameObject go) { go.AddComponent<TempEntity>().duration = 1f; }
 
-	static void Anim(GameObject go, params string[] clips)
-	{
-		Animation a = go.AddComponent<Animation>();
-		a.clips.AddRange(clips);
-		a.clip = clips[0];
-	}
-
 	public static AudioSource Sound(string name, Transform parent)
 	{
 		AudioSource s = Make.Add<AudioSource>(name, parent);
@@ -130,7 +135,8 @@ static class GamePrefabs
 	public static CellWorld Fall() { return World("World_Fall", "Levels/fall", new Color(0.8f, 0.6f, 0.4f), "SoundLocator_leaves", "SoundLocator_rocks"); }
 	public static CellWorld Winter() { return World("World_Winter", "Levels/winter", new Color(0.85f, 0.9f, 1f), "SoundLocator_wind"); }
 
-	static CellWorld World(string name, string levelPath, Color sky, params string[] sounds)
+	/// <summary>A world (a season's, or the menu's) and the drawn world "&lt;name&gt;_Beautiful".</summary>
+	public static CellWorld World(string name, string levelPath, Color sky, params string[] sounds)
 	{
 		return Cached(name, () =>
 		{
@@ -185,7 +191,7 @@ static class GamePrefabs
 			c.colliding = true;
 			c.carrotModel = Make.Obj("CarrotModel", c.transform);
 			c.carrotModel.AddComponent<Renderer>();
-			Anim(c.carrotModel, "CARROT_SPAWN", "CARROT_IDLE");
+			c.carrotModel.AddComponent<Animation>().clip = "CARROT_SPAWN";
 			c.carrotHalo = Make.Obj("CarrotHalo", c.transform);
 			c.carrotHalo.AddComponent<Renderer>();
 			c.audioCarrotSpawn = Sound("Sound_CarrotSpawn", c.transform);

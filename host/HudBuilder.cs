@@ -5,30 +5,16 @@ using UnityEngine;
 
 static class HudBuilder
 {
-	/// <summary>A self-polled pixel button (or tick box) with its sprite states, seen by the HUD camera.</summary>
-	public static T Pixel<T>(string name, Transform parent, Camera cam, float x, float y, float w, float h, params string[] states) where T : PixelButton, new()
-	{
-		GameObject go = Make.Obj(name, parent, x, y);
-		T b = go.AddComponent<T>();
-		b.packedSprite = Make.Sprite(go, states);
-		b.packedSprite.width = w;
-		b.packedSprite.height = h;
-		b.cam = cam.transform;
-		return b;
-	}
-
 	static PixelButton Button(string name, Transform parent, Camera cam, float x, float y, params string[] states)
 	{
-		PixelButton b = Pixel<PixelButton>(name, parent, cam, x, y, 6f, 2.5f, states);
+		PixelButton b = Make.Pixel<PixelButton>(name, parent, cam, x, y, 6f, 2.5f, states);
 		b.packedSprite.PlayAnim(0);
 		return b;
 	}
 
-	static Transform Label(string name, Transform parent, float x, float y, string text, bool active = false)
+	static Transform Label(string name, Transform parent, float x, float y, string text)
 	{
-		SpriteText t = Make.Text(name, parent, x, y, active);
-		t.Text = text;
-		return t.transform;
+		return MenuWidgets.Text(name, parent, x, y, text, false).transform;
 	}
 
 	/// <summary>A SpriteText with a renderer, for displays that hide themselves by their renderer.</summary>
@@ -37,20 +23,6 @@ static class HudBuilder
 		SpriteText t = Make.Text(name, parent, x, y);
 		t.gameObject.AddComponent<Renderer>();
 		return t;
-	}
-
-	/// <summary>A digit display: children "Text01".."Text0N", each a Button with a renderer (the digit is its _r).</summary>
-	public static T Digits<T>(string name, Transform parent, float x, float y, int slots) where T : TextDisplayer, new()
-	{
-		T d = Make.Add<T>(name, parent, x, y);
-		d.nbSlots = slots;
-		for (int i = 1; i <= slots; i++)
-		{
-			GameObject slot = Make.Obj("Text0" + i, d.transform, 0.75f * (i - 1), 0f);
-			slot.AddComponent<Renderer>();
-			slot.AddComponent<Button>();
-		}
-		return d;
 	}
 
 	// ---- HUD ----
@@ -142,7 +114,7 @@ static class HudBuilder
 	/// take the touches).</summary>
 	static PixelButton Control(string name, Transform parent, Camera cam, float x, float y)
 	{
-		PixelButton b = Pixel<PixelButton>(name, parent, cam, x, y, 5f, 5f, name.Substring(name.LastIndexOf('_') + 1));
+		PixelButton b = Make.Pixel<PixelButton>(name, parent, cam, x, y, 5f, 5f, name.Substring(name.LastIndexOf('_') + 1));
 		b.packedSprite.PlayAnim(0);
 		b.buttonEnabled = false;
 		return b;
@@ -203,16 +175,16 @@ static class HudBuilder
 		p.backToMenuButton = Button("Pause_BackToMenu", t, hud, 12f, 12f, "BackToMenu");
 		p.helpButton = Button("Pause_Help", t, hud, -12f, 8f, "Help");
 		p.showScoreButton = Button("Pause_Scores", t, hud, 12f, 8f, "Scores");
-		p.toggleMusicButton = Pixel<PixelTickBox>("Pause_Music", t, hud, -12f, 4f, 6f, 2.5f, "Off", "On");
-		p.toggleFxButton = Pixel<PixelTickBox>("Pause_FX", t, hud, -4f, 4f, 6f, 2.5f, "Off", "On");
+		p.toggleMusicButton = Make.Pixel<PixelTickBox>("Pause_Music", t, hud, -12f, 4f, 6f, 2.5f, "Off", "On");
+		p.toggleFxButton = Make.Pixel<PixelTickBox>("Pause_FX", t, hud, -4f, 4f, 6f, 2.5f, "Off", "On");
 		p.controlsButton = Make.Add<RotateButtonPixel>("Pause_Controls", t, 12f, 4f);
 		Transform c = p.controlsButton.transform;
 		p.controlsButton.packedSprite = Make.Sprite(p.controlsButton.gameObject, "Joystick", "Arrows");
-		p.controlsButton.leftButton = Pixel<PixelButton>("Pause_Controls_Left", c, hud, -5f, 0f, 2.5f, 2.5f, "Left");
-		p.controlsButton.rightButton = Pixel<PixelButton>("Pause_Controls_Right", c, hud, 5f, 0f, 2.5f, 2.5f, "Right");
-		p.controlsButton.display = Pixel<PixelButton>("Pause_Controls_Display", c, hud, 0f, 0f, 6f, 2.5f);
+		p.controlsButton.leftButton = Make.Pixel<PixelButton>("Pause_Controls_Left", c, hud, -5f, 0f, 2.5f, 2.5f, "Left");
+		p.controlsButton.rightButton = Make.Pixel<PixelButton>("Pause_Controls_Right", c, hud, 5f, 0f, 2.5f, 2.5f, "Right");
+		p.controlsButton.display = Make.Pixel<PixelButton>("Pause_Controls_Display", c, hud, 0f, 0f, 6f, 2.5f);
 		p.ipText = Make.Text("Pause_IP", t, 0f, 19f);
-		p.pauseButton = Pixel<PixelButton>("PauseButton", null, hud, 24f, 14f, 3f, 3f, "Pause");
+		p.pauseButton = Make.Pixel<PixelButton>("PauseButton", null, hud, 24f, 14f, 3f, 3f, "Pause");
 		p.pauseButton.packedSprite.PlayAnim("Pause");
 		return p;
 	}
@@ -248,10 +220,10 @@ static class HudBuilder
 			Make.Obj(p + "_IconMini", row).AddComponent<Renderer>();
 			Make.Text(p + "_Name", row, 3f, 0f);
 			Make.Sprite(Make.Obj(p + "_Star", row, 14f, 0f), "Star").PlayAnim(0);
-			Digits<TextDisplayer>(p + "_GamesWon", row, 18f, 0f, 2);
-			if (carrots) Digits<TextDisplayer>(p + "_Carrots", row, 24f, 0f, 2);
-			Digits<TextDisplayer>(p + "_Kills", row, 30f, 0f, 2);
-			Digits<TextDisplayer>(p + "_Deaths", row, 36f, 0f, 2);
+			MenuWidgets.Digits(p + "_GamesWon", row, 18f, 0f, 2);
+			if (carrots) MenuWidgets.Digits(p + "_Carrots", row, 24f, 0f, 2);
+			MenuWidgets.Digits(p + "_Kills", row, 30f, 0f, 2);
+			MenuWidgets.Digits(p + "_Deaths", row, 36f, 0f, 2);
 		}
 		return board;
 	}
@@ -264,8 +236,8 @@ static class HudBuilder
 		{
 			Transform row = Make.Obj("ScoreBoard_Player" + i, t, -20f, 10f - 3f * i).transform;
 			Make.Obj("ScoreBoard_P" + i + "_Icon", row).AddComponent<Renderer>();
-			Digits<TextDisplayer>("ScoreBoard_P" + i + "_Kills", row, 24f, 0f, 2);
-			Digits<TextDisplayer>("ScoreBoard_P" + i + "_Deaths", row, 30f, 0f, 2);
+			MenuWidgets.Digits("ScoreBoard_P" + i + "_Kills", row, 24f, 0f, 2);
+			MenuWidgets.Digits("ScoreBoard_P" + i + "_Deaths", row, 30f, 0f, 2);
 		}
 		Make.Text("ScoreBoard_Round", t, -10f, 0f);
 		Make.Text("ScoreBoard_Rounds", t, -10f, 0f);

@@ -37,7 +37,7 @@ static class Level01Scene
 		music.musicTheme.clip = new AudioClip { name = "GameTheme" };
 
 		Make.Add<MenuSceneDestroyer>("MenuSceneDestroyer");
-		HudBuilder.Digits<PingDisplayer>("PingDisplayer", null, 22f, -15f, 4);
+		MenuWidgets.Digits<PingDisplayer>("PingDisplayer", null, 22f, -15f, 4);
 		CellWorldEditor editor = Make.Add<CellWorldEditor>("CellWorldEditor");
 		editor.cursor = Make.Obj("EditorCursor", editor.transform, 0f, 0f, 0f, false);
 

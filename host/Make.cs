@@ -36,17 +36,16 @@ static class Make
 	public static Camera OrthoCamera(string name, float size = 5f)
 	{
 		Camera c = Add<Camera>(name, null, 0f, 0f, -10f);
-		c.orthographic = true;
 		c.orthographicSize = size;
 		return c;
 	}
 
-	/// <summary>A self-polled pixel button seen by an orthographic camera.</summary>
-	public static PixelButton PixelButton(string name, Transform parent, Camera cam, float x, float y, float w = 1.5f, float h = 0.8f, bool active = true)
+	/// <summary>A self-polled pixel button (or tick box) with its sprite states, seen by an orthographic camera.</summary>
+	public static T Pixel<T>(string name, Transform parent, Camera cam, float x, float y, float w, float h, params string[] states) where T : PixelButton, new()
 	{
-		GameObject go = Obj(name, parent, x, y, 0f, active);
-		PixelButton b = go.AddComponent<PixelButton>();
-		b.packedSprite = Sprite(go);
+		GameObject go = Obj(name, parent, x, y);
+		T b = go.AddComponent<T>();
+		b.packedSprite = Sprite(go, states);
 		b.packedSprite.width = w;
 		b.packedSprite.height = h;
 		b.cam = cam.transform;

@@ -9,7 +9,7 @@ using W = MenuWidgets;
 static class MenuPanels
 {
 	static MenuPanel main, options, mode, custom, map, summary, online;
-	static MenuPanel bannerCreate, bannerCustom, bannerProfile, bannerJoin, bannerCustomAfterJoin;
+	static MenuPanel bannerCreate, bannerCustom, bannerProfile, bannerJoin;
 
 	/// <summary>Sets the panel and banner prefabs of a start menu; each is built once.</summary>
 	public static void Wire(StartMenu menu)
@@ -26,10 +26,7 @@ static class MenuPanels
 		menu.bannerCustom = bannerCustom ? bannerCustom : (bannerCustom = Banner("BannerCustom", "Main", "Mode", "Custom", "Map", "Summary", "Options"));
 		menu.bannerProfile = bannerProfile ? bannerProfile : (bannerProfile = Banner("BannerProfile", "Main", "Options"));
 		menu.bannerJoin = bannerJoin ? bannerJoin : (bannerJoin = Banner("BannerJoin", "Main", "Online", "Options"));
-		// The field's name and the layout say "CustomAfterJoin", MenuPanel's case says "BannerCreateAfterJoin";
-		// the prefab takes the name the case matches. The layout is never asked for.
-		menu.bannerCustomAfterJoin = bannerCustomAfterJoin ? bannerCustomAfterJoin :
-			(bannerCustomAfterJoin = Banner("BannerCreateAfterJoin", "Main", "Online", "Custom", "Map", "Summary"));
+		// bannerCustomAfterJoin stays empty: nothing asks for its layout.
 	}
 
 	static MenuPanel Panel(string name)

@@ -48,14 +48,18 @@ static class MenuWidgets
 		return go.AddComponent<Button>();
 	}
 
-	/// <summary>A digit display: children "Text01".."Text0N", each a box button that draws one character.</summary>
-	public static TextDisplayer Digits(string name, Transform parent, float x, float y, int slots, bool active = true)
+	/// <summary>A digit display: children "Text01".."Text0N", each a box button that draws one character (its _r).</summary>
+	public static T Digits<T>(string name, Transform parent, float x, float y, int slots) where T : TextDisplayer, new()
 	{
-		GameObject go = Make.Obj(name, parent, x, y, 0f, active);
-		TextDisplayer d = go.AddComponent<TextDisplayer>();
+		T d = Make.Add<T>(name, parent, x, y);
 		d.nbSlots = slots;
-		for (int i = 1; i <= slots; i++) Box("Text0" + i, go.transform, 0.75f * (i - 1), 0f, 0.7f, 1f, null, active);
+		for (int i = 1; i <= slots; i++) Box("Text0" + i, d.transform, 0.75f * (i - 1), 0f, 0.7f, 1f);
 		return d;
+	}
+
+	public static TextDisplayer Digits(string name, Transform parent, float x, float y, int slots)
+	{
+		return Digits<TextDisplayer>(name, parent, x, y, slots);
 	}
 
 	/// <summary>A value chooser: "-" and "+" sprite buttons around a digit display "TextDisplayer&lt;slots&gt;".</summary>

@@ -216,7 +216,7 @@ public static class Program
 	static void Type(string text)
 	{
 		UITextField field = null;
-		foreach (GameObject go in Engine.AllObjects())
+		foreach (GameObject go in Engine.SceneObjects())
 		{
 			UIManager ui = go.GetComponent<UIManager>();
 			if (ui && ui.FocusObject) field = ui.FocusObject;

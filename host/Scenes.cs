@@ -20,12 +20,9 @@ static class Scenes
 	static void VersionCheck()
 	{
 		VersionVerificator v = Make.Add<VersionVerificator>("VersionVerificator");
-		v.betaVersionExpired = Make.Text("BetaVersionExpired", null, 0f, 1f, false).gameObject;
-		v.betaVersionExpired.GetComponent<SpriteText>().Text = "This beta version has expired";
-		v.visitWebsite = Make.Text("VisitWebsite", null, 0f, -1f, false).gameObject;
-		v.visitWebsite.GetComponent<SpriteText>().Text = "Please visit our website";
-		v.pleaseWait = Make.Text("PleaseWait", null).gameObject;
-		v.pleaseWait.GetComponent<SpriteText>().Text = "Please wait...";
+		v.betaVersionExpired = MenuWidgets.Text("BetaVersionExpired", null, 0f, 1f, "This beta version has expired", false).gameObject;
+		v.visitWebsite = MenuWidgets.Text("VisitWebsite", null, 0f, -1f, "Please visit our website", false).gameObject;
+		v.pleaseWait = MenuWidgets.Text("PleaseWait", null, 0f, 0f, "Please wait...").gameObject;
 	}
 
 	static void Splash()
@@ -48,8 +45,6 @@ static class Scenes
 	static void Persistent()
 	{
 		if (Connection.GetConnection()) return;
-		Camera hud = Make.OrthoCamera("Persistent Hud Camera");
-		Object.DontDestroyOnLoad(hud.gameObject);
 
 		Connection c = Make.Add<Connection>("Connection");
 		Transform ct = c.transform;
@@ -84,10 +79,9 @@ static class Scenes
 		a.achievementSound = Make.Add<AudioSource>("AchievementSound", a.transform);
 	}
 
-	static GameObject HelpPage(string name, Transform parent, string text)
+	/// <summary>A help page or message: a text, hidden until the game shows it.</summary>
+	public static GameObject HelpPage(string name, Transform parent, string text)
 	{
-		SpriteText t = Make.Text(name, parent, 0f, 0f, false);
-		t.Text = text;
-		return t.gameObject;
+		return MenuWidgets.Text(name, parent, 0f, 0f, text, false).gameObject;
 	}
 }

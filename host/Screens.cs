@@ -9,14 +9,7 @@ static class Screens
 	public static Vector2? PointOf(GameObject go)
 	{
 		PixelButton pb = go.GetComponent<PixelButton>();
-		if (pb && pb.cam && pb.packedSprite)
-		{
-			Camera c = pb.cam.GetComponent<Camera>();
-			float aspect = (float)Screen.width / Screen.height;
-			Vector3 p = go.transform.position;
-			return new Vector2((p.x + c.orthographicSize * aspect) / (2 * c.orthographicSize * aspect) * Screen.width,
-				(p.y + c.orthographicSize) / (2 * c.orthographicSize) * Screen.height);
-		}
+		if (pb && pb.cam && pb.packedSprite) return Ortho(pb.cam.GetComponent<Camera>(), go);
 		// A menu rabbit's touch test fills in its InputRegion around the rabbit, through the menu camera.
 		Rabbit rabbit = go.GetComponent<Rabbit>();
 		StartMenu menu = rabbit && rabbit.world ? rabbit.world.game as StartMenu : null;
@@ -34,15 +27,17 @@ static class Screens
 			return new Vector2((region.posx + region.sizex / 2) * Screen.width, (region.posy + region.sizey / 2) * Screen.height);
 		}
 		SpriteRoot sprite = go.GetComponent<SpriteRoot>();
-		if (sprite && sprite.renderCamera)
-		{
-			Camera c = sprite.renderCamera;
-			float aspect = (float)Screen.width / Screen.height;
-			Vector3 p = go.transform.position - c.transform.position;
-			return new Vector2((p.x + c.orthographicSize * aspect) / (2 * c.orthographicSize * aspect) * Screen.width,
-				(p.y + c.orthographicSize) / (2 * c.orthographicSize) * Screen.height);
-		}
+		if (sprite && sprite.renderCamera) return Ortho(sprite.renderCamera, go);
 		return null;
+	}
+
+	/// <summary>Where an orthographic camera shows the object.</summary>
+	static Vector2 Ortho(Camera c, GameObject go)
+	{
+		float aspect = (float)Screen.width / Screen.height;
+		Vector3 p = go.transform.position - c.transform.position;
+		return new Vector2((p.x + c.orthographicSize * aspect) / (2 * c.orthographicSize * aspect) * Screen.width,
+			(p.y + c.orthographicSize) / (2 * c.orthographicSize) * Screen.height);
 	}
 
 	/// <summary>The active object of that name (a clone's "(Clone)" may be left off): the first one on screen, else
@@ -50,7 +45,7 @@ static class Screens
 	public static GameObject Find(string name)
 	{
 		GameObject first = null;
-		foreach (GameObject go in Engine.AllObjects())
+		foreach (GameObject go in Engine.SceneObjects())
 		{
 			if (!go.active || go.name != name && go.name != name + "(Clone)") continue;
 			first = first ?? go;
@@ -68,7 +63,7 @@ static class Screens
 	/// <summary>One line per active object that shows text, digits or a sprite state.</summary>
 	public static IEnumerable<string> Describe()
 	{
-		foreach (GameObject go in Engine.AllObjects())
+		foreach (GameObject go in Engine.SceneObjects())
 		{
 			if (!go.active) continue;
 			List<string> parts = new List<string>();

@@ -10,9 +10,7 @@ static class StartMenuScene
 	/// <summary>The menu world's level, a Resources text file.</summary>
 	public const string MenuLevel = "Levels/menu";
 
-	static CellWorld world;
 	static PlayerAIMenu player;
-	static Rabbit rabbit;
 	static InputAbstraction inputNone;
 
 	public static void Build()
@@ -47,10 +45,10 @@ static class StartMenuScene
 		menu.musicGameObject.clip = new AudioClip { name = "MainTheme" };
 		menu.clickSound = Make.Add<AudioSource>("ClickSound", root);
 
-		menu.helpPageMode = HelpPage("HelpPage_Mode", hud.transform, "Deathmatch, Carrot Hunt or Survival: choose how to play");
-		menu.helpPageCustom = HelpPage("HelpPage_Custom", hud.transform, "Set up your own game: bots, guests, time and kills");
-		menu.helpPageJoin = HelpPage("HelpPage_Join", hud.transform, "Pick a game in the list and join it");
-		menu.helpPageBack = HelpPage("HelpPage_MenuBack", hud.transform, "Touch the screen to go back");
+		menu.helpPageMode = Scenes.HelpPage("HelpPage_Mode", hud.transform, "Deathmatch, Carrot Hunt or Survival: choose how to play");
+		menu.helpPageCustom = Scenes.HelpPage("HelpPage_Custom", hud.transform, "Set up your own game: bots, guests, time and kills");
+		menu.helpPageJoin = Scenes.HelpPage("HelpPage_Join", hud.transform, "Pick a game in the list and join it");
+		menu.helpPageBack = Scenes.HelpPage("HelpPage_MenuBack", hud.transform, "Touch the screen to go back");
 
 		menu.playerInputNone = InputNone();
 		menu.playerMenuPrefab = Player();
@@ -66,9 +64,9 @@ static class StartMenuScene
 		Transform t = chooser.transform;
 		chooser.menu = menu;
 		W.Text("FirstChoice_Question", t, 0f, 2f, "Cute or bloody: how do you like your rabbits?");
-		chooser.cuteButton = Make.PixelButton("Button_Cute", t, hud, -3f, -1f, 4f, 2f);
+		chooser.cuteButton = Make.Pixel<PixelButton>("Button_Cute", t, hud, -3f, -1f, 4f, 2f);
 		W.Label(chooser.cuteButton.gameObject, "Cute");
-		chooser.bloodyButton = Make.PixelButton("Button_Bloody", t, hud, 3f, -1f, 4f, 2f);
+		chooser.bloodyButton = Make.Pixel<PixelButton>("Button_Bloody", t, hud, 3f, -1f, 4f, 2f);
 		W.Label(chooser.bloodyButton.gameObject, "Bloody");
 		chooser.cuteSound = Make.Add<AudioSource>("CuteSound", t);
 		chooser.bloodySound = Make.Add<AudioSource>("BloodySound", t);
@@ -83,11 +81,11 @@ static class StartMenuScene
 		n.line1 = Make.Text("Notification_Line1", t, 0f, 2f);
 		n.line2 = Make.Text("Notification_Line2", t, 0f, 1f);
 		n.line3 = Make.Text("Notification_Line3", t, 0f, 0f);
-		n.OKButton = Make.PixelButton("Button_Notification_OK", t, hud, -4.5f, -3f, 3f, 1.2f);
+		n.OKButton = Make.Pixel<PixelButton>("Button_Notification_OK", t, hud, -4.5f, -3f, 3f, 1.2f);
 		W.Label(n.OKButton.gameObject, "OK");
-		n.URLButton = Make.PixelButton("Button_Notification_URL", t, hud, 0f, -3f, 3f, 1.2f);
+		n.URLButton = Make.Pixel<PixelButton>("Button_Notification_URL", t, hud, 0f, -3f, 3f, 1.2f);
 		W.Label(n.URLButton.gameObject, "More...");
-		n.NotNowButton = Make.PixelButton("Button_Notification_NotNow", t, hud, 4.5f, -3f, 3f, 1.2f);
+		n.NotNowButton = Make.Pixel<PixelButton>("Button_Notification_NotNow", t, hud, 4.5f, -3f, 3f, 1.2f);
 		W.Label(n.NotNowButton.gameObject, "Not now");
 		W.Hidden(display);
 		return n;
@@ -100,9 +98,9 @@ static class StartMenuScene
 		Camera cam = hud.GetComponent<Camera>();
 		Transform t = q.transform;
 		W.Text("Quit_Question", t, 0f, 1f, "Quit the game?");
-		q.YesButton = Make.PixelButton("Button_Quit_Yes", t, cam, -3f, -2f, 3f, 1.2f);
+		q.YesButton = Make.Pixel<PixelButton>("Button_Quit_Yes", t, cam, -3f, -2f, 3f, 1.2f);
 		W.Label(q.YesButton.gameObject, "Yes");
-		q.NoButton = Make.PixelButton("Button_Quit_No", t, cam, 3f, -2f, 3f, 1.2f);
+		q.NoButton = Make.Pixel<PixelButton>("Button_Quit_No", t, cam, 3f, -2f, 3f, 1.2f);
 		W.Label(q.NoButton.gameObject, "No");
 		q.displayOnOff = q.gameObject;
 		W.Hidden(q.gameObject);
@@ -122,11 +120,6 @@ static class StartMenuScene
 		W.Box("Button_Credits_AlleNia", null, 30f, 24f, 6f, 1.5f);
 	}
 
-	static GameObject HelpPage(string name, Transform hud, string text)
-	{
-		return W.Text(name, hud, 0f, 0f, text, false).gameObject;
-	}
-
 	// ---- prefabs, built once ----
 
 	static InputAbstraction InputNone()
@@ -141,57 +134,17 @@ static class StartMenuScene
 		return player = Make.Prefab(Make.Add<PlayerAIMenu>("PlayerMenu"));
 	}
 
-	/// <summary>A menu rabbit: the Rabbit, the InputRegion its touch test fills in, a model, and the splashes
-	/// and guts of its death.</summary>
+	/// <summary>A menu rabbit: a rabbit with the InputRegion that its touch test fills in.</summary>
 	static Rabbit Rabbit()
 	{
-		if (rabbit) return rabbit;
-		Rabbit r = Make.Add<Rabbit>("Rabbit");
-		r.gameObject.AddComponent<InputRegion>();
-		r.size = new Vector2(0.8f, 0.8f);
-		GameObject model = Make.Obj("RabbitModel", r.transform);
-		Animation anim = model.AddComponent<Animation>();
-		anim.clips.AddRange(new[] { "run", "jumpup", "jumpdown", "swim", "idle", "win", "lose_loop" });
-		model.AddComponent<Renderer>();
-		r.animatedModel = model;
-		r.displayModel = model;
-
-		GameObject gore = Make.Obj("GoreSplash");
-		Make.Sprite(gore, "Blood").playAnimOnStart = true;
-		r.goreSplashPrefab = Make.Prefab(gore);
-		GameObject nogore = Make.Obj("NoGoreSplash");
-		nogore.AddComponent<ParticleRenderer>();
-		Make.Sprite(nogore, "Stars").playAnimOnStart = true;
-		r.nogoreSplashPrefab = Make.Prefab(nogore);
-		RabbitGuts guts = Make.Add<RabbitGuts>("RabbitGuts");
-		guts.size = new Vector2(0.2f, 0.2f);
-		r.gutPrefabList.Add(Make.Prefab(guts));
-		r.gutProbaList.Add(1f);
-		r.gutSpreadList.Add(new Vector2(3f, 3f));
-		return rabbit = Make.Prefab(r);
+		return GamePrefabs.Cached("RabbitMenu", () =>
+		{
+			Rabbit r = GamePrefabs.NewRabbit();
+			r.gameObject.AddComponent<InputRegion>();
+			return r;
+		});
 	}
 
 	/// <summary>The menu world: the level file behind the panels, drawn by "World_Menu_Beautiful".</summary>
-	static CellWorld World()
-	{
-		if (world) return world;
-		CellWorld w = Make.Add<CellWorld>("WorldMenu");
-		w.levelPath = MenuLevel;
-		w.apparence = CellWorld.Apparence.Beautiful;
-		w.beautifulWorldPrefab = Make.Prefab(Make.Obj("World_Menu_Beautiful"));
-		w.cellGroundPrefab = Make.Prefab(Make.Obj("Cell_Ground"));
-		w.cellWaterPrefab = Make.Prefab(Make.Obj("Cell_Water"));
-		w.cellIcePrefab = Make.Prefab(Make.Obj("Cell_Ice"));
-		w.jumpPadPrefab = Make.Prefab(Make.Obj("JumpPad_Up"));
-		w.jumpPadLeftPrefab = Make.Prefab(Make.Obj("JumpPad_Left"));
-		w.jumpPadRightPrefab = Make.Prefab(Make.Obj("JumpPad_Right"));
-		w.carrotSpawnerPrefab = Make.Prefab(Make.Obj("CarrotSpawner"));
-		w.teleportPrefab = Make.Prefab(Make.Obj("Teleport"));
-		w.spawnerPrefab = Make.Prefab(Make.Obj("Spawner"));
-		Carrot carrot = Make.Add<Carrot>("Carrot");
-		carrot.carrotModel = Make.Obj("CarrotModel", carrot.transform);
-		carrot.carrotModel.AddComponent<Animation>().clips.AddRange(new[] { "CARROT_SPAWN", "CARROT_IDLE" });
-		w.carrotPrefab = Make.Prefab(carrot);
-		return world = Make.Prefab(w);
-	}
+	static CellWorld World() { return GamePrefabs.World("World_Menu", MenuLevel, Color.black); }
 }

@@ -20,7 +20,7 @@ static class UpgradeScene
 
 	static PixelButton Button(string name, Transform parent, Camera hud, float x, string label)
 	{
-		PixelButton b = Make.PixelButton(name, parent, hud, x, -4f, 3.5f, 1.2f);
+		PixelButton b = Make.Pixel<PixelButton>(name, parent, hud, x, -4f, 3.5f, 1.2f);
 		W.Label(b.gameObject, label);
 		return b;
 	}

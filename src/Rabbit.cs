@@ -276,7 +276,7 @@ public class Rabbit: PhysicCellEntity
 	
 	/** On a client rabbit, check if the teleport is supposed to be active */
     public virtual void CheckForTeleport() {
-        // Only starts a teleport when none is active, the rabbit is not airborne (Void) and the
+        // Only starts a teleport when none is active, the rabbit is not airborne (Air) and the
         // player holds the teleport input.
         if (!teleportActive && env != CellWorld.Env.Air && player.GetTeleport()) {
 			// Do not Teleport if the game is not playing
@@ -1078,7 +1078,7 @@ public class Rabbit: PhysicCellEntity
 		CheckForCaptureHalo();
 		
 		// Position before the physics step is kept so the airborne path length can be added up.
-		// Any non-Void env resets that length.
+		// Any env but Air resets that length.
 		Vector2 pos_ = pos;
 
 		base.Update();

@@ -252,7 +252,7 @@ public class OnlineTests : IDisposable
 	/// <summary>The creators that the join panel's rows show.</summary>
 	static string[] Rows()
 	{
-		return Engine.AllObjects().Where(go => go.active && go.name == "Creator" && go.transform.parent.name.StartsWith("HostEntry"))
+		return Engine.SceneObjects().Where(go => go.active && go.name == "Creator" && go.transform.parent.name.StartsWith("HostEntry"))
 			.Select(go => go.GetComponent<SpriteText>().Text.Trim()).ToArray();
 	}
 

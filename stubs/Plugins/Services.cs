@@ -26,7 +26,6 @@ public static class RRInappBillingCallback
 	internal static void Failed(string error) { purchaseFailed?.Invoke(error); }
 	/// <summary>Only a test's own call makes a purchase succeed.</summary>
 	internal static void Succeeded(string product) { purchaseSuccessful?.Invoke(product); }
-	internal static void Cancelled(string error) { purchaseCancelled?.Invoke(error); }
 }
 
 public static class RRInappBillingPluginKit

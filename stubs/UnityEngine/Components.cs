@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		public float fov = 60f;
 		public float orthographicSize = 5f;
-		public bool orthographic;
 		public Color backgroundColor = Color.black;
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 	}
@@ -48,7 +47,7 @@ namespace UnityEngine
 		public bool emit;
 	}
 
-	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+	public enum WrapMode { Once = 1, Loop = 2, ClampForever = 8 }
 
 	public class AnimationState
 	{
@@ -60,7 +59,6 @@ namespace UnityEngine
 	public class Animation : Behaviour
 	{
 		public string clip = "";
-		public List<string> clips = new List<string>();
 		public WrapMode wrapMode;
 		public bool isPlaying;
 		readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();

@@ -22,12 +22,11 @@ namespace UnityEngine
 		/// <summary>Called on the main thread at the start of each frame (the network stand-in delivers here).</summary>
 		public static event Action BeforeFrame;
 
-		internal static List<GameObject> SceneObjects()
+		/// <summary>Every live object of the scene (not prefabs), for the host's display and tests.</summary>
+		public static List<GameObject> SceneObjects()
 		{
 			return objects.FindAll(go => !go.destroyed && !go.isPrefab);
 		}
-		/// <summary>Every live object of the scene (not prefabs), for the host's display and tests.</summary>
-		public static List<GameObject> AllObjects() { return SceneObjects(); }
 
 		internal static void Register(GameObject go)
 		{

@@ -1,5 +1,5 @@
 // Stand-in for Unity's MasterServer (the lobby's list of hosted games), HostData and MasterServerEvent.
-// It talks over TCP to the program in stubs/MasterServer, at ipAddress:port, with the framing of Network.cs.
+// It talks over TCP to the program in stubs/MasterServer, at ipAddress:port, with the framing of Wire.cs.
 // One connection is opened when first needed and kept; the master server forgets this game's registration when
 // the connection closes. Answers reach the scripts on the main thread, at the start of a frame.
 using System.IO;

@@ -35,10 +35,8 @@ namespace UnityEngine
 {
 	public enum NetworkConnectionError
 	{
-		NoError = 0, RSAPublicKeyMismatch = 21, InvalidPassword = 23, ConnectionFailed = 15, TooManyConnectedPlayers = 18,
-		ConnectionBanned = 22, AlreadyConnectedToServer = 16, AlreadyConnectedToAnotherServer = -1, CreateSocketOrThreadFailure = -2,
-		IncorrectParameters = -3, EmptyConnectTarget = -4, InternalDirectConnectFailed = -5, NATTargetNotConnected = 69,
-		NATTargetConnectionLost = 71, NATPunchthroughFailed = 73
+		NoError = 0, ConnectionFailed = 15, TooManyConnectedPlayers = 18, AlreadyConnectedToServer = 16,
+		CreateSocketOrThreadFailure = -2, IncorrectParameters = -3, EmptyConnectTarget = -4
 	}
 	public enum NetworkDisconnection { LostConnection = 20, Disconnected = 19 }
 	public enum RPCMode { Server = 0, Others = 1, OthersBuffered = 5, All = 2, AllBuffered = 6 }

@@ -166,7 +166,7 @@ namespace UnityEngine
 				position = p; rotation = r;
 			}
 		}
-		public Transform root { get { return _parent == null ? this : _parent.root; } }
+		internal Transform root { get { return _parent == null ? this : _parent.root; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 
@@ -185,8 +185,8 @@ namespace UnityEngine
 			set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
 		}
 
-		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(p, lossyScale); }
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
+		internal Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(p, lossyScale); }
+		internal Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 s = lossyScale;

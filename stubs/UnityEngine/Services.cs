@@ -40,14 +40,13 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId;
 		public Vector2 position;
 		public TouchPhase phase;
 	}
 
 	public static class Input
 	{
-		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+		static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 		static readonly List<Touch> touchList = new List<Touch>();
 		static readonly bool[] mouse = new bool[3];
 
@@ -61,7 +60,7 @@ namespace UnityEngine
 
 		// ---- set by the host ----
 		public static void PressKey(KeyCode key) { if (held.Add(key)) down.Add(key); }
-		public static void ReleaseKey(KeyCode key) { if (held.Remove(key)) up.Add(key); }
+		public static void ReleaseKey(KeyCode key) { held.Remove(key); }
 		/// <summary>Puts a finger (or the left mouse button) down, or moves it, at a screen point.</summary>
 		public static void Press(Vector2 position, bool touch)
 		{
@@ -71,7 +70,7 @@ namespace UnityEngine
 				mouse[0] = true;
 				return;
 			}
-			Touch t = new Touch { fingerId = 0, position = position, phase = touchList.Count == 0 ? TouchPhase.Began : TouchPhase.Moved };
+			Touch t = new Touch { position = position, phase = touchList.Count == 0 ? TouchPhase.Began : TouchPhase.Moved };
 			touchList.Clear();
 			touchList.Add(t);
 		}
@@ -89,7 +88,7 @@ namespace UnityEngine
 
 		internal static void NextFrame()
 		{
-			down.Clear(); up.Clear();
+			down.Clear();
 			touchList.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
 			for (int i = 0; i < touchList.Count; i++)
 			{
@@ -110,7 +109,7 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, OSXDashboardPlayer, WindowsWebPlayer, WindowsEditor,
+		OSXEditor, OSXWebPlayer, WindowsWebPlayer, WindowsEditor,
 		IPhonePlayer, Android, LinuxPlayer
 	}
 
@@ -187,19 +186,15 @@ namespace UnityEngine
 		static void Set(string key, object value) { Values[key] = value; Save(); }
 
 		public static int GetInt(string key) { return Get(key, 0); }
-		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
 		public static float GetFloat(string key) { return Get(key, 0f); }
-		public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
 		public static string GetString(string key) { return Get(key, ""); }
-		public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value ?? ""); }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-		public static void DeleteAll() { Values.Clear(); Save(); }
 
-		public static void Save()
+		static void Save()
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
 			File.WriteAllLines(FilePath, Values.Select(kv =>
@@ -229,7 +224,7 @@ namespace UnityEngine
 		public static Object[] FindObjectsOfTypeAll(Type type)
 		{
 			List<Object> all = new List<Object>();
-			foreach (GameObject go in Engine.AllObjects())
+			foreach (GameObject go in Engine.SceneObjects())
 			{
 				all.Add(go);
 				all.AddRange(go.components);
