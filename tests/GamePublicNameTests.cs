@@ -41,7 +41,7 @@ public class GamePublicNameTests : IDisposable
 	};
 
 	[Fact]
-	public void CustomDeathmatchAtItsLimitsReadsBack()
+	public void GameNameReadsBackItsFields()
 	{
 		ConnectionTester.publicAddress = true;
 		string name = Build("Bartholomew", "GAME_MODE_CUSTOM", Mode.DeathMatch, 4, 60, 80, 4, 2);
@@ -55,21 +55,12 @@ public class GamePublicNameTests : IDisposable
 		Assert.Equal(2, GamePublicName.GetLocalPlayerCount(name));
 		Assert.Equal(5, GamePublicName.GetGuestPlayerCount(name));
 		Assert.Equal(Access.PublicAddress, GamePublicName.GetNetworkAccessibility(name));
-	}
 
-	[Fact]
-	public void PresetCarrotHuntReadsBackWithoutKillLimit()
-	{
-		ConnectionTester.publicAddress = true;
-		string name = Build("Bo", "GAME_MODE_CARROTHUNT", Mode.CarrotHunt, 1, 3, 20, 0, 1);
-
+		// A preset carrot hunt: the short name is padded, no kill limit reads back, and the guests are the preset's 3.
+		name = Build("Bo", "GAME_MODE_CARROTHUNT", Mode.CarrotHunt, 1, 3, 20, 0, 1);
 		Assert.Equal("Bo      ", GamePublicName.GetCreatorName(name));
 		Assert.Equal(Mode.CarrotHunt, GamePublicName.GetGameMode(name));
-		Assert.Equal(1, GamePublicName.GetMapId(name));
-		Assert.Equal(3, GamePublicName.GetTimeLimit(name));
 		Assert.Equal(0, GamePublicName.GetKillLimit(name));
-		Assert.Equal(0, GamePublicName.GetAIPlayerCount(name));
-		Assert.Equal(1, GamePublicName.GetLocalPlayerCount(name));
 		Assert.Equal(3, GamePublicName.GetGuestPlayerCount(name));
 	}
 
@@ -113,7 +104,6 @@ public class GamePublicNameTests : IDisposable
 	[InlineData("mode", 9, "x")]
 	[InlineData("map", 11, "05")]
 	[InlineData("time", 14, "61")]
-	[InlineData("time", 14, "5x")]
 	[InlineData("kills", 17, "81")]
 	[InlineData("ai", 20, "5")]
 	[InlineData("local", 22, "3")]

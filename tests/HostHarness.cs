@@ -17,7 +17,7 @@ static class HostHarness
 		get
 		{
 			if (webRoot != null) return webRoot;
-			webRoot = Path.Combine(Path.GetTempPath(), "game-www-" + Guid.NewGuid().ToString("N"));
+			webRoot = TempFolder("game-www-");
 			string src = Path.Combine(RepoRoot, "stubs", "www");
 			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
 			{
@@ -25,10 +25,7 @@ static class HostHarness
 				Directory.CreateDirectory(Path.GetDirectoryName(to));
 				File.Copy(f, to);
 			}
-			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
+			int port = FreePort();
 			web = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1 --directory " + webRoot)
 				{ RedirectStandardError = true, RedirectStandardOutput = true });
 			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { web.Kill(); } catch { } };
@@ -40,6 +37,23 @@ static class HostHarness
 			}
 			return webRoot;
 		}
+	}
+
+	public static int FreePort()
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		return port;
+	}
+
+	/// <summary>A new folder's path under the temporary folder, removed when the tests end.</summary>
+	public static string TempFolder(string prefix)
+	{
+		string dir = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+		AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (Directory.Exists(dir)) Directory.Delete(dir, true); };
+		return dir;
 	}
 
 	public static string RepoRoot
@@ -65,23 +79,40 @@ static class HostHarness
 	/// <summary>Starts the program at a scene and runs the commands (one per line); returns its output.</summary>
 	public static string Run(string scene, string commands, RuntimePlatform platform = RuntimePlatform.Android)
 	{
+		StringWriter output = new StringWriter();
+		Run(scene, new StringReader(commands), platform, output);
+		return output.ToString();
+	}
+
+	/// <summary>Starts the program at a scene and runs the commands, printing to the output.</summary>
+	public static void Run(string scene, TextReader commands, RuntimePlatform platform, TextWriter output)
+	{
 		_ = WebRoot;
 		Engine.Reset();
 		PlayerPrefs.Reload();
 		Application.platform = platform;
-		TextWriter old = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try
+		Printing(output, () =>
 		{
 			Scenes.Register();
 			Engine.LoadScene(scene, false);
-			Program.Run(new StringReader(commands));
-		}
-		finally
-		{
-			Console.SetOut(old);
-		}
+			Program.Run(commands);
+		});
+	}
+
+	/// <summary>Goes on with the same run; returns what it printed.</summary>
+	public static string Then(string commands)
+	{
+		Engine.QuitRequested = false;
+		StringWriter output = new StringWriter();
+		Printing(output, () => Program.Run(new StringReader(commands)));
 		return output.ToString();
+	}
+
+	static void Printing(TextWriter output, Action run)
+	{
+		TextWriter old = Console.Out;
+		Console.SetOut(output);
+		try { run(); }
+		finally { Console.SetOut(old); }
 	}
 }

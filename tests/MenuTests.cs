@@ -18,14 +18,9 @@ public class MenuTests
 	/// <summary>Goes on with the same run.</summary>
 	static string Then(string commands)
 	{
-		Engine.QuitRequested = false;
-		TextWriter old = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
-		try { Program.Run(new StringReader(commands.Replace("; ", "\n"))); }
-		finally { Console.SetOut(old); }
-		Assert.DoesNotContain("Exception", output.ToString());
-		return output.ToString();
+		string output = HostHarness.Then(commands.Replace("; ", "\n"));
+		Assert.DoesNotContain("Exception", output);
+		return output;
 	}
 
 	/// <summary>Runs on, giving a web request real time to answer, until the condition holds.</summary>

@@ -22,17 +22,8 @@ public class OnlineTests : IDisposable
 	[ModuleInitializer]
 	internal static void FreePorts()
 	{
-		Network.gamePortHere = FreePort();
-		MasterServer.port = FreePort();
-	}
-
-	static int FreePort()
-	{
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-		l.Start();
-		int port = ((IPEndPoint)l.LocalEndpoint).Port;
-		l.Stop();
-		return port;
+		Network.gamePortHere = HostHarness.FreePort();
+		MasterServer.port = HostHarness.FreePort();
 	}
 
 	readonly List<Started> started = new List<Started>();
@@ -95,7 +86,7 @@ public class OnlineTests : IDisposable
 	/// <summary>The master server on a free port, which this process's peer and the programs started after it use.</summary>
 	Started MasterServerProgram()
 	{
-		MasterServer.port = FreePort();
+		MasterServer.port = HostHarness.FreePort();
 		Started ms = Start(new Started(Path.Combine(Built("stubs/MasterServer"), "MasterServer.dll"), MasterServer.port.ToString(), new Dictionary<string, string>()));
 		Wait(() => ms.Output.Contains("listening"), "the master server to listen", ms);
 		return ms;
@@ -104,7 +95,7 @@ public class OnlineTests : IDisposable
 	/// <summary>The host program as a player named so, on a Linux player in real time, at the start menu.</summary>
 	Started Peer(string name, string serverIP = "127.0.0.1")
 	{
-		string prefs = Path.Combine(Path.GetTempPath(), "game-peer-" + Guid.NewGuid().ToString("N"));
+		string prefs = HostHarness.TempFolder("game-peer-");
 		Directory.CreateDirectory(prefs);
 		File.WriteAllText(Path.Combine(prefs, "playerprefs-LinuxPlayer.txt"), "s\tUSER_PROFILE_NAME\t" + name + "\ni\tGORE\t0\ns\tSERVER_IP\t" + serverIP + "\n");
 		_ = HostHarness.WebRoot;
@@ -150,22 +141,10 @@ public class OnlineTests : IDisposable
 		HostHarness.FreshDevice(RuntimePlatform.LinuxPlayer);
 		PlayerPrefs.SetString("USER_PROFILE_NAME", name);
 		PlayerPrefs.SetInt("GORE", 0);
-		_ = HostHarness.WebRoot;
-		Engine.Reset();
-		PlayerPrefs.Reload();
-		Application.platform = RuntimePlatform.LinuxPlayer;
-		TextWriter old = Console.Out;
 		here = new StringWriter();
-		Console.SetOut(TextWriter.Synchronized(here));
-		try
-		{
-			Scenes.Register();
-			Engine.LoadScene("SplashScreen", false);
-			Program.Run(new Script(script));
-		}
+		try { HostHarness.Run("SplashScreen", new Script(script), RuntimePlatform.LinuxPlayer, TextWriter.Synchronized(here)); }
 		finally
 		{
-			Console.SetOut(old);
 			Network.Disconnect();
 			MasterServer.UnregisterHost();
 		}
@@ -239,11 +218,7 @@ public class OnlineTests : IDisposable
 		TcpClient c = new TcpClient();
 		c.Connect(IPAddress.Loopback, MasterServer.port);
 		opened.Add(c);
-		MemoryStream frame = new MemoryStream();
-		BinaryWriter w = new BinaryWriter(frame);
-		w.Write(0); w.Write((byte)20); w.Write(type); w.Write(name); w.Write(Network.gamePortHere); w.Write(players); w.Write(4); w.Write(false);
-		byte[] f = frame.ToArray();
-		BitConverter.GetBytes(f.Length - 4).CopyTo(f, 0);
+		byte[] f = Wire.Frame(Wire.MsRegister, w => { w.Write(type); w.Write(name); w.Write(Network.gamePortHere); w.Write(players); w.Write(4); w.Write(false); });
 		c.GetStream().Write(f, 0, f.Length);
 	}
 
@@ -381,7 +356,7 @@ public class OnlineTests : IDisposable
 	[Fact]
 	public void MatchIsJoinedByTypedAddressAndBothSeeTheRabbitsMove()
 	{
-		Started bob = Peer("Bob", "10.1.2.3");
+		Started bob = Peer("Bob", "127.0.0.2");
 		Reply before = new Reply(), after = new Reply();
 		Here(Script());
 		IEnumerable<string> Script()
@@ -457,7 +432,7 @@ public class OnlineTests : IDisposable
 	[Fact]
 	public void JoinButtonShowsWhetherTheMasterServerAnswers()
 	{
-		MasterServer.port = FreePort();
+		MasterServer.port = HostHarness.FreePort();
 		bool notConnected = false;
 		Here(Script());
 		IEnumerable<string> Script()
@@ -499,12 +474,7 @@ public class OnlineTests : IDisposable
 			// Alice stomps Bob.
 			foreach (string c in Until(() => bobHere.deaths > 0, "a stomp", bob))
 			{
-				if (alice.rabbit && bobHere.rabbit)
-				{
-					alice.rabbit.pos = bobHere.rabbit.pos + new Vector2(0f, 0.75f);
-					alice.rabbit.speed = new Vector2(0f, -3f);
-					bobHere.rabbit.speed = Vector2.zero;
-				}
+				if (alice.rabbit && bobHere.rabbit) PlayingTests.Drop(alice, bobHere);
 				yield return c;
 			}
 			// Bob's score strip has one display per player of the order the host sent, one of them at 1.

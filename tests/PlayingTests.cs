@@ -39,15 +39,14 @@ public class PlayingTests
 	/// <summary>Goes on with the same run (the end of the last one closed the network: offline games only).</summary>
 	static string Then(string commands)
 	{
-		Engine.QuitRequested = false;
-		TextWriter old = Console.Out;
-		StringWriter output = new StringWriter();
-		Console.SetOut(output);
 		Engine.BeforeFrame += Hand;
-		try { Program.Run(new StringReader(commands)); }
-		finally { Console.SetOut(old); Engine.BeforeFrame -= Hand; }
-		Assert.DoesNotContain("Exception", output.ToString());
-		return output.ToString();
+		try
+		{
+			string output = HostHarness.Then(commands);
+			Assert.DoesNotContain("Exception", output);
+			return output;
+		}
+		finally { Engine.BeforeFrame -= Hand; }
 	}
 
 	static ActualGame Game { get { return GameObject.Find("Game").GetComponent<ActualGame>(); } }
@@ -55,7 +54,7 @@ public class PlayingTests
 	static string[] Shows(string output) { return output.Split("> show\n").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray(); }
 
 	/// <summary>Puts one rabbit just above another, falling onto it: the next frame's collision is a stomp.</summary>
-	static void Drop(Player top, Player under)
+	internal static void Drop(Player top, Player under)
 	{
 		top.rabbit.pos = under.rabbit.pos + new Vector2(0f, 0.75f);
 		top.rabbit.speed = new Vector2(0f, -3f);

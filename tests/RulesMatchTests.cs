@@ -7,22 +7,15 @@ using Phase = ActualGame.GamePhase;
 
 public class RulesMatchTests
 {
-	static T Idle<T>(string name) where T : Component, new()
-	{
-		GameObject go = new GameObject(name);
-		go.active = false;
-		return go.AddComponent<T>();
-	}
-
 	static ActualGame Server(int players)
 	{
 		Engine.Reset();
 		HostHarness.FreshDevice();
-		ActualGame game = Idle<ActualGame>("Game");
+		ActualGame game = TestStage.Idle<ActualGame>("Game");
 		game.isServer = true;
 		game.onlineGame = false;
-		game.world = Idle<CellWorld>("World");
-		for (int i = 0; i < players; i++) game.playerList.Add(Idle<Player>("Player" + i));
+		game.world = TestStage.Idle<CellWorld>("World");
+		for (int i = 0; i < players; i++) game.playerList.Add(TestStage.Idle<Player>("Player" + i));
 		return game;
 	}
 
@@ -92,13 +85,13 @@ public class RulesMatchTests
 		Player me = game.playerMain = game.playerList[0];
 		Survival rules = new Survival(game);
 		game.rules = rules;
-		Player enemy = Idle<Player>("Enemy");
+		Player enemy = TestStage.Idle<Player>("Enemy");
 		rules.playerSurvivalList.Add(enemy);
-		enemy.rabbit = Idle<Rabbit>("Theirs");
+		enemy.rabbit = TestStage.Idle<Rabbit>("Theirs");
 		Assert.False(rules.IsSurvivalRoundWon());
 		enemy.rabbit = null;
 		Assert.False(rules.IsSurvivalRoundWon());
-		me.rabbit = Idle<Rabbit>("Mine");
+		me.rabbit = TestStage.Idle<Rabbit>("Mine");
 		Assert.True(rules.IsSurvivalRoundWon());
 
 		PlayerPrefs.SetString("MAP", "MAP_WINTER");
@@ -119,7 +112,7 @@ public class RulesMatchTests
 		rules.OnLastActionOver();
 		Assert.Equal(Phase.Warmup, game.phase);
 
-		enemy.rabbit = Idle<Rabbit>("Theirs");
+		enemy.rabbit = TestStage.Idle<Rabbit>("Theirs");
 		rules.totalPlayTime = 65.4f;
 		rules.OnPlayOver();
 		Assert.True(enemy.winner);

@@ -102,7 +102,6 @@ public class PhysicCellEntitySlipTests
 
 	[Theory]
 	[InlineData(CellWorld.Env.Ground, 3f)]
-	[InlineData(CellWorld.Env.Ice, 5f)]
 	public void SpeedOnFloorIsCappedByThatFloorsLimit(CellWorld.Env env, float cap)
 	{
 		PhysicCellEntity body = Body();

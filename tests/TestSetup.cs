@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Runtime.CompilerServices;
 using Xunit;
 
@@ -11,7 +10,6 @@ static class TestSetup
 	[ModuleInitializer]
 	internal static void Init()
 	{
-		string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-		Environment.SetEnvironmentVariable("GAME_PREFS_DIR", dir);
+		Environment.SetEnvironmentVariable("GAME_PREFS_DIR", HostHarness.TempFolder("game-tests-"));
 	}
 }
