@@ -312,7 +312,7 @@ namespace UnityEngine
 			if (t.IsArray) return Serializable(t.GetElementType());
 			if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Serializable(t.GetGenericArguments()[0]);
 			// Unity serializes a [Serializable] class of the scripts' own, never a library's (no dictionary, set or queue).
-			return t.IsClass && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly;
+			return t.IsClass && t.IsSerializable && !typeof(Delegate).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System");
 		}
 
 		static object Remap(object value, Dictionary<Object, Object> map)
