@@ -37,6 +37,7 @@ public static class JSON
 		temp = remove_comments(temp);
 		temp = temp.Replace("\t", " ");
 	    temp = temp.Replace("\n", " ");
+		temp = temp.Replace("\r", " ");
 		return temp;
 	}
 
@@ -133,6 +134,8 @@ public static class JSON
 		int i = scan (str, start, end, "[")+1;
 		for (; i < end; i++) {
 			i = skip(str, i, end, " \n\t"); // skip spaces
+			if (i >= end || str[i] == ']') // empty list
+				break;
 			if (str[i] == '{') { // Recursive object
 				r = parse_object(str, i, end);
 				list.Add (r.obj);
@@ -156,7 +159,7 @@ public static class JSON
 			// The loop's i++ steps past the separator found here. Reaching ']' ends the list with
 			// index on it, so the caller resumes just after it.
 			i = scan (str, i, end, "],;");
-			if (str[i] == ']')
+			if (i >= end || str[i] == ']')
 				break;			
 		}
 		retval.list = list;
@@ -178,6 +181,9 @@ public static class JSON
 		// Leading text before the first '{' is skipped, so the top-level braces are required.
 		int i = scan (str, start, end, "{")+1;
 		for (; i < end; i++) {
+			i = skip(str, i, end, " \n\t"); // skip spaces
+			if (i >= end || str[i] == '}') // empty object
+				break;
 			int ne = scan (str, i, end, ":");
 			name = strip_spaces( slice (str, i, ne));
 			i = skip(str, ne + 1, end, " \n\t"); // skip spaces
@@ -202,7 +208,7 @@ public static class JSON
 				i = r.index +1;
 			}			
 			i = scan (str, i, end, "},;");
-			if (str[i] == '}')
+			if (i >= end || str[i] == '}')
 				break;			
 		}
 		retval.obj = obj;
@@ -397,8 +403,9 @@ public static class JSON
 					return null;
 			}
 		} 
-		// Reached on a wrong type or a missing mandatory key. new List<float>(null) throws
-		// ArgumentNullException here when def is null.
+		// Reached on a wrong type or a missing mandatory key; a null def gives null.
+		if (def == null)
+			return null;
 		return new List<float> (def);
 	}
 	
