@@ -128,7 +128,7 @@ public class GameCameraScript : MonoBehaviour
 		float ratio = ((float)Screen.width)/((float)Screen.height);
 		float zmin2 = (r-l)*0.5f/(tanFOV*ratio);
 
-		return new Vector3((l+r)*0.5f,(d+u)*0.5f,-Mathf.Min (zmin1,zmin2));
+		return new Vector3((l+r)*0.5f,(d+u)*0.5f,-Mathf.Max (zmin1,zmin2));
 	}
 	
 	private void SetCameraAtStartPosition()
@@ -238,7 +238,7 @@ public class GameCameraScript : MonoBehaviour
 
 	/// <summary>
 	/// targets must not be empty, because index 0 seeds the bounds. The bounds loop then covers
-	/// every local player in playerList.
+	/// every target.
 	/// </summary>
 	private void TrackPlayers(List<Player> targets)
 	{
@@ -253,7 +253,7 @@ public class GameCameraScript : MonoBehaviour
 		//target list calculate
 		Vector2 minTarget = targets[0].GetPos();
 		Vector2 maxTarget = targets[0].GetPos();
-		foreach(Player p in game.playerList)
+		foreach(Player p in targets)
 		{
 			if(!p.local)
 				continue;
@@ -302,13 +302,13 @@ public class GameCameraScript : MonoBehaviour
 		//prevent map border black area
 		float h_next = tanFOV_2*-target.z;
 		float w_next = h_next*ratio;
-		if(target.x + w_next*0.5f>mapRight)
+		if(target.x + w_next>mapRight)
 		{
-			target.x-=target.x+w_next*0.5f-mapRight;
+			target.x-=target.x+w_next-mapRight;
 		}
-		else if(target.x - w_next*0.5f<mapLeft)
+		else if(target.x - w_next<mapLeft)
 		{
-			target.x+=mapLeft-(target.x - w_next*0.5f);
+			target.x+=mapLeft-(target.x - w_next);
 		}
 		DrawRect(target.x-w_next,target.y-h_next,target.x+w_next,target.y+h_next,Color.green);
 
@@ -344,7 +344,7 @@ public class GameCameraScript : MonoBehaviour
 		{
 			//if we are getting closer of the target too fast, decrease speed
 			float dist = currentSpeed.x*currentSpeed.x/4/forceVector.x;
-			currentSpeed.x -= dist*Time.deltaTime*Mathf.Sign(forceVector.x);
+			currentSpeed.x -= dist*Time.deltaTime;
 		}
 		else
 			currentSpeed.x -= acceleration*Time.deltaTime*Mathf.Sign(forceVector.x);
@@ -364,7 +364,7 @@ public class GameCameraScript : MonoBehaviour
 		{
 			//if we are getting closer of the target too fast, decrease speed
 			float dist = currentSpeed.y*currentSpeed.y/4/forceVector.y;
-			currentSpeed.y -= dist*Time.deltaTime*Mathf.Sign(forceVector.y);
+			currentSpeed.y -= dist*Time.deltaTime;
 		}
 		else
 			currentSpeed.y -= acceleration*Time.deltaTime*Mathf.Sign(forceVector.y);
