@@ -9,12 +9,8 @@ public class InputTouch25Buttons : InputAbstraction
 
     public float speed;
 
-    /// <summary>
-    /// Field names and default keys are crossed: keyRight defaults to LeftArrow and keyLeft to
-    /// RightArrow.
-    /// </summary>
-    public KeyCode keyRight = KeyCode.LeftArrow;
-    public KeyCode keyLeft = KeyCode.RightArrow;
+    public KeyCode keyRight = KeyCode.RightArrow;
+    public KeyCode keyLeft = KeyCode.LeftArrow;
     public KeyCode keyJump = KeyCode.UpArrow;
 
     public float leftPos = 0.33f;

@@ -201,6 +201,24 @@ public class InputJoystickSlipTests
 	}
 }
 
+public class InputTouch25ButtonsSlipTests
+{
+	[Theory]
+	[InlineData(KeyCode.LeftArrow, -1f)]
+	[InlineData(KeyCode.RightArrow, 1f)]
+	public void ArrowKeysMoveTheirOwnWayWhenNothingTouches(KeyCode key, float control)
+	{
+		Engine.Reset();
+		Input.Release();
+		Engine.Frame();
+		InputTouch25Buttons input = TestStage.Idle<InputTouch25Buttons>("Input");
+		input.leftRightRegion = TestStage.Idle<InputRegion>("Region");
+		Input.PressKey(key);
+		try { Assert.Equal(control, input.GetLateralControl()); }
+		finally { Input.ReleaseKey(key); }
+	}
+}
+
 public class HostScrollListSlipTests
 {
 	class MeasuredList : HostScrollList
