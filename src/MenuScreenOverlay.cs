@@ -105,7 +105,8 @@ public class MenuScreenOverlay : MonoBehaviour {
 		}
 		
 		public void fadeOn(float duration) {
-			if (on == false) {
+			// Also starts over a help fade, so connecting and launching go fully black.
+			if (on == false || targetAlpha == HELP_ALPHA) {
 				overlayObject.renderer.enabled = true;
 				
 				on = true;
@@ -119,8 +120,7 @@ public class MenuScreenOverlay : MonoBehaviour {
 		}
 		
 		public void fadeToHelp() {
-			// Shares the on flag with fadeOn, so going from help to fully black needs a fadeOff in
-			// between.
+			// Shares the on flag with fadeOn, so a fade to black is not turned to help.
 			if (on == false) {
 				overlayObject.renderer.enabled = true;
 				

@@ -219,6 +219,33 @@ public class InputTouch25ButtonsSlipTests
 	}
 }
 
+public class MenuScreenOverlaySlipTests
+{
+	[Fact]
+	public void LaunchingOverAHelpPageFadesToBlack()
+	{
+		Engine.Reset();
+		Connection connection = Connection.connection = TestStage.Idle<Connection>("Connection");
+		connection.connectingMessage = new GameObject("Connecting");
+		connection.connectingMessage.active = false;
+		MenuScreenOverlay overlay = TestStage.Idle<MenuScreenOverlay>("Overlay");
+		overlay.menu = TestStage.Idle<StartMenu>("Menu");
+		overlay.blackOverlayObject = new GameObject("Black");
+		overlay.blackOverlayObject.AddComponent<Renderer>();
+		overlay.Awake();
+		Action run = () => { for (int i = 0; i < 60; i++) { overlay.Update(); Engine.Frame(); } };
+		overlay.menu.firstChoiceMade = true;
+		run();
+		overlay.menu.showingHelpPage = new GameObject("Help");
+		run();
+		Assert.True(connection.menuOverlayIsGray);
+
+		connection.launchingGame = true;
+		run();
+		Assert.True(connection.menuOverlayIsBlack);
+	}
+}
+
 public class HostScrollListSlipTests
 {
 	class MeasuredList : HostScrollList
