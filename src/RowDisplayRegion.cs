@@ -16,11 +16,11 @@ public class RowDisplayRegion : DisplayRegion
     }
 
     /// <summary>
-    /// Rows count from 1 to rowCount, and out-of-range values are ignored.
+    /// Rows count from 0 to rowCount - 1, and out-of-range values are ignored.
     /// </summary>
     public void SetRow(int row)
     {
-        if (row > 0 && row <= rowCount)
+        if (row >= 0 && row < rowCount)
             rowCurrent = row;
     }
 }

@@ -246,6 +246,25 @@ public class MenuScreenOverlaySlipTests
 	}
 }
 
+public class RowDisplayRegionSlipTests
+{
+	[Theory]
+	[InlineData(0, 0)]
+	[InlineData(2, 2)]
+	[InlineData(3, 1)]  // past the last row
+	public void SetRowTakesRowsFromZeroToTheLast(int row, int selected)
+	{
+		Engine.Reset();
+		RowDisplayRegion region = TestStage.Idle<RowDisplayRegion>("Region");
+		region.rowCount = 3;
+		region.rowCurrent = 1;
+
+		region.SetRow(row);
+
+		Assert.Equal(selected, region.rowCurrent);
+	}
+}
+
 public class HostScrollListSlipTests
 {
 	class MeasuredList : HostScrollList
