@@ -17,7 +17,7 @@ public class InputJoystick : InputAbstraction
     public InputRegion validRegion;
     public ActualGame game;
 
-    public bool calibrated = true;
+    public bool calibrated = false;
     public Vector2 center = new Vector2(0, 0);
     public Vector2 controlTouch = new Vector2(0, 0);
     public Vector2 neutralDistance = new Vector2(0.015f, 0.02f);

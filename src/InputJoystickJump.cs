@@ -22,7 +22,7 @@ public class InputJoystickJump : InputAbstraction
 
     public Camera hudCamera;
 
-    public bool calibrated = true;
+    public bool calibrated = false;
     /// <summary>
     /// Touch origin in the valid region's normalized coordinates, set on the first frame of each
     /// touch.

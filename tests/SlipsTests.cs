@@ -195,6 +195,7 @@ public class InputJoystickSlipTests
 		InputJoystick joystick = TestStage.Idle<InputJoystick>("Joystick");
 		joystick.validRegion = TestStage.Idle<InputRegion>("Region");
 		joystick.center = joystick.controlTouch = new Vector2(0.5f, 0.5f);
+		joystick.calibrated = true;
 
 		Assert.Equal(0f, joystick.GetAxis(InputJoystick.Axis.Horizontal));
 		Assert.Equal(new Vector2(0.5f, 0.5f), joystick.controlTouch);
