@@ -44,12 +44,11 @@ public class InputRegion : MonoBehaviour
 	}
 
 	/// <summary>
-	/// _center is in normalized screen coordinates. The result is relative to the region: 0-1
-	/// across it, with 0.5 at the middle.
+	/// _center and the result are relative to the region: 0-1 across it, with 0.5 at the middle.
 	/// </summary>
 	public Vector2 GetClosestTouchPosition(Vector2 _center)
 	{
-		Vector2 center = new Vector2(_center.x*Screen.width, _center.y*Screen.height);
+		Vector2 center = new Vector2((_center.x*sizex+posx)*Screen.width, (_center.y*sizey+posy)*Screen.height);
 		bool found = false;
         Touch closestTouch = default(Touch);
 		float closestDist = 1000000;
