@@ -67,11 +67,11 @@ public class MainMusic : MonoBehaviour
 
 	private void DoFade()
 	{
-		// The volume changes only strictly inside the fade window, so a zero duration leaves it
-		// untouched.
-		if (mainMusic && Time.time > fadeStartTime && Time.time < fadeStartTime + fadeDuration)
+		// The volume follows the fade after it starts and ends at the target once the window has
+		// passed; a zero duration sets the target on the next frame.
+		if (mainMusic && Time.time > fadeStartTime && currentVolume != fadeEndVolume)
 		{
-			float ratio = (Time.time - fadeStartTime) / fadeDuration;
+			float ratio = Mathf.Min((Time.time - fadeStartTime) / fadeDuration, 1f);
 			currentVolume = fadeStartVolume * (1.0f - ratio) + fadeEndVolume * ratio;
 			mainMusic.volume = currentVolume;
 		}
