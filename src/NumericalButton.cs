@@ -70,7 +70,7 @@ public class NumericalButton : MonoBehaviour
         }
 
         this.displayer = transform.FindChild("TextDisplayer" + nbSlots).GetComponent<TextDisplayer>();
-        this.displayer.Initialize(menu, defaultValue + substring);
+        this.displayer.Initialize(menu, currentValue + substring);
 
         updateDisplay();
         UpdateButtonsState();
