@@ -48,6 +48,7 @@ public class UpgradeScreen : MonoBehaviour {
 			backTimeRemaining -= Time.deltaTime;
 			if(backTimeRemaining <= 0)
 			{
+				backTimeRemaining = 0;
 				Connection.GetConnection().LoadLevel("StartMenu");
 			}
 		}
