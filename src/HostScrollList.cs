@@ -336,9 +336,9 @@ public class HostScrollList : MonoBehaviour
         filterButton.SetStyle((showingNameFilter ? StartMenu.ButtonStyle.Active : StartMenu.ButtonStyle.Inactive));
         nameFilterTextField.gameObject.SetActiveRecursively(showingNameFilter);
 
-        // nameFilter starts as string.Empty, so the saved filter is loaded here only if nameFilter
-        // is null.
-        if (nameFilter == null)
+        // The saved filter is loaded the first time the filter opens, while nameFilter is still
+        // empty.
+        if (nameFilter == string.Empty)
         {
             nameFilter = PlayerPrefs.GetString("NAME_FILTER");
             nameFilterTextField.Text = nameFilter;
