@@ -662,6 +662,7 @@ public class HostScrollList : MonoBehaviour
                                 currentPos--;
                                 currentHost = hostList[currentPos];
                             }
+                            else currentHost = hostList.Count != 0 ? hostList[currentPos] : null;
                             hasChanged = true;
                         }
                         else
