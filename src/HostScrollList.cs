@@ -105,8 +105,8 @@ public class HostScrollList : MonoBehaviour
 
     public void Initialize(StartMenu menu)
     {
-        // A missing key reads as 0, so both mode filters start off until the player toggles them
-        // once.
+        // StartMenu.Awake stores both mode filters as on when they are missing, so a first launch
+        // lists every game.
         carrotFilterOn = PlayerPrefs.GetInt("CARROT_FILTER_ON") == 1;
         deathmatchFilterOn = PlayerPrefs.GetInt("DEATHMATCH_FILTER_ON") == 1;
 
