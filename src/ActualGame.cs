@@ -505,9 +505,9 @@ public class ActualGame : GameIF {
 		if (isServer) {
 			if (phase == GamePhase.Warmup || phase == GamePhase.Waiting || (phase == GamePhase.Playing && !rules.IsPlayOver())) {
 				winner = null;
+			} else {
+				winner = rules.GetWinner();
 			}
-
-			winner = rules.GetWinner();
 		}
 
 		return winner;

@@ -798,8 +798,8 @@ public class CellWorld : MonoBehaviour {
 			return;
 		}
 		string text = (asset.text).Normalize();
-		// A trailing newline yields an empty last line, which fails the length check below.
-		string[] data = text.Split('\n');
+		// Rows end with \n, \r\n or \r; a trailing line end leaves no empty last line.
+		string[] data = text.Split(new char[] {'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
 
 		if (data.Length == 0) {
 			Debug.LogError("ERROR: Level:'" + path + "' is empty");

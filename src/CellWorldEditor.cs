@@ -61,6 +61,8 @@ public class CellWorldEditor : MonoBehaviour
 		if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(editKey))
 		{
 			editModeOn = false;
+			if (cursor)
+				Destroy(cursor);
 			return;
 		}
 

@@ -104,6 +104,11 @@ public class MultiStreamer : MonoBehaviour
 			else
 			{
 				Debug.LogError("Player " + i + " is null");
+				// The client reads a position and a speed for every slot.
+				int encodedPosition = 0;
+				short encodedSpeed = 0;
+				stream.Serialize(ref encodedPosition);
+				stream.Serialize(ref encodedSpeed);
 			}
 			++i;
 		}

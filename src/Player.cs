@@ -486,7 +486,7 @@ public class Player : MonoBehaviour {
 		float lag = (float) (Network.time - time);
 		lag = Mathf.Min(lag, 0.05f);
 
-		if(lastPacket.time + 0.2f > Time.time) {
+		if(lastPacket.time + 0.2f > Network.time) {
 			if(rabbit) {
 				// The blend factor scales with frame time against a 30 ms frame, e.g. 15 ms gives
 				// 0.25 for position and 0.4 for speed, capped at 0.5 and 0.8.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -337,5 +338,132 @@ public class AchievementsSlipTests
 		Achievements.WinAchievements(game, winner);
 
 		Assert.False(Achievements.AchievementIsUnlocked(Achievements.ACH_WINNOKILLS));
+	}
+}
+
+public class ActualGameSlipTests
+{
+	/// <summary>A deathmatch server with one player ahead: no winner is named before play is over.</summary>
+	[Theory]
+	[InlineData(ActualGame.GamePhase.Warmup, false)]
+	[InlineData(ActualGame.GamePhase.Playing, false)]
+	[InlineData(ActualGame.GamePhase.LastPlayerAction, true)]
+	public void ServerNamesTheWinnerOnlyOncePlayIsOver(ActualGame.GamePhase phase, bool named)
+	{
+		Engine.Reset();
+		HostHarness.FreshDevice();
+		ActualGame game = TestStage.Idle<ActualGame>("Game");
+		game.isServer = true;
+		Player leader = TestStage.Idle<Player>("Leader");
+		game.playerList.Add(TestStage.Idle<Player>("Other"));
+		game.playerList.Add(leader);
+		Deathmatch rules = new Deathmatch(game);
+		rules.LoadGame();
+		rules.SetTimeParameters(3, 60f);
+		game.rules = rules;
+		leader.deathmatchPoints = 4;
+		game.phase = phase;
+
+		Assert.Same(named ? leader : null, game.GetWinner());
+	}
+}
+
+public class CellWorldSlipTests
+{
+	[Theory]
+	[InlineData("\n")]
+	[InlineData("\r\n")]
+	[InlineData("\r")]
+	public void LevelLoadsWhateverItsLinesEndWith(string end)
+	{
+		Engine.Reset();
+		string name = "Levels/slip" + end.Replace("\r", "r").Replace("\n", "n");
+		string file = Path.Combine(AppContext.BaseDirectory, "Resources", name + ".txt");
+		File.WriteAllText(file, "#  #" + end + "#  #" + end + "####" + end);
+		try
+		{
+			CellWorld world = TestStage.Idle<CellWorld>("World");
+			typeof(CellWorld).GetMethod("WorldFromFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(world, new object[] { name });
+
+			Assert.Equal(3, world.cellY);
+			Assert.Equal(CellWorld.Env.Ground, world.GetEnv(1, 0));
+			Assert.Equal(CellWorld.Env.Air, world.GetEnv(1, 2));
+		}
+		finally { File.Delete(file); }
+	}
+}
+
+public class MultiStreamerSlipTests
+{
+	/// <summary>The server's first slot is empty: the client still reads the second slot's player where it is.</summary>
+	[Fact]
+	public void SlotAfterAnEmptyOneGetsItsOwnPlayersPosition()
+	{
+		Engine.Reset();
+		CellWorld world = TestStage.Idle<CellWorld>("World");
+		Player sent = TestStage.Idle<Player>("Sent"), gone = TestStage.Idle<Player>("Gone"), got = TestStage.Idle<Player>("Got");
+		sent.world = gone.world = got.world = world;
+		sent.deathPosition = new Vector2(20f, 10f); // no rabbit: its position is this
+		MultiStreamer server = TestStage.Idle<MultiStreamer>("Server"), client = TestStage.Idle<MultiStreamer>("Client");
+		server.Initialize(new Player[] { null, sent }, true);
+		client.Initialize(new Player[] { gone, got }, false);
+		BitStream stream = new BitStream { isWriting = true };
+
+		server.OnSerializeNetworkView(stream, new NetworkMessageInfo());
+		stream.isWriting = false;
+		client.OnSerializeNetworkView(stream, new NetworkMessageInfo { timestamp = Network.time });
+
+		object packet = typeof(Player).GetField("lastPacket", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(got);
+		Vector3 pos = (Vector3)packet.GetType().GetField("pos").GetValue(packet);
+		Assert.Equal(20f, pos.x, 1);
+		Assert.Equal(10f, pos.y, 1);
+	}
+}
+
+public class PlayerSlipTests
+{
+	/// <summary>A client's packets carry the server's clock (Network.time), not the client's own game time.</summary>
+	[Theory]
+	[InlineData(-5.0, 0f, true)]    // client started 5 s before the server; a packet just sent is followed
+	[InlineData(5.0, -0.5f, false)] // server started 5 s before the client; a packet sent 0.5 s ago is not
+	public void ClientFollowsOnlyFreshServerPackets(double clockOffset, float age, bool follows)
+	{
+		Engine.Reset();
+		Engine.Frame();
+		Player player = TestStage.Idle<Player>("Remote");
+		player.game = TestStage.Idle<ActualGame>("Game");
+		player.rabbit = TestStage.Idle<Rabbit>("Rabbit");
+		player.rabbit.pos = new Vector2(10f, 5f);
+		FieldInfo peer = typeof(Network).GetField("peerType", BindingFlags.NonPublic | BindingFlags.Static);
+		try
+		{
+			peer.SetValue(null, Enum.Parse(peer.FieldType, "Client"));
+			typeof(Network).GetField("timeOffset", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, clockOffset);
+			player.ReceiveDataFromServer(new Vector3(11f, 5f, 0f), Vector3.zero, (float)Network.time + age);
+
+			player.Update();
+
+			Assert.Equal(follows, player.rabbit.pos.x > 10f);
+		}
+		finally { typeof(Network).GetMethod("Reset", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null); }
+	}
+}
+
+public class CellWorldEditorSlipTests
+{
+	[Fact]
+	public void LeavingEditModeTakesThePreviewCursorAway()
+	{
+		Engine.Reset();
+		CellWorldEditor editor = new GameObject("Editor").AddComponent<CellWorldEditor>();
+		editor.editModeOn = true;
+		editor.cursor = new GameObject("Cursor");
+		Input.PressKey(KeyCode.LeftControl);
+		Input.PressKey(KeyCode.E);
+		try { Engine.Frame(); }
+		finally { Input.ReleaseKey(KeyCode.LeftControl); Input.ReleaseKey(KeyCode.E); }
+
+		Assert.False(editor.editModeOn);
+		Assert.False(editor.cursor);
 	}
 }
