@@ -743,7 +743,7 @@ public class ActualGame : GameIF {
 					player.deadRabbit.RemoveFromScene();
 				}
 
-				Destroy(player);
+				Destroy(player.gameObject);
 				break;
 			}
 		}

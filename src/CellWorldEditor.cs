@@ -43,8 +43,8 @@ public class CellWorldEditor : MonoBehaviour
 		float yRatio = Input.mousePosition.y / Screen.height;
 		float posY = top * yRatio + (1f - yRatio) * bottom;
 
-		// The int cast truncates toward zero, so -0.5 and 0.5 both land in cell 0.
-		return new IntPair((int)posX, (int)posY);
+		// Rounded down, so -0.5 lands in cell -1 and 0.5 in cell 0.
+		return new IntPair((int)Mathf.Floor(posX), (int)Mathf.Floor(posY));
 	}
 
 	void Update()

@@ -464,6 +464,7 @@ public class Connection : MonoBehaviour
 		if(error == NetworkConnectionError.TooManyConnectedPlayers)
 		{
 			DisplayHudMessage("Game is full", Param.ERROR_MESSAGE_COLOR);
+			connectingStartTime = -1;
 		}
 		else if(!isServer)
 		{

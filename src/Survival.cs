@@ -204,14 +204,18 @@ public class Survival : GameRules
     
     public override void StartGame()
     {
-        // SetupSurvival appends to survivalRounds without clearing it first, so every call adds
-        // the full table again.
+        // SetupSurvival rebuilds survivalRounds from an empty list, so each run gets the table once.
         SetupSurvival();
         game.SpawnAllPlayersRabbits();
-        // Removes any enemy rabbits left from an earlier run before the list is reset.
+        // Removes any enemy rabbits left from an earlier run, with their players and HUD
+        // indicators, before the list is reset.
         foreach(Player p in playerSurvivalList)
+        {
             if (p.rabbit)
                 p.rabbit.RemoveFromScene();
+            Object.Destroy(p.hudIndicator);
+            Object.Destroy(p.gameObject);
+        }
         playerSurvivalList = new List<Player>();
         totalPlayTime = 0.0f;
         game.StartPhase(ActualGame.GamePhase.Warmup, getWarmupDuration(), false);
@@ -481,6 +485,7 @@ public class Survival : GameRules
 
         // Index in this list equals the round number; each array is one round, with one entry per
         // enemy giving its difficulty.
+        survivalRounds.Clear();
         survivalRounds.Add(new SurvivalRound(new float[] { 0.0f }));
         survivalRounds.Add(new SurvivalRound(new float[] { 0.0f, 0.0f }));
         survivalRounds.Add(new SurvivalRound(new float[] { 0.0f, 0.0f }));
