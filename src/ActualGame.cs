@@ -246,22 +246,22 @@ public class ActualGame : GameIF {
 	/// Mode IDs start at 1. Zero or unknown IDs become DeathMatch.
 	/// </summary>
 	public static GameMode ConvertIDtoMode(int id) {
-		GameMode phase;
+		GameMode mode;
 		switch (id) {
 		case 1:
-			phase = GameMode.DeathMatch;
+			mode = GameMode.DeathMatch;
 			break;
 		case 2:
-			phase = GameMode.CarrotHunt;
+			mode = GameMode.CarrotHunt;
 			break;
 		case 3:
-			phase = GameMode.Survival;
+			mode = GameMode.Survival;
 			break;
 		default:
-			phase = GameMode.DeathMatch;
+			mode = GameMode.DeathMatch;
 			break;
 		}
-		return phase;
+		return mode;
 	}
 
 	public static int ConvertModeToID(GameMode mode) {
