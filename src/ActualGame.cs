@@ -418,11 +418,11 @@ public class ActualGame : GameIF {
 
 	public void NewPhaseReceivedFromServer(int phaseID) {
 
-		GamePhase newPhase = ConvertIDtoPhase(phaseID);
+		GamePhase serverPhase = ConvertIDtoPhase(phaseID);
 
 		// A repeated phase ID is ignored, so the closing hooks never run twice for the same
 		// transition.
-		if (newPhase == phase) {
+		if (serverPhase == phase) {
 			return;
 		}
 
@@ -448,7 +448,7 @@ public class ActualGame : GameIF {
 
 		// Client phases start locked with zero duration, so IsPhaseOver never ends them locally.
 		// Only the next message from the server moves the client on.
-		StartPhase(newPhase, 0f, true);
+		StartPhase(serverPhase, 0f, true);
 
 		this.newPhase = true;
 	}
