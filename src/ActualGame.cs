@@ -314,14 +314,14 @@ public class ActualGame : GameIF {
 		//server side game mode/map
 		if (isServer) {
 			// An unknown map key, or a map whose prefab is not assigned, falls back to spring.
-			string str = PlayerPrefs.GetString("MAP");
-			if (str == "MAP_SPRING" && springWorldPrefab) {
+			string mapStr = PlayerPrefs.GetString("MAP");
+			if (mapStr == "MAP_SPRING" && springWorldPrefab) {
 				worldPrefab = springWorldPrefab;
-			} else if (str == "MAP_SUMMER" && summerWorldPrefab) {
+			} else if (mapStr == "MAP_SUMMER" && summerWorldPrefab) {
 				worldPrefab = summerWorldPrefab;
-			} else if (str == "MAP_FALL" && fallWorldPrefab) {
+			} else if (mapStr == "MAP_FALL" && fallWorldPrefab) {
 				worldPrefab = fallWorldPrefab;
-			} else if (str == "MAP_WINTER" && winterWorldPrefab) {
+			} else if (mapStr == "MAP_WINTER" && winterWorldPrefab) {
 				worldPrefab = winterWorldPrefab;
 			} else {
 				worldPrefab = springWorldPrefab;
