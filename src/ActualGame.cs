@@ -24,7 +24,7 @@ public class ActualGame : GameIF {
 	/// <summary>
 	/// Upper bound on players in one match.
 	/// </summary>
-	public int maxPlayers = 6;
+	public int maxPlayers = Parameters.MAX_PLAYER_COUNT;
 
 	//WORLD ---------------------------------------------
 	public GameCameraScript playerCamera;
