@@ -182,9 +182,9 @@ public class CarrotHunt : GameRules
 		{
 			return true;
 		}
-		foreach (Player pliste in game.playerList) 
+		foreach (Player player in game.playerList) 
 		{
-			if(pliste.carrotIdList.Count >= game.world.carrotSpawnerList.Count)
+			if(player.carrotIdList.Count >= game.world.carrotSpawnerList.Count)
 			{
 				return true;
 			}

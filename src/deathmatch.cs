@@ -168,9 +168,9 @@ public class Deathmatch : GameRules
 		{
 			return true;
 		}
-		foreach (Player pliste in game.playerList) 
+		foreach (Player player in game.playerList) 
 		{
-			if(pliste.deathmatchPoints >= killLimit)
+			if(player.deathmatchPoints >= killLimit)
 			{
 				return true;
 			}
