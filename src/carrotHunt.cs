@@ -303,12 +303,12 @@ public class CarrotHunt : GameRules
 		if(game.isServer)
 		{
 			Player p = game.playerList[0];
-			foreach(Player i in game.playerList)
+			foreach(Player candidate in game.playerList)
 			{
-				if(i.carrotIdList.Count > p.carrotIdList.Count || 
-				   (i.carrotIdList.Count == p.carrotIdList.Count && i.lastTimeCarrotTaken < p.lastTimeCarrotTaken))
+				if(candidate.carrotIdList.Count > p.carrotIdList.Count || 
+				   (candidate.carrotIdList.Count == p.carrotIdList.Count && candidate.lastTimeCarrotTaken < p.lastTimeCarrotTaken))
 				{
-					p=i;
+					p=candidate;
 				}
 			}
 			return p;

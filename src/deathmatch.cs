@@ -285,12 +285,12 @@ public class Deathmatch : GameRules
 		if(game.isServer)
 		{
 			Player p = game.playerList[0];
-			foreach(Player i in game.playerList)
+			foreach(Player candidate in game.playerList)
 			{
-				if(i.deathmatchPoints > p.deathmatchPoints || 
-				   (i.deathmatchPoints == p.deathmatchPoints && i.lastTimeKill < p.lastTimeKill))
+				if(candidate.deathmatchPoints > p.deathmatchPoints || 
+				   (candidate.deathmatchPoints == p.deathmatchPoints && candidate.lastTimeKill < p.lastTimeKill))
 				{
-					p=i;
+					p=candidate;
 				}
 			}
 			return p;
