@@ -357,12 +357,12 @@ public class CarrotHunt : GameRules
 			p.ResetCarrots();
 		}
 
-		List<Carrot> l = new List<Carrot>();
+		List<Carrot> carrots = new List<Carrot>();
 		foreach(Carrot c in carrotList)
 		{
-			l.Add (c);
+			carrots.Add (c);
 		}
-		foreach(Carrot c in l)
+		foreach(Carrot c in carrots)
 		{
 			c.RemoveFromScene();
 		}
