@@ -382,7 +382,7 @@ public class CarrotHunt : GameRules
 	/// </summary>
 	public void RespawnCarrot(int carrotId)
 	{
-		SpawnCarrotWithDelay(carrotId, 0.3f);
+		SpawnCarrotWithDelay(carrotId, Parameters.CARROT_RESPAWN_DELAY);
 	}
 
 	/// <summary>
