@@ -295,20 +295,20 @@ public class Survival : GameRules
     }
     public override bool IsPlayOver()
     {
-        bool surivivalLeft = false;
+        bool survivalLeft = false;
 
         //check if all survival ai's are dead
         foreach (Player p in playerSurvivalList)
         {
             if (p.isInGame)
             {
-                surivivalLeft = true;
+                survivalLeft = true;
                 break;
             }
         }
 
         //if all survival players are dead, play is over
-        if (!surivivalLeft)
+        if (!survivalLeft)
         {
             return true;
         }
