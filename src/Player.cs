@@ -14,7 +14,7 @@ public class Player : MonoBehaviour {
 	
 	public int playerID;
 	public bool local;
-	public bool surivalEnemy;
+	public bool survivalEnemy;
 
 	public int colorIndex;
 	public Color rabbitColor;
@@ -246,7 +246,7 @@ public class Player : MonoBehaviour {
 					((CarrotHunt)actualGame.rules).RespawnCarrot(idCarrot);
 				}
 				carrotIdList = new List<int>();
-			} else if(actualGame.gameMode == ActualGame.GameMode.Survival && !surivalEnemy) {
+			} else if(actualGame.gameMode == ActualGame.GameMode.Survival && !survivalEnemy) {
 				Achievements.SurvivalDie();
 				((Survival) actualGame.rules).perfectRound = false;
 			}
@@ -282,7 +282,7 @@ public class Player : MonoBehaviour {
 			} else if(actualGame.gameMode == ActualGame.GameMode.Survival) {
 				// A survival player uses up one shared life per respawn; with none left, or as an
 				// enemy, the player leaves the game.
-				if(!surivalEnemy && ((Survival) actualGame.rules).currentSurvivalLives > 0) {
+				if(!survivalEnemy && ((Survival) actualGame.rules).currentSurvivalLives > 0) {
 					world.SpawnRabbit(this, false);
 					((Survival) actualGame.rules).currentSurvivalLives--;
 					isInGame = true;

@@ -102,7 +102,7 @@ public class Survival : GameRules
             {
                 PlayerAI pAI = (PlayerAI)Object.Instantiate(rules.game.playerAIPrefab, Vector3.zero, Quaternion.identity);
                 pAI.name = "AI Survival Player " + iIndex;
-				pAI.surivalEnemy = true;
+				pAI.survivalEnemy = true;
 
                 if (decorationList != null)
                 {
