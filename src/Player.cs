@@ -417,11 +417,11 @@ public class Player : MonoBehaviour {
 	/// </summary>
 	public PositionArchive GetPos(float time) {
 		PositionArchive ret = null;
-		float minNum = 0;
+		float minTimeGap = 0;
 		foreach(PositionArchive p in positionArchives) {
-			if(ret == null || Mathf.Abs(time - p.time) < minNum) {
+			if(ret == null || Mathf.Abs(time - p.time) < minTimeGap) {
 				ret = p;
-				minNum = Mathf.Abs(time - p.time);
+				minTimeGap = Mathf.Abs(time - p.time);
 			}
 		}
 		if(ret != null) {
