@@ -474,7 +474,7 @@ public class Player : MonoBehaviour {
 	protected void NetworkLerp() {
 		// Packets older than 0.1 s by local time are ignored, leaving the rabbit on its own
 		// motion.
-		if(Time.time - lastPacket.localTime > 0.1f) {
+		if(Time.time - lastPacket.localTime > Parameters.TOO_OLD_PACKAGE) {
 			return;
 		}
 		
