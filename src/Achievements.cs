@@ -814,8 +814,8 @@ public class Achievements : MonoBehaviour
 		}
 	}
 	
-	public static int IncrementInteger(string achivement, bool permanent) {
-		return IncrementInteger(achivement, permanent, 1);
+	public static int IncrementInteger(string achievement, bool permanent) {
+		return IncrementInteger(achievement, permanent, 1);
 	}
 	
 	/// <summary>
