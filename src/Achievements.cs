@@ -262,7 +262,7 @@ public class Achievements : MonoBehaviour
 	/// Maps the constants to the service's numeric achievement ids. Unknown names and the survival
 	/// record both return -1, and Unlock still forwards that -1 to the service.
 	/// </summary>
-	public static int GetAchievementOpenFeintName(string achievement)
+	public static int GetAchievementOpenFeintId(string achievement)
 	{
 		switch (achievement) {
 			case ACH_2AIRKILLS:
@@ -692,7 +692,7 @@ public class Achievements : MonoBehaviour
 		}
 		
 		// OpenFeint
-		OpenFeintIF.UnlockAchievement(GetAchievementOpenFeintName(achievement));
+		OpenFeintIF.UnlockAchievement(GetAchievementOpenFeintId(achievement));
 	}
 	
 	public static void DisplayAchievement(string achievement, float delay) {
