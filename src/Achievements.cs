@@ -349,7 +349,7 @@ public class Achievements : MonoBehaviour
 	{
 		// Compares the unlocked-list count before and after, so the return value means "something
 		// new was unlocked this call"; repeat unlocks do not add to the list.
-		int n = unlockedAchievements.Count;
+		int unlockedBefore = unlockedAchievements.Count;
 		if (roundLevel == 5) {
 			// Perfect-round achievements depend on survivalDied, which only SurvivalDie sets and
 			// which NewGame does not clear.
@@ -377,7 +377,7 @@ public class Achievements : MonoBehaviour
 				OpenFeintIF.SetHighScore(LDB_SURVIVAL_RECORD, record);
 			}
 		}
-		return unlockedAchievements.Count > n;
+		return unlockedAchievements.Count > unlockedBefore;
 	}
 	
 	public static bool MenuKillAchievement()
@@ -392,7 +392,7 @@ public class Achievements : MonoBehaviour
 		
 	public static bool KillAchievements(ActualGame game, Player killer, Player killed)
 	{
-		int n = unlockedAchievements.Count;
+		int unlockedBefore = unlockedAchievements.Count;
 		
 		if (killer.local) {
 			Achievements.IncrementInteger(Achievements.LDB_KILLS, true);
@@ -552,12 +552,12 @@ public class Achievements : MonoBehaviour
 		
 		}
 		
-		return unlockedAchievements.Count > n;
+		return unlockedAchievements.Count > unlockedBefore;
 	}
 	
 	public static bool CaptureAchievements(ActualGame game, Player capturer)
 	{
-		int n = unlockedAchievements.Count;
+		int unlockedBefore = unlockedAchievements.Count;
 		
 		if (capturer.local) {
 			Achievements.IncrementInteger(Achievements.LDB_CARROTS, true);
@@ -587,7 +587,7 @@ public class Achievements : MonoBehaviour
 				}
 			}
 			
-			return unlockedAchievements.Count > n;
+			return unlockedAchievements.Count > unlockedBefore;
 		} else {
 			return false;
 		}
@@ -595,7 +595,7 @@ public class Achievements : MonoBehaviour
 	
 	public static bool TimeAchievements(float playTime)
 	{
-		int n = unlockedAchievements.Count;
+		int unlockedBefore = unlockedAchievements.Count;
 		
 		// Play time is buffered in memory and written to PlayerPrefs only in chunks of at least 5
 		// s, so the saved storage is not touched every frame. Any remainder under 5 s is kept for
@@ -612,12 +612,12 @@ public class Achievements : MonoBehaviour
 			accumulatedTime = 0f;
 		}
 		
-		return unlockedAchievements.Count > n;
+		return unlockedAchievements.Count > unlockedBefore;
 	}
 	
 	public static bool WinAchievements(ActualGame game, Player winner)
 	{
-		int n = unlockedAchievements.Count;
+		int unlockedBefore = unlockedAchievements.Count;
 		// Leaderboard wins count only when there is exactly one local player, and Carrot Hunt wins
 		// also need more than one player in the game.
 		if (winner.local && game.playerLocalCount == 1) {
@@ -652,7 +652,7 @@ public class Achievements : MonoBehaviour
 			}
 		}
 
-		return unlockedAchievements.Count > n;
+		return unlockedAchievements.Count > unlockedBefore;
 	}
 	
 	public static void NewGame()
