@@ -485,47 +485,47 @@ public class Achievements : MonoBehaviour
    			// 0..3 under 5 s and does not repeat the unlock.
    			if (killTimes[killer].Count >= 4 &&
 		        killTimes[killer][killTimes[killer].Count - 1] - killTimes[killer][killTimes[killer].Count - 4] <= 5f) {
-		        bool ok = false;
+		        bool earlierStreak = false;
 		        for (int i = 1; i < 4; i++) {
 		            // Stops once there are too few older kills to form another full window, so
 		            // with exactly four kills the loop never runs and the streak counts.
 		            if (killTimes[killer].Count < i + 4) break;
 		            if (killTimes[killer][killTimes[killer].Count - 1 - i] - killTimes[killer][killTimes[killer].Count - 4 - i] < 5f) {
-		                ok = true;
+		                earlierStreak = true;
 		                break;
 		            }
 		        }
-		        if (!ok) {
+		        if (!earlierStreak) {
 		            Achievements.Unlock(Achievements.ACH_4FASTKILLS, true);
 		        }
 		    }
 		    // Same windowed rule as the four-kill case, with seven kills inside 8 s.
 		    if (killTimes[killer].Count >= 7 &&
 		        killTimes[killer][killTimes[killer].Count - 1] - killTimes[killer][killTimes[killer].Count - 7] <= 8f) {
-		        bool ok = false;
+		        bool earlierStreak = false;
 		        for (int i = 1; i < 7; i++) {
 		            if (killTimes[killer].Count < i + 7) break;
 		            if (killTimes[killer][killTimes[killer].Count - 1 - i] - killTimes[killer][killTimes[killer].Count - 7 - i] < 8f) {
-		                ok = true;
+		                earlierStreak = true;
 		                break;
 		            }
 		        }
-		        if (!ok) {
+		        if (!earlierStreak) {
 		            Achievements.Unlock(Achievements.ACH_7FASTKILLS, true);
 		        }
 		    }
 		    // Same windowed rule with ten kills inside 12 s.
 		    if (killTimes[killer].Count >= 10 &&
 		        killTimes[killer][killTimes[killer].Count - 1] - killTimes[killer][killTimes[killer].Count - 10] <= 12f) {
-		        bool ok = false;
+		        bool earlierStreak = false;
 		        for (int i = 1; i < 10; i++) {
 		            if (killTimes[killer].Count < i + 10) break;
 		            if (killTimes[killer][killTimes[killer].Count - 1 - i] - killTimes[killer][killTimes[killer].Count - 10 - i] < 12f) {
-		                ok = true;
+		                earlierStreak = true;
 		                break;
 		            }
 		        }
-		        if (!ok) {
+		        if (!earlierStreak) {
 		            Achievements.Unlock(Achievements.ACH_10FASTKILLS, true);
 		        }
 		    }
