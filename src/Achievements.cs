@@ -684,7 +684,7 @@ public class Achievements : MonoBehaviour
 			if (!already_unlocked) {
 				Connection.GetConnection().DisplayHudMessage("Achievement: " + GetAchievementMessage(achievement), Color.white);
 			}
-			DisplayAchievement(achievement, 2.0f);
+			DisplayAchievement(achievement, Parameters.ACHIEVEMENT_DISPLAY_DELAY);
 			if (!already_unlocked) {
 				PlayerPrefs.SetInt(achievement, ACH_UNLOCKED);
 				unlockedAchievements.Add(achievement);
@@ -954,7 +954,7 @@ public class Achievements : MonoBehaviour
 				hudDisplayer1.Text = string.Empty;
 			}
 			if (achievementsToDisplay.Count > 0 && hideAchievementTime2 - Time.time < 1f) {
-				DisplayAchievement(achievementsToDisplay.Dequeue(), 2f);
+				DisplayAchievement(achievementsToDisplay.Dequeue(), Parameters.ACHIEVEMENT_DISPLAY_DELAY);
 			}
 		}
 		if (Time.time >= hideAchievementTime2) {
@@ -962,7 +962,7 @@ public class Achievements : MonoBehaviour
 				hudDisplayer2.Text = string.Empty;
 			}
 			if (achievementsToDisplay.Count > 0 && hideAchievementTime1 - Time.time < 1f) {
-				DisplayAchievement(achievementsToDisplay.Dequeue(), 2f);
+				DisplayAchievement(achievementsToDisplay.Dequeue(), Parameters.ACHIEVEMENT_DISPLAY_DELAY);
 			}
 		}
 		// The emit flags are set by DisplayAchievement and cleared at the end of each Update, so a
