@@ -183,7 +183,7 @@ public class CellWorld : MonoBehaviour {
 	/// scores 1000000 and the first one in the list wins. spawnerList must not be empty.
 	/// </summary>
 	public Vector2 GetFurthestRabbitSpawnPosition() {
-		Spawner closestSpawner = spawnerList[0];
+		Spawner furthestSpawner = spawnerList[0];
 		float dist = 0.0f;
 		foreach(Spawner s in spawnerList) {
 			float cdist = 1000000.0f;
@@ -195,14 +195,14 @@ public class CellWorld : MonoBehaviour {
 			}
 			if (dist < cdist) {
 				dist = cdist;
-				closestSpawner = s;
+				furthestSpawner = s;
 			}
 		}
-		return new Vector2((closestSpawner.x+0.5f)*cellSize, (closestSpawner.y+0.5f)*cellSize);
+		return new Vector2((furthestSpawner.x+0.5f)*cellSize, (furthestSpawner.y+0.5f)*cellSize);
 	}
 	public Vector2 GetFurthestRabbitSpawnPosition(Player.ScreenPosition scrpos) {
 		
-		Spawner closestSpawner = spawnerList[0];
+		Spawner furthestSpawner = spawnerList[0];
 		float dist = 0.0f;
 		float divide = cellX/2.0f;
 
@@ -226,10 +226,10 @@ public class CellWorld : MonoBehaviour {
 			}
 			if (dist < cdist) {
 				dist = cdist;
-				closestSpawner = s;
+				furthestSpawner = s;
 			}
 		}
-		return new Vector2((closestSpawner.x+0.5f)*cellSize, (closestSpawner.y+0.5f)*cellSize);
+		return new Vector2((furthestSpawner.x+0.5f)*cellSize, (furthestSpawner.y+0.5f)*cellSize);
 	}
 
 	public Vector2 GetRabbitSpawnPosition(Player.ScreenPosition scrpos) {
