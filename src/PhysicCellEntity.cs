@@ -210,9 +210,9 @@ public class PhysicCellEntity : CellEntity
 
 	public virtual void Teleport(int x, int y)
 	{
-		float size = world.cellSize;
+		float csize = world.cellSize;
 		// Cell to cell centre, e.g. cell 3 with size 1 gives 3.5.
-		pos = new Vector2(x * size + size * 0.5f, y * size + size * 0.5f);
+		pos = new Vector2(x * csize + csize * 0.5f, y * csize + csize * 0.5f);
 
 		UpdatePos();
 
