@@ -457,16 +457,14 @@ public class Rabbit: PhysicCellEntity
         }
         else // Lateral collision
         {
-            Vector2 temp = cvec;
-
             // A sideways hit sets both rabbits to their average horizontal speed. For example,
             // speeds 4 and -2 both become 1. The overlap is split in half between them.
             float newLatSpeed = (speed.x + collider.speed.x) / 2f;
 
             speed.x = newLatSpeed;
             collider.speed.x = newLatSpeed;
-            pos.x += temp.x* 0.5f;
-            collider.pos.x -= temp.x* 0.5f;
+            pos.x += cvec.x* 0.5f;
+            collider.pos.x -= cvec.x* 0.5f;
         }
 		player.ResetAirDistance();
 	}
