@@ -1077,14 +1077,14 @@ public class Rabbit: PhysicCellEntity
 		
 		// Position before the physics step is kept so the airborne path length can be added up.
 		// Any env but Air resets that length.
-		Vector2 pos_ = pos;
+		Vector2 posBefore = pos;
 
 		base.Update();
 		
 		if (env != CellWorld.Env.Air)
 			player.ResetAirDistance();
 		else
-			player.airDistance += (pos_-pos).magnitude;
+			player.airDistance += (posBefore-pos).magnitude;
 	}
 }
 
