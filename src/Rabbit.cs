@@ -361,14 +361,14 @@ public class Rabbit: PhysicCellEntity
             localTeleportFX = (GameObject)Instantiate(localTeleportFXPrefab, transform.position, Quaternion.identity);
             localTeleportFX.transform.parent = transform;
             Destroy(localTeleportFX, localTeleportFXDuration);
-            GameObject testObj = localTeleportFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
-            testObj = localTeleportFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
-            testObj = localTeleportFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
-            testObj = localTeleportFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
+            GameObject arrow = localTeleportFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
+            arrow = localTeleportFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
+            arrow = localTeleportFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
+            arrow = localTeleportFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
         }
 		player.ResetAirDistance();
 	}
@@ -831,21 +831,21 @@ public class Rabbit: PhysicCellEntity
 				localSpawnFX = (GameObject)Instantiate(localSpawnFXPrefab, transform.position, Quaternion.identity);
 				localSpawnFX.transform.parent = transform;
 
-				GameObject testObj = localSpawnFX.transform.FindChild("Child").gameObject;
-				Material testMat = testObj.renderer.material;
-				testMat.SetColor( "_Color", player.UIColor );
-				testObj = localSpawnFX.transform.FindChild("Particles").gameObject;
-				Material testMatPart = testObj.particleEmitter.renderer.material;
-				testMatPart.SetColor( "_TintColor", player.UIColor );
+				GameObject fxPart = localSpawnFX.transform.FindChild("Child").gameObject;
+				Material childMat = fxPart.renderer.material;
+				childMat.SetColor( "_Color", player.UIColor );
+				fxPart = localSpawnFX.transform.FindChild("Particles").gameObject;
+				Material particleMat = fxPart.particleEmitter.renderer.material;
+				particleMat.SetColor( "_TintColor", player.UIColor );
 
-                testObj = localSpawnFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
-                testObj = localSpawnFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
-                testObj = localSpawnFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
-                testObj = localSpawnFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
 			}
 		} else {
 			if (localSpawnFX) {
