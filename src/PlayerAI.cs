@@ -1653,26 +1653,25 @@ public class PlayerAI : Player
 					{
 						continue;
 					}
-					// Despite its name, blocked is true when the move is usable; it turns false
-					// when a pattern cell is occupied by a blocking enemy or crosses the enemy
-					// zone above the start.
-					bool blocked = true;
-					for (int i = 0; i < model.width && blocked; ++i)
+					// usable turns false when a pattern cell is occupied by a blocking enemy or
+					// crosses the enemy zone above the start.
+					bool usable = true;
+					for (int i = 0; i < model.width && usable; ++i)
 					{
-						for (int j = 0; j < model.height && blocked; ++j)
+						for (int j = 0; j < model.height && usable; ++j)
 						{
 							switch (model.grid[i, j])
 							{
 								case PlayerAI.Element.Air:
 									if (isBlocked(curX + i - model.startX, curY + j - model.startY))
 									{
-										blocked = false;
+										usable = false;
 									}
 									break;
 								case PlayerAI.Element.Water:
 									if (isBlocked(curX + i - model.startX, curY + j - model.startY))
 									{
-										blocked = false;
+										usable = false;
 									}
 									break;
 								default:
@@ -1690,12 +1689,12 @@ public class PlayerAI : Player
 								if ((model.startX <= i && i <= model.endX)
 									|| (model.startX >= i && i >= model.endX))
 								{
-									blocked = false;
+									usable = false;
 								}
 							}
 						}
 					}
-					if (blocked)
+					if (usable)
 						addNode(FP_nodes[curX + model.endX - model.startX, curY - model.startY + model.endY], current, targetX, targetY, false);
 				}
 
