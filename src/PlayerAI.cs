@@ -109,12 +109,12 @@ public class PlayerAI : Player
 			// flee, jump, explore, sleep, with wander as the remainder. GetBehavior relies on this
 			// exact order, so reordering these lines changes which behaviour each random range
 			// maps to.
-			float t_total = 1f/(offense_probability + flee_probability + jump_probability + wander_probability + explore_probability + sleep_probability);
-			offense_probability *= t_total;
-			flee_probability = offense_probability + flee_probability * t_total;
-			jump_probability = flee_probability + jump_probability * t_total;
-			explore_probability = jump_probability + explore_probability * t_total;
-			sleep_probability = explore_probability + sleep_probability * t_total;
+			float inv_total = 1f/(offense_probability + flee_probability + jump_probability + wander_probability + explore_probability + sleep_probability);
+			offense_probability *= inv_total;
+			flee_probability = offense_probability + flee_probability * inv_total;
+			jump_probability = flee_probability + jump_probability * inv_total;
+			explore_probability = jump_probability + explore_probability * inv_total;
+			sleep_probability = explore_probability + sleep_probability * inv_total;
 			// Wander is the last band and is pinned to 1 so any draw above sleep_probability still
 			// lands on Wanderer.
 			wander_probability = 1f; // to avoid rounding errors
