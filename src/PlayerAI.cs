@@ -635,16 +635,16 @@ public class PlayerAI : Player
 								}
 								else
 								{
-									bool floatingObstable = false;
+									bool floatingObstacle = false;
 									for (int i = curPos.y; i < checkpoint_tmp.y - 1; ++i)
 									{
 										if (!world.IsSolid(world.GetEnv(checkpoint_tmp.x, i)))
 										{
-											floatingObstable = true;
+											floatingObstacle = true;
 											break;
 										}
 									}
-									if (floatingObstable)
+									if (floatingObstacle)
 									{
 										moveType = MoveType.FloatingObstacle;
 									}
