@@ -1402,17 +1402,17 @@ public class PlayerAI : Player
 		}
 		else
 		{
-			int index1 = Mathf.Min((int)node.heuristic, FP_openList.Length - 1);
-			int index0 = Mathf.Min((int)prevHeuristic, FP_openList.Length - 1);
-			if (index1 != index0)
+			int newIndex = Mathf.Min((int)node.heuristic, FP_openList.Length - 1);
+			int oldIndex = Mathf.Min((int)prevHeuristic, FP_openList.Length - 1);
+			if (newIndex != oldIndex)
 			{
-				if (FP_openList[index1] == null)
+				if (FP_openList[newIndex] == null)
 				{
-					FP_openList[index1] = new System.Collections.ArrayList();
+					FP_openList[newIndex] = new System.Collections.ArrayList();
 				}
-				FP_openList[index0].Remove(node);
-				FP_openList[index1].Add(node);
-				if (index1 < FP_currentIndex) FP_currentIndex = index1;
+				FP_openList[oldIndex].Remove(node);
+				FP_openList[newIndex].Add(node);
+				if (newIndex < FP_currentIndex) FP_currentIndex = newIndex;
 			}
 		}
 		draw(prevNode.x, prevNode.y, node.x - prevNode.x, node.y - prevNode.y);
