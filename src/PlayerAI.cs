@@ -1253,12 +1253,12 @@ public class PlayerAI : Player
 			return position;
 		}
 		int incr = 1;
-		bool x = true;
+		bool alongY = true;
 		int max = 1;
 		int itr = 1;
 		while (max < world.cellX && max < world.cellY)
 		{
-			if (x) position.y += incr;
+			if (alongY) position.y += incr;
 			else position.x += incr;
 			if (0 <= position.x && position.x < world.cellX
 			 && 0 <= position.y && position.y < world.cellY
@@ -1266,17 +1266,17 @@ public class PlayerAI : Player
 			itr--;
 			if (itr == 0)
 			{
-				if (x)
+				if (alongY)
 				{
 					itr = max;
-					x = false;
+					alongY = false;
 				}
 				else
 				{
 					max++;
 					incr = -incr;
 					itr = max;
-					x = true;
+					alongY = true;
 				}
 			}
 		}
