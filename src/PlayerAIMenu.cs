@@ -41,10 +41,10 @@ public class PlayerAIMenu : Player
             return true;
         if (Time.time > pauseStartTime + pauseDuration)
         {
-            float nextPauseStartTime = (float)(world.rng.NextDouble() * defaultPauseInterval +
-                                               world.rng.NextDouble() * defaultPauseInterval +
-                                               world.rng.NextDouble() * defaultPauseInterval);
-            pauseStartTime = Time.time + nextPauseStartTime;
+            float nextPauseDelay = (float)(world.rng.NextDouble() * defaultPauseInterval +
+                                           world.rng.NextDouble() * defaultPauseInterval +
+                                           world.rng.NextDouble() * defaultPauseInterval);
+            pauseStartTime = Time.time + nextPauseDelay;
             pauseDuration = (float)(world.rng.NextDouble() * defaultPauseDuration +
                                     world.rng.NextDouble() * defaultPauseDuration +
                                     world.rng.NextDouble() * defaultPauseDuration);
