@@ -109,12 +109,12 @@ public class PlayerAI : Player
 			// flee, jump, explore, sleep, with wander as the remainder. GetBehavior relies on this
 			// exact order, so reordering these lines changes which behaviour each random range
 			// maps to.
-			float t_total = 1f/(offense_probability + flee_probability + jump_probability + wander_probability + explore_probability + sleep_probability);
-			offense_probability *= t_total;
-			flee_probability = offense_probability + flee_probability * t_total;
-			jump_probability = flee_probability + jump_probability * t_total;
-			explore_probability = jump_probability + explore_probability * t_total;
-			sleep_probability = explore_probability + sleep_probability * t_total;
+			float inv_total = 1f/(offense_probability + flee_probability + jump_probability + wander_probability + explore_probability + sleep_probability);
+			offense_probability *= inv_total;
+			flee_probability = offense_probability + flee_probability * inv_total;
+			jump_probability = flee_probability + jump_probability * inv_total;
+			explore_probability = jump_probability + explore_probability * inv_total;
+			sleep_probability = explore_probability + sleep_probability * inv_total;
 			// Wander is the last band and is pinned to 1 so any draw above sleep_probability still
 			// lands on Wanderer.
 			wander_probability = 1f; // to avoid rounding errors
@@ -635,16 +635,16 @@ public class PlayerAI : Player
 								}
 								else
 								{
-									bool floatingObstable = false;
+									bool floatingObstacle = false;
 									for (int i = curPos.y; i < checkpoint_tmp.y - 1; ++i)
 									{
 										if (!world.IsSolid(world.GetEnv(checkpoint_tmp.x, i)))
 										{
-											floatingObstable = true;
+											floatingObstacle = true;
 											break;
 										}
 									}
-									if (floatingObstable)
+									if (floatingObstacle)
 									{
 										moveType = MoveType.FloatingObstacle;
 									}
@@ -1253,12 +1253,12 @@ public class PlayerAI : Player
 			return position;
 		}
 		int incr = 1;
-		bool x = true;
+		bool alongY = true;
 		int max = 1;
 		int itr = 1;
 		while (max < world.cellX && max < world.cellY)
 		{
-			if (x) position.y += incr;
+			if (alongY) position.y += incr;
 			else position.x += incr;
 			if (0 <= position.x && position.x < world.cellX
 			 && 0 <= position.y && position.y < world.cellY
@@ -1266,17 +1266,17 @@ public class PlayerAI : Player
 			itr--;
 			if (itr == 0)
 			{
-				if (x)
+				if (alongY)
 				{
 					itr = max;
-					x = false;
+					alongY = false;
 				}
 				else
 				{
 					max++;
 					incr = -incr;
 					itr = max;
-					x = true;
+					alongY = true;
 				}
 			}
 		}
@@ -1402,17 +1402,17 @@ public class PlayerAI : Player
 		}
 		else
 		{
-			int index1 = Mathf.Min((int)node.heuristic, FP_openList.Length - 1);
-			int index0 = Mathf.Min((int)prevHeuristic, FP_openList.Length - 1);
-			if (index1 != index0)
+			int newIndex = Mathf.Min((int)node.heuristic, FP_openList.Length - 1);
+			int oldIndex = Mathf.Min((int)prevHeuristic, FP_openList.Length - 1);
+			if (newIndex != oldIndex)
 			{
-				if (FP_openList[index1] == null)
+				if (FP_openList[newIndex] == null)
 				{
-					FP_openList[index1] = new System.Collections.ArrayList();
+					FP_openList[newIndex] = new System.Collections.ArrayList();
 				}
-				FP_openList[index0].Remove(node);
-				FP_openList[index1].Add(node);
-				if (index1 < FP_currentIndex) FP_currentIndex = index1;
+				FP_openList[oldIndex].Remove(node);
+				FP_openList[newIndex].Add(node);
+				if (newIndex < FP_currentIndex) FP_currentIndex = newIndex;
 			}
 		}
 		draw(prevNode.x, prevNode.y, node.x - prevNode.x, node.y - prevNode.y);
@@ -1653,26 +1653,25 @@ public class PlayerAI : Player
 					{
 						continue;
 					}
-					// Despite its name, blocked is true when the move is usable; it turns false
-					// when a pattern cell is occupied by a blocking enemy or crosses the enemy
-					// zone above the start.
-					bool blocked = true;
-					for (int i = 0; i < model.width && blocked; ++i)
+					// usable turns false when a pattern cell is occupied by a blocking enemy or
+					// crosses the enemy zone above the start.
+					bool usable = true;
+					for (int i = 0; i < model.width && usable; ++i)
 					{
-						for (int j = 0; j < model.height && blocked; ++j)
+						for (int j = 0; j < model.height && usable; ++j)
 						{
 							switch (model.grid[i, j])
 							{
 								case PlayerAI.Element.Air:
 									if (isBlocked(curX + i - model.startX, curY + j - model.startY))
 									{
-										blocked = false;
+										usable = false;
 									}
 									break;
 								case PlayerAI.Element.Water:
 									if (isBlocked(curX + i - model.startX, curY + j - model.startY))
 									{
-										blocked = false;
+										usable = false;
 									}
 									break;
 								default:
@@ -1690,12 +1689,12 @@ public class PlayerAI : Player
 								if ((model.startX <= i && i <= model.endX)
 									|| (model.startX >= i && i >= model.endX))
 								{
-									blocked = false;
+									usable = false;
 								}
 							}
 						}
 					}
-					if (blocked)
+					if (usable)
 						addNode(FP_nodes[curX + model.endX - model.startX, curY - model.startY + model.endY], current, targetX, targetY, false);
 				}
 

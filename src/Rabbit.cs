@@ -361,14 +361,14 @@ public class Rabbit: PhysicCellEntity
             localTeleportFX = (GameObject)Instantiate(localTeleportFXPrefab, transform.position, Quaternion.identity);
             localTeleportFX.transform.parent = transform;
             Destroy(localTeleportFX, localTeleportFXDuration);
-            GameObject testObj = localTeleportFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
-            testObj = localTeleportFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
-            testObj = localTeleportFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
-            testObj = localTeleportFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
-            testObj.renderer.material.SetColor("_Color", player.UIColor);
+            GameObject arrow = localTeleportFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
+            arrow = localTeleportFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
+            arrow = localTeleportFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
+            arrow = localTeleportFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
+            arrow.renderer.material.SetColor("_Color", player.UIColor);
         }
 		player.ResetAirDistance();
 	}
@@ -457,16 +457,14 @@ public class Rabbit: PhysicCellEntity
         }
         else // Lateral collision
         {
-            Vector2 temp = cvec;
-
             // A sideways hit sets both rabbits to their average horizontal speed. For example,
             // speeds 4 and -2 both become 1. The overlap is split in half between them.
             float newLatSpeed = (speed.x + collider.speed.x) / 2f;
 
             speed.x = newLatSpeed;
             collider.speed.x = newLatSpeed;
-            pos.x += temp.x* 0.5f;
-            collider.pos.x -= temp.x* 0.5f;
+            pos.x += cvec.x* 0.5f;
+            collider.pos.x -= cvec.x* 0.5f;
         }
 		player.ResetAirDistance();
 	}
@@ -833,21 +831,21 @@ public class Rabbit: PhysicCellEntity
 				localSpawnFX = (GameObject)Instantiate(localSpawnFXPrefab, transform.position, Quaternion.identity);
 				localSpawnFX.transform.parent = transform;
 
-				GameObject testObj = localSpawnFX.transform.FindChild("Child").gameObject;
-				Material testMat = testObj.renderer.material;
-				testMat.SetColor( "_Color", player.UIColor );
-				testObj = localSpawnFX.transform.FindChild("Particles").gameObject;
-				Material testMatPart = testObj.particleEmitter.renderer.material;
-				testMatPart.SetColor( "_TintColor", player.UIColor );
+				GameObject fxPart = localSpawnFX.transform.FindChild("Child").gameObject;
+				Material childMat = fxPart.renderer.material;
+				childMat.SetColor( "_Color", player.UIColor );
+				fxPart = localSpawnFX.transform.FindChild("Particles").gameObject;
+				Material particleMat = fxPart.particleEmitter.renderer.material;
+				particleMat.SetColor( "_TintColor", player.UIColor );
 
-                testObj = localSpawnFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
-                testObj = localSpawnFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
-                testObj = localSpawnFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
-                testObj = localSpawnFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
-                testObj.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/topArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/bottomArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/rightArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
+                fxPart = localSpawnFX.transform.Find("rotateArrows/leftArrow/localTeleportArrow").gameObject;
+                fxPart.renderer.material.SetColor("_Color", player.UIColor);
 			}
 		} else {
 			if (localSpawnFX) {
@@ -1079,14 +1077,14 @@ public class Rabbit: PhysicCellEntity
 		
 		// Position before the physics step is kept so the airborne path length can be added up.
 		// Any env but Air resets that length.
-		Vector2 pos_ = pos;
+		Vector2 posBefore = pos;
 
 		base.Update();
 		
 		if (env != CellWorld.Env.Air)
 			player.ResetAirDistance();
 		else
-			player.airDistance += (pos_-pos).magnitude;
+			player.airDistance += (posBefore-pos).magnitude;
 	}
 }
 
