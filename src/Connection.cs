@@ -161,7 +161,7 @@ public class Connection : MonoBehaviour
 					// is public.
 					bool port = Network.HavePublicAddress() && isPublic;
 					// Listens on port 25001; the guest count comes from the custom game settings.
-					NetworkConnectionError error = Network.InitializeServer(PlayerPrefs.GetInt("CUSTOM_GUEST_COUNT"), 25001, !port);
+					NetworkConnectionError error = Network.InitializeServer(PlayerPrefs.GetInt("CUSTOM_GUEST_COUNT"), Param.SERVER_PORT, !port);
 					if(error != NetworkConnectionError.NoError)
 					{
 						DisplayHudMessage("Could not create server, game is not public", Param.ERROR_MESSAGE_COLOR);
@@ -234,7 +234,7 @@ public class Connection : MonoBehaviour
 	{
 		isServer = false;
 		onlineGame = true;
-		NetworkConnectionError error = Network.Connect(serverIP, 25001);
+		NetworkConnectionError error = Network.Connect(serverIP, Param.SERVER_PORT);
 		if(error == NetworkConnectionError.NoError)
 		{
 			connectingMessage.active = true;
@@ -250,7 +250,7 @@ public class Connection : MonoBehaviour
 	{
 		// Update counts this down and calls QuitGame when it reaches zero, which leaves half a
 		// second for the fade.
-		timeBeforeCancelGame = 0.5f;
+		timeBeforeCancelGame = Param.BACK_TO_MENU_DELAY;
 	}
 	
 	public void QuitGame()
@@ -382,7 +382,7 @@ public class Connection : MonoBehaviour
 		// The flag is cleared afterwards, so registration happens only once per server start.
 		if(isServer && game is ActualGame && isPublic && readyForGameRegistration && masterServerManager.ready && ConnectionTester.ready)
 		{
-			MasterServer.RegisterHost("BloodyBunnies", (game as ActualGame).GetMasterServerID());
+			MasterServer.RegisterHost(Param.MASTER_SERVER_GAME_NAME, (game as ActualGame).GetMasterServerID());
 			readyForGameRegistration = false;
 			if (ConnectionTester.publicAddress == false)
 			{
@@ -522,7 +522,7 @@ public class Connection : MonoBehaviour
 		{
 			if(isServer && onlineGame && isPublic && game is ActualGame && masterServerManager.ready && ConnectionTester.ready)
 			{
-				MasterServer.RegisterHost("BloodyBunnies", (game as ActualGame).GetMasterServerID());
+				MasterServer.RegisterHost(Param.MASTER_SERVER_GAME_NAME, (game as ActualGame).GetMasterServerID());
 			}
 		}
 	}
@@ -549,7 +549,7 @@ public class Connection : MonoBehaviour
 		// Pending clients count toward maxPlayers, so simultaneous joins cannot go over the limit.
 		if(game.playerList.Count + messenger.pendingClients.Count >= game.maxPlayers)
 		{
-			messenger.SendRefuseConnection(newPlayer, 1);
+			messenger.SendRefuseConnection(newPlayer, Messenger.REFUSE_SERVER_FULL);
 		}
 		else
 		{
@@ -592,7 +592,7 @@ public class Connection : MonoBehaviour
 		{
 			// Starts the same half-second quit as FadeOffToQuitGame. The message is skipped when
 			// the leave was intended.
-			timeBeforeCancelGame = 0.5f;
+			timeBeforeCancelGame = Param.BACK_TO_MENU_DELAY;
 			if(!gameCleanlyLeft)
 			{
 				DisplayHudMessage("Connection lost", Param.ERROR_MESSAGE_COLOR);
@@ -689,7 +689,7 @@ public class Connection : MonoBehaviour
 		for(int i = 0; i < joinLeaveMessages.Count; i++)
 		{
 			// Lines clear after 5 s.
-			if(joinLeaveMessageStartTime[i] != 0 && joinLeaveMessageStartTime[i] + 5 < Time.time)
+			if(joinLeaveMessageStartTime[i] != 0 && joinLeaveMessageStartTime[i] + Param.LOG_MESSAGE_DURATION < Time.time)
 			{
 				joinLeaveMessages[i].Text = string.Empty;
 				joinLeaveMessageStartTime[i] = 0;

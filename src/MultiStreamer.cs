@@ -119,7 +119,7 @@ public class MultiStreamer : MonoBehaviour
 		if (players == null) return;
 		
 		bool skipPacket = false;
-		if (Network.time - info.timestamp > 0.1f)
+		if (Network.time - info.timestamp > Parameters.TOO_OLD_PACKAGE)
 		{
 			skipPacket = true;
 		}
