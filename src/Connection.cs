@@ -382,7 +382,7 @@ public class Connection : MonoBehaviour
 		// The flag is cleared afterwards, so registration happens only once per server start.
 		if(isServer && game is ActualGame && isPublic && readyForGameRegistration && masterServerManager.ready && ConnectionTester.ready)
 		{
-			MasterServer.RegisterHost(Param.MASTER_SERVER_GAME_NAME, (game as ActualGame).GetMasterServerID());
+			MasterServer.RegisterHost(Param.MASTER_SERVER_GAME_NAME, game.GetMasterServerID());
 			readyForGameRegistration = false;
 			if (ConnectionTester.publicAddress == false)
 			{
@@ -522,7 +522,7 @@ public class Connection : MonoBehaviour
 		{
 			if(isServer && onlineGame && isPublic && game is ActualGame && masterServerManager.ready && ConnectionTester.ready)
 			{
-				MasterServer.RegisterHost(Param.MASTER_SERVER_GAME_NAME, (game as ActualGame).GetMasterServerID());
+				MasterServer.RegisterHost(Param.MASTER_SERVER_GAME_NAME, game.GetMasterServerID());
 			}
 		}
 	}

@@ -19,12 +19,11 @@ public static class JSON
         // newline is put back so lines stay separate.
         var blockComments = @"/\*(.*?)\*/";
         var lineComments = @"//(.*?)\r?\n";
-		var re = Regex.Replace(input, blockComments + "|" + lineComments,me => {
+		return Regex.Replace(input, blockComments + "|" + lineComments,me => {
 		    if (me.Value.StartsWith("//"))
 		        return Environment.NewLine;
 		    return " ";
 		}, RegexOptions.Singleline);
-		return re;
     }
 
 	/// <summary>

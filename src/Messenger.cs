@@ -292,12 +292,7 @@ public class Messenger : MonoBehaviour
 			return;
 		}
 		
-		int mapId = paramMapId;
-		int gameMode = paramGameMode;
-		int phaseType = paramPhaseType;
-		float phaseStartTime = paramPhaseStartTime;
-		
-		game.InitializeClient(mapId, gameMode, phaseType, phaseStartTime, paramTimeLimit, paramGameRemainingTime, paramKillLimit, playerId, spawnPosition, colorIndex);
+		game.InitializeClient(paramMapId, paramGameMode, paramPhaseType, paramPhaseStartTime, paramTimeLimit, paramGameRemainingTime, paramKillLimit, playerId, spawnPosition, colorIndex);
 		
 		GameIF.GetGame().gameObject.SetActiveRecursively(true);
 		Player player = game.playerMain;

@@ -92,7 +92,7 @@ public class MultiStreamer : MonoBehaviour
 		{
 			if (player != null)
 			{
-				Vector3 position = (Vector3)player.GetPos();
+				Vector3 position = player.GetPos();
 				Vector2 speed = player.rabbit ? player.rabbit.speed : new Vector2(0, 0);
 				int encodedPosition = encodePosition(position, player.world);
 				short encodedSpeed = encodeSpeed(speed);
