@@ -159,9 +159,9 @@ public class Connection : MonoBehaviour
 				{
 					// NAT punchthrough is used unless the host has a public address and the game
 					// is public.
-					bool port = Network.HavePublicAddress() && isPublic;
+					bool directlyReachable = Network.HavePublicAddress() && isPublic;
 					// Listens on port 25001; the guest count comes from the custom game settings.
-					NetworkConnectionError error = Network.InitializeServer(PlayerPrefs.GetInt("CUSTOM_GUEST_COUNT"), Param.SERVER_PORT, !port);
+					NetworkConnectionError error = Network.InitializeServer(PlayerPrefs.GetInt("CUSTOM_GUEST_COUNT"), Param.SERVER_PORT, !directlyReachable);
 					if(error != NetworkConnectionError.NoError)
 					{
 						DisplayHudMessage("Could not create server, game is not public", Param.ERROR_MESSAGE_COLOR);

@@ -304,15 +304,15 @@ public class Messenger : MonoBehaviour
 		nv.RPC("MsgReady", RPCMode.Server, playerId, s.networkView.viewID, player.GetName());
 		
 		// Sets the object informations for the PingDisplayer
-		GameObject obj = GameObject.Find("PingDisplayer");
-		if (obj)
+		GameObject pingDisplayer = GameObject.Find("PingDisplayer");
+		if (pingDisplayer)
 		{
-			obj.GetComponent<PingDisplayer>().server = info.sender;
+			pingDisplayer.GetComponent<PingDisplayer>().server = info.sender;
 		}
 		
-		if (obj)
+		if (pingDisplayer)
 		{
-			obj.GetComponent<PingDisplayer>().serverExists = true;
+			pingDisplayer.GetComponent<PingDisplayer>().serverExists = true;
 		}
 		
 		
@@ -323,14 +323,14 @@ public class Messenger : MonoBehaviour
 	public void MsgRabbitStream (NetworkViewID viewID, int p1, int p2, int p3, int p4, int p5, int p6)
 	{
 		multiStreamer = GetMultiStreamerWithID(viewID);
-		List<int> l = new List<int>();
-		if (p1 != -1) l.Add(p1);
-		if (p2 != -1) l.Add(p2);
-		if (p3 != -1) l.Add(p3);
-		if (p4 != -1) l.Add(p4);
-		if (p5 != -1) l.Add(p5);
-		if (p6 != -1) l.Add(p6);
-		multiStreamer.Initialize(l.ToArray(), false, game);
+		List<int> playerIds = new List<int>();
+		if (p1 != -1) playerIds.Add(p1);
+		if (p2 != -1) playerIds.Add(p2);
+		if (p3 != -1) playerIds.Add(p3);
+		if (p4 != -1) playerIds.Add(p4);
+		if (p5 != -1) playerIds.Add(p5);
+		if (p6 != -1) playerIds.Add(p6);
+		multiStreamer.Initialize(playerIds.ToArray(), false, game);
 		
 		foreach (GameObject o in GameObject.FindGameObjectsWithTag("MultiStreamer"))
 		{
