@@ -498,10 +498,10 @@ public class StartMenu : GameIF
 	// when a map is selected turn the selection light on this map on and off the others
 	protected void updateMapIcons()
 	{	
-		((AutoSpriteBase)GameObject.Find("Button_Map_Spring").GetComponent<ButtonSprite>().packedSprite).PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_SPRING"?"On":"Off");
-		((AutoSpriteBase)GameObject.Find("Button_Map_Summer").GetComponent<ButtonSprite>().packedSprite).PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_SUMMER"?"On":"Off");
-		((AutoSpriteBase)GameObject.Find("Button_Map_Fall").GetComponent<ButtonSprite>().packedSprite).PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_FALL"?"On":"Off");
-		((AutoSpriteBase)GameObject.Find("Button_Map_Winter").GetComponent<ButtonSprite>().packedSprite).PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_WINTER"?"On":"Off");
+		GameObject.Find("Button_Map_Spring").GetComponent<ButtonSprite>().packedSprite.PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_SPRING"?"On":"Off");
+		GameObject.Find("Button_Map_Summer").GetComponent<ButtonSprite>().packedSprite.PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_SUMMER"?"On":"Off");
+		GameObject.Find("Button_Map_Fall").GetComponent<ButtonSprite>().packedSprite.PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_FALL"?"On":"Off");
+		GameObject.Find("Button_Map_Winter").GetComponent<ButtonSprite>().packedSprite.PlayAnim(PlayerPrefs.GetString("MAP")=="MAP_WINTER"?"On":"Off");
 	}
 
 	// "LAUNCH" button on the summary panel
@@ -1672,17 +1672,17 @@ public class StartMenu : GameIF
 			summaryPanel.transform.FindChild("Summary_Value_NbLocalPlayers").GetComponent<TextDisplayer>().setIntValue(PlayerPrefs.GetString("GAME_MODE")=="GAME_MODE_CUSTOM"?PlayerPrefs.GetInt("CUSTOM_LOCAL_COUNT"):1);
 			summaryPanel.transform.FindChild("Summary_Value_NbLocalPlayers").gameObject.SetActiveRecursively(true);
 			
-			((AutoSpriteBase)summaryPanel.transform.FindChild("Summary_Tickbox_Public").GetComponent<PackedSprite>()).PlayAnim(PlayerPrefs.GetString("GAME_MODE")=="GAME_MODE_CARROTHUNT" || PlayerPrefs.GetString("GAME_MODE")=="GAME_MODE_DEATHMATCH" || (PlayerPrefs.GetString("GAME_MODE")=="GAME_MODE_CUSTOM" && PlayerPrefs.GetInt("CUSTOM_PUBLIC_GAME")==1)?"On":"Off");
+			summaryPanel.transform.FindChild("Summary_Tickbox_Public").GetComponent<PackedSprite>().PlayAnim(PlayerPrefs.GetString("GAME_MODE")=="GAME_MODE_CARROTHUNT" || PlayerPrefs.GetString("GAME_MODE")=="GAME_MODE_DEATHMATCH" || (PlayerPrefs.GetString("GAME_MODE")=="GAME_MODE_CUSTOM" && PlayerPrefs.GetInt("CUSTOM_PUBLIC_GAME")==1)?"On":"Off");
 			summaryPanel.transform.FindChild("Summary_Tickbox_Public").gameObject.SetActiveRecursively(mode!=ActualGame.GameMode.Survival);
 
 			if(PlayerPrefs.GetString("MAP")=="MAP_SPRING")
-				((AutoSpriteBase)summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>()).PlayAnim("Spring");
+				summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>().PlayAnim("Spring");
 			else if(PlayerPrefs.GetString("MAP")=="MAP_SUMMER")
-				((AutoSpriteBase)summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>()).PlayAnim("Summer");
+				summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>().PlayAnim("Summer");
 			else if(PlayerPrefs.GetString("MAP")=="MAP_FALL")
-				((AutoSpriteBase)summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>()).PlayAnim("Fall");
+				summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>().PlayAnim("Fall");
 			else if(PlayerPrefs.GetString("MAP")=="MAP_WINTER")
-				((AutoSpriteBase)summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>()).PlayAnim("Winter");
+				summaryPanel.transform.FindChild("Summary_Map").GetComponent<PackedSprite>().PlayAnim("Winter");
 
 
 
