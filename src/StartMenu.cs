@@ -93,16 +93,16 @@ public class StartMenu : GameIF
 	public void SetButtonStyle(string buttonName,ButtonStyle style)
 	{
 		GameObject button=GameObject.Find(buttonName);
-		Button script=(Button)(button.GetComponent(typeof(Button)));
-		if(script!=null)
+		Button buttonScript=(Button)(button.GetComponent(typeof(Button)));
+		if(buttonScript!=null)
 		{
-			script.SetStyle(style);
+			buttonScript.SetStyle(style);
 			return;
 		}
-		ButtonSprite script2=(ButtonSprite)(button.GetComponent(typeof(ButtonSprite)));
-		if(script2!=null)
+		ButtonSprite buttonSprite=(ButtonSprite)(button.GetComponent(typeof(ButtonSprite)));
+		if(buttonSprite!=null)
 		{
-			script2.SetStyle(style);
+			buttonSprite.SetStyle(style);
 			return;
 		}
 		Debug.LogError("No button");
@@ -237,10 +237,10 @@ public class StartMenu : GameIF
 	{
 		// Anything other than deathmatch or carrot hunt, including an empty value, falls back to
 		// survival.
-		string cgm=PlayerPrefs.GetString("CUSTOM_GAME_MODE");
-		if(cgm=="GAME_MODE_DEATHMATCH")
+		string customGameMode=PlayerPrefs.GetString("CUSTOM_GAME_MODE");
+		if(customGameMode=="GAME_MODE_DEATHMATCH")
 			deathMatchCustom();
-		else if(cgm=="GAME_MODE_CARROTHUNT")
+		else if(customGameMode=="GAME_MODE_CARROTHUNT")
 			carrotHuntCustom();
 		else
 			survivalCustom();
@@ -373,11 +373,11 @@ public class StartMenu : GameIF
 	// enable user to choose AI difficulty level for Custom mode
 	public void changeAILevel()
 	{
-		string cdbl=GameObject.Find("Button_Custom_Difficulty").GetComponent<RotateButtonSprite>().getChoice();
+		string difficulty=GameObject.Find("Button_Custom_Difficulty").GetComponent<RotateButtonSprite>().getChoice();
 		if(PlayerPrefs.GetString("CUSTOM_GAME_MODE")=="GAME_MODE_DEATHMATCH")
-			PlayerPrefs.SetInt("CUSTOM_DM_BOT_LEVEL",(cdbl=="Easy")?1:(cdbl=="Medium")?2:3);
+			PlayerPrefs.SetInt("CUSTOM_DM_BOT_LEVEL",(difficulty=="Easy")?1:(difficulty=="Medium")?2:3);
 		else
-			PlayerPrefs.SetInt("CUSTOM_CH_BOT_LEVEL",(cdbl=="Easy")?1:(cdbl=="Medium")?2:3);
+			PlayerPrefs.SetInt("CUSTOM_CH_BOT_LEVEL",(difficulty=="Easy")?1:(difficulty=="Medium")?2:3);
 	}
 	
 	// enable user to choose AI count for Custom mode
@@ -824,9 +824,9 @@ public class StartMenu : GameIF
 		// the master server state.
 		if(playOnlineButton==null)
 		{
-			GameObject obj=GameObject.Find("Button_Main_JoinGame");
-			if(obj)
-				playOnlineButton=(PackedSprite)obj.GetComponent(typeof(PackedSprite));
+			GameObject joinButton=GameObject.Find("Button_Main_JoinGame");
+			if(joinButton)
+				playOnlineButton=(PackedSprite)joinButton.GetComponent(typeof(PackedSprite));
 		}
 		if(playOnlineButton!=null)
 		{
@@ -847,7 +847,7 @@ public class StartMenu : GameIF
 		FocusOnTextField();
 		
 		// Read once before keyboard handling so the rest of the frame uses one touch state.
-		bool phfThisClick=Input.touches.Length>0 || Input.GetMouseButton(0);
+		bool touching=Input.touches.Length>0 || Input.GetMouseButton(0);
 		ManageKeyboardInput();
 		if(showingHelpPage!=null)
 		{
@@ -856,7 +856,7 @@ public class StartMenu : GameIF
 				showingHelpPage.active=true;
 				helpPageBack.active=true;
 			}
-			if(phfThisClick)
+			if(touching)
 			{
 				// A touch that began on the button that opened the help page must not close it at
 				// once; buttonClicked is cleared only on a frame with no touch.
@@ -868,7 +868,7 @@ public class StartMenu : GameIF
 		}
 		
 		// no touch
-		if(!phfThisClick)
+		if(!touching)
 		{
 			if(sliding)
 			{
