@@ -1329,7 +1329,7 @@ public class StartMenu : GameIF
 	public void gotoPanel(MenuPanel panelPrefab)
 	{
 		// A panel already in the array is reused by name; only a missing one is added at the end.
-		for(int i=0 ; i<10 ; i++)
+		for(int i=0 ; i<panelArray.Length ; i++)
 		{
 			if(panelArray[i]!=null && panelArray[i].name==panelPrefab.name)
 			{
