@@ -144,7 +144,7 @@ public class MenuCameraScript : MonoBehaviour {
 		if (menu.sliding) {
 			// Keeps previousPosition in panel units while the user drags, so a camera at x = 33
 			// with width 22 reads as panel 1.
-			previousPosition = (float)transform.position.x / menuWidth - 0.5f;
+			previousPosition = transform.position.x / menuWidth - 0.5f;
 			return;
 		}
 
