@@ -147,8 +147,8 @@ public class MenuScreenOverlay : MonoBehaviour {
 				}
 				else if (Time.time < startTime + transitionDuration) {
 					// Linear blend: halfway through a fade from 1 to 0.9, alpha is 0.95.
-					float rushTime = (Time.time - startTime)/transitionDuration;
-					SetAlpha(rushTime*targetAlpha + (1-rushTime)*defaultAlpha);
+					float interpolation = (Time.time - startTime)/transitionDuration;
+					SetAlpha(interpolation*targetAlpha + (1-interpolation)*defaultAlpha);
 				}
 				else {
 					SetAlpha(targetAlpha);
