@@ -420,7 +420,6 @@ public class HostScrollList : MonoBehaviour
         upButton.SetStyle((currentPos != 0 && hostList.Count != 0) ? StartMenu.ButtonStyle.Inactive : StartMenu.ButtonStyle.Disabled);
         downButton.Enable((currentPos != hostList.Count - 1 && hostList.Count != 0));
         downButton.SetStyle((currentPos != hostList.Count - 1 && hostList.Count != 0) ? StartMenu.ButtonStyle.Inactive : StartMenu.ButtonStyle.Disabled);
-        int i = 0;
         foreach (HostEntry hostEntry in entryList)
         {
             // Rows past the end of hostList are emptied, so a short list shows blank rows instead
@@ -433,7 +432,6 @@ public class HostScrollList : MonoBehaviour
             else
                 hostEntry.Empty();
             index++;
-            i++;
         }
     }
 
@@ -450,9 +448,7 @@ public class HostScrollList : MonoBehaviour
             HostData[] newHostList = MasterServer.PollHostList();
             for (int i = 0; i < newHostList.Length; ++i)
             {
-                bool good = CheckGame(newHostList[i]);
-
-                if (good)
+                if (CheckGame(newHostList[i]))
                 {
                     bool newData = true;
                     foreach (PingableHostData phd in hostList)
