@@ -189,7 +189,6 @@ public class PauseMenu : MonoBehaviour
         this.showScoreBoard = false;
 
         this.game.isInPause = true;
-        GetComponent<Renderer>();
         this.gameObject.SetActiveRecursively(true);
 
         if (!game.isServer || !game.onlineGame)
