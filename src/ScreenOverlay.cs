@@ -161,8 +161,7 @@ public class ScreenOverlay : MonoBehaviour
         {
             if (currentMaterial && activated)
             {
-                // startTime is only ever set to Time.time, so this branch is not reached in the
-                // shown code.
+                // startTime is only ever set to Time.time, so this branch is never reached.
                 if (Time.time < startTime)
                 {
                     SetAlpha(defaultAlpha);
