@@ -40,15 +40,15 @@ public class CarrotBar : MonoBehaviour {
             return;
         for (int i = 0; i < elementList.Count; i++)
         {
-            bool ac = elementList[i].gameObject.active;
+            bool wasActive = elementList[i].gameObject.active;
             // Each sprite is briefly activated so its animation can be set, then returned to its
             // earlier active state, which keeps hidden bars hidden.
             elementList[i].gameObject.active = true;
             if (i + 1 <= score)
-                (elementList[i] as AutoSpriteBase).PlayAnim("On");
+                elementList[i].PlayAnim("On");
             else
-                (elementList[i] as AutoSpriteBase).PlayAnim("Off");
-            elementList[i].gameObject.active = ac;
+                elementList[i].PlayAnim("Off");
+            elementList[i].gameObject.active = wasActive;
         }
         lastScore = score;
     }
