@@ -322,9 +322,7 @@ public class OffscreenIndicator : MonoBehaviour
         float verSize = halfFovTan * (position.z - gameCamera.position.z) * 2;
         float horSize = verSize * gameCamera.camera.aspect;
 
-        Vector2 normalizedPos = new Vector2((position.x - gameCamera.position.x) / horSize, (position.y - gameCamera.position.y) / verSize);
-
-        return normalizedPos;
+        return new Vector2((position.x - gameCamera.position.x) / horSize, (position.y - gameCamera.position.y) / verSize);
     }
 
     /// <summary>
@@ -335,9 +333,7 @@ public class OffscreenIndicator : MonoBehaviour
         float verSize = halfFovTan * (0 - gameCamera.position.z) * 2;
         float horSize = verSize * gameCamera.camera.aspect;
 
-        Vector3 gameSpacePos = new Vector3(horSize * position.x + gameCamera.position.x, verSize * position.y + gameCamera.position.y, 0);
-
-        return gameSpacePos;
+        return new Vector3(horSize * position.x + gameCamera.position.x, verSize * position.y + gameCamera.position.y, 0);
     }
 
     protected void CreatePlayerHudIndicator(Player player)
