@@ -120,7 +120,7 @@ public class OffscreenIndicator : MonoBehaviour
         }
         bool isGUIShow = !game.isInPause && !game.scoreBoard.scoreBoardIsShown;
 
-        int hiddenCarriedCarrotCount = 0;
+        int carriedCarrotCount = 0;
 
         if (game.gameMode == ActualGame.GameMode.CarrotHunt)
         {
@@ -193,7 +193,7 @@ public class OffscreenIndicator : MonoBehaviour
                             // right and nearer the camera so later ones draw on top.
                             carriedCarrotIndicators[player.carrotIdList[i]].transform.localPosition = new Vector3((xPos + 0.01f + i * 0.005f) * screenWidth, (yPos - 0.005f) * screenHeight, -0.1f - 0.01f * i);
                             carriedCarrotIndicators[player.carrotIdList[i]].gameObject.active = isGUIShow;
-                            hiddenCarriedCarrotCount++;
+                            carriedCarrotCount++;
                         }
                     }
                 }
@@ -213,7 +213,7 @@ public class OffscreenIndicator : MonoBehaviour
                             // rabbit is on screen; with two local players they are.
                             carriedCarrotIndicators[player.carrotIdList[i]].gameObject.active = (!player.local || game.playerLocalCount == 2) && isGUIShow;
 
-                            hiddenCarriedCarrotCount++;
+                            carriedCarrotCount++;
                         }
                     }
                 }
