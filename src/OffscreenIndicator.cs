@@ -120,7 +120,7 @@ public class OffscreenIndicator : MonoBehaviour
         }
         bool isGUIShow = !game.isInPause && !game.scoreBoard.scoreBoardIsShown;
 
-        int hiddenCarriedCarrotCount = 0;
+        int carriedCarrotCount = 0;
 
         if (game.gameMode == ActualGame.GameMode.CarrotHunt)
         {
@@ -193,7 +193,7 @@ public class OffscreenIndicator : MonoBehaviour
                             // right and nearer the camera so later ones draw on top.
                             carriedCarrotIndicators[player.carrotIdList[i]].transform.localPosition = new Vector3((xPos + 0.01f + i * 0.005f) * screenWidth, (yPos - 0.005f) * screenHeight, -0.1f - 0.01f * i);
                             carriedCarrotIndicators[player.carrotIdList[i]].gameObject.active = isGUIShow;
-                            hiddenCarriedCarrotCount++;
+                            carriedCarrotCount++;
                         }
                     }
                 }
@@ -213,7 +213,7 @@ public class OffscreenIndicator : MonoBehaviour
                             // rabbit is on screen; with two local players they are.
                             carriedCarrotIndicators[player.carrotIdList[i]].gameObject.active = (!player.local || game.playerLocalCount == 2) && isGUIShow;
 
-                            hiddenCarriedCarrotCount++;
+                            carriedCarrotCount++;
                         }
                     }
                 }
@@ -322,9 +322,7 @@ public class OffscreenIndicator : MonoBehaviour
         float verSize = halfFovTan * (position.z - gameCamera.position.z) * 2;
         float horSize = verSize * gameCamera.camera.aspect;
 
-        Vector2 normalizedPos = new Vector2((position.x - gameCamera.position.x) / horSize, (position.y - gameCamera.position.y) / verSize);
-
-        return normalizedPos;
+        return new Vector2((position.x - gameCamera.position.x) / horSize, (position.y - gameCamera.position.y) / verSize);
     }
 
     /// <summary>
@@ -335,9 +333,7 @@ public class OffscreenIndicator : MonoBehaviour
         float verSize = halfFovTan * (0 - gameCamera.position.z) * 2;
         float horSize = verSize * gameCamera.camera.aspect;
 
-        Vector3 gameSpacePos = new Vector3(horSize * position.x + gameCamera.position.x, verSize * position.y + gameCamera.position.y, 0);
-
-        return gameSpacePos;
+        return new Vector3(horSize * position.x + gameCamera.position.x, verSize * position.y + gameCamera.position.y, 0);
     }
 
     protected void CreatePlayerHudIndicator(Player player)
