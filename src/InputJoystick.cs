@@ -170,13 +170,13 @@ public class InputJoystick : InputAbstraction
                 if (onScreenJoystick)
                 {
                     // Converts the centre from region-normalized to screen-normalized coordinates.
-                    Vector2 pixelCenter = center;
-                    pixelCenter.x *= validRegion.sizex;
-                    pixelCenter.y *= validRegion.sizey;
-                    pixelCenter.x += validRegion.posx;
-                    pixelCenter.y += validRegion.posy;
+                    Vector2 screenCenter = center;
+                    screenCenter.x *= validRegion.sizex;
+                    screenCenter.y *= validRegion.sizey;
+                    screenCenter.x += validRegion.posx;
+                    screenCenter.y += validRegion.posy;
                     onScreenJoystick.ActivateCenter();
-                    onScreenJoystick.SetCenterPosition(pixelCenter);
+                    onScreenJoystick.SetCenterPosition(screenCenter);
                 }
             }
         }

@@ -84,13 +84,13 @@ public class OnScreenJoystick : MonoBehaviour {
 		Vector3 localPos = cam.InverseTransformPoint(transform.position);
 		// Camera fov is vertical and in degrees, so it is converted to radians.
 		float angleV = cam.camera.fov*Mathf.PI/180;
-        float halfHeight = 2f * Mathf.Tan(angleV/2) * localPos.z;
-        float halfWidth = halfHeight * cam.camera.aspect;
+        float viewHeight = 2f * Mathf.Tan(angleV/2) * localPos.z;
+        float viewWidth = viewHeight * cam.camera.aspect;
         
         // pos is normalized to 0..1 with 0.5 at screen centre; the difference from the current
         // local position is translated so only x and y change.
-        float localX = (-0.5f + pos.x)*halfWidth;
-        float localY = (-0.5f + pos.y)*halfHeight;
+        float localX = (-0.5f + pos.x)*viewWidth;
+        float localY = (-0.5f + pos.y)*viewHeight;
 
 		transform.Translate(localX - transform.localPosition.x,
                             localY - transform.localPosition.y,

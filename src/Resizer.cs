@@ -16,17 +16,17 @@ public class Resizer : MonoBehaviour
 	{
 		if (spriteText != null && cameraName != null)
 		{
-			GameObject camera1 = GameObject.Find(cameraName);
-			if (camera1 != null)
-				spriteText.renderCamera = camera1.camera;
+			GameObject cameraObject = GameObject.Find(cameraName);
+			if (cameraObject != null)
+				spriteText.renderCamera = cameraObject.camera;
 			else
 				Debug.LogError("Camera " + cameraName + " does not exist in object " + name);
 		}
 		if (packedSprite != null && cameraName != null)
 		{
-			GameObject camera2 = GameObject.Find(cameraName);
-			if (camera2 != null)
-				packedSprite.renderCamera = camera2.camera;
+			GameObject cameraObject = GameObject.Find(cameraName);
+			if (cameraObject != null)
+				packedSprite.renderCamera = cameraObject.camera;
 			else
 				Debug.LogError("Camera " + cameraName + " does not exist in object " + name);
 		}
