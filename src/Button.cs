@@ -160,8 +160,8 @@ public class Button : InputRegion, ButtonIF {
 	/// </summary>
 	public void Update()
 	{
-		Component renderer = GetComponentInChildren<Renderer>();
-		Material material = (renderer as Renderer).material;
+		Renderer renderer = GetComponentInChildren<Renderer>();
+		Material material = renderer.material;
 		material.SetFloat("_r", _r);
 		material.SetFloat("_l", _l);
 		material.SetFloat("_shift", _shift);

@@ -18,9 +18,7 @@ public class InputRegion : MonoBehaviour
 		float y = p.y/Screen.height;
 		
 		// Bounds are strict, so a point exactly on the edge counts as outside.
-		bool b = (x > posx  &&  x < posx+sizex  &&  y > posy  &&  y < posy+sizey );
-		
-		return b;
+		return (x > posx  &&  x < posx+sizex  &&  y > posy  &&  y < posy+sizey );
 	}
 	
 	public virtual bool IsTouched()

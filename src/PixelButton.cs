@@ -179,7 +179,7 @@ public class PixelButton : MonoBehaviour, ButtonIF
             foreach (Touch t in Input.touches)
             {
                 float posX = t.position.x / Screen.width;
-                float posY = (float)t.position.y / (float)Screen.height;
+                float posY = t.position.y / Screen.height;
                 float aspect = (float)Screen.width / (float)Screen.height;
                 float minX = (transform.position.x - packedSprite.width * transform.localScale.x * size * .5f + cam.camera.orthographicSize * aspect) / (2 * cam.camera.orthographicSize * aspect);
                 float maxX = (transform.position.x + packedSprite.width * transform.localScale.x * size * .5f + cam.camera.orthographicSize * aspect) / (2 * cam.camera.orthographicSize * aspect);
@@ -198,15 +198,14 @@ public class PixelButton : MonoBehaviour, ButtonIF
             if (Input.GetMouseButton(0))
             {
                 float mX = (Input.mousePosition.x / Screen.width);
-                float mY = (float)Input.mousePosition.y / (float)Screen.height;
+                float mY = Input.mousePosition.y / Screen.height;
                 float aspect = cam.camera.aspect;
                 float minX = (transform.position.x - packedSprite.width * transform.localScale.x * size * .5f + cam.camera.orthographicSize * aspect) / (2 * cam.camera.orthographicSize * aspect);
                 float maxX = (transform.position.x + packedSprite.width * transform.localScale.x * size * .5f + cam.camera.orthographicSize * aspect) / (2 * cam.camera.orthographicSize * aspect);
                 float minY = (transform.position.y - packedSprite.height * transform.localScale.y * size * .5f + cam.camera.orthographicSize) / (2 * cam.camera.orthographicSize);
                 float maxY = (transform.position.y + packedSprite.height * transform.localScale.y * size * .5f + cam.camera.orthographicSize) / (2 * cam.camera.orthographicSize);
 
-                bool res = (mX >= minX && mX <= maxX && mY >= minY && mY <= maxY);
-                return res;
+                return (mX >= minX && mX <= maxX && mY >= minY && mY <= maxY);
 
 
             }

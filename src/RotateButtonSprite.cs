@@ -78,7 +78,7 @@ public class RotateButtonSprite : UnityEngine.MonoBehaviour
     public void SetIndex(int index)
     {
         currentIndex = index % states.Length;
-        packedSprite.PlayAnim(states[currentIndex]); ;
+        packedSprite.PlayAnim(states[currentIndex]);
     }
 
     public void Enable(bool enable)

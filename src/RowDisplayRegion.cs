@@ -11,8 +11,8 @@ public class RowDisplayRegion : DisplayRegion
     public override void UpdateShader()
     {
         base.UpdateShader();
-        currentMaterial.SetFloat("_nr", (float)rowCount);
-        currentMaterial.SetFloat("_r", (float)rowCurrent);
+        currentMaterial.SetFloat("_nr", rowCount);
+        currentMaterial.SetFloat("_r", rowCurrent);
     }
 
     /// <summary>
