@@ -118,7 +118,7 @@ public class TextDisplayer : MonoBehaviour
 		for(int i = 0; i < Mathf.Min (nbSlots, currentValue.Length); i++)
 		{
 			// Characters fill the rightmost slots. With 4 slots and "42", '4' goes to slot 2 and
-			// '9' would land in slot 3.
+			// '2' lands in slot 3.
 			setChar (currentValue.ToCharArray()[i], display[i + nbSlots - currentValue.Length]);
 		}
 	}
