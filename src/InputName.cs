@@ -10,7 +10,7 @@ public class InputName : MonoBehaviour
 
     void Start()
     {
-        userName = PlayerPrefs.GetString(GOpt.USER_PROFILE_NAME);
+        userName = PlayerPrefs.GetString("USER_PROFILE_NAME");
         textField.Text = userName;
     }
 
@@ -20,7 +20,7 @@ public class InputName : MonoBehaviour
         {
             userName = textField.Text;
             CheckName();
-            PlayerPrefs.SetString(GOpt.USER_PROFILE_NAME, userName);
+            PlayerPrefs.SetString("USER_PROFILE_NAME", userName);
         }
     }
 

@@ -13,7 +13,7 @@ public class TextInputField : MonoBehaviour
 		// scene.
 		startButton.Initialize(cam  , StartGame);
 		if(field == null)
-			field = PlayerPrefs.GetString(GOpt.SERVER_IP);
+			field = PlayerPrefs.GetString("SERVER_IP");
 	}
 	
 	// Update is called once per frame
@@ -26,7 +26,7 @@ public class TextInputField : MonoBehaviour
 	{
 		// The typed address is saved before the level loads, so it is prefilled the next time this
 		// field is shown.
-		PlayerPrefs.SetString(GOpt.SERVER_IP, field);
+		PlayerPrefs.SetString("SERVER_IP", field);
 		
 		Connection.GetConnection().menu = null;
 		Connection.GetConnection().LoadLevel("Level01");
