@@ -495,7 +495,7 @@ public class ScoreBoard : MonoBehaviour
 		}
 		
 		// The record is kept per map, keyed by the current "MAP" preference.
-		scoreBoard_Survival.transform.FindChild("ScoreBoard_Record").GetComponent<SpriteText>().Text = "" + Achievements.RetrieveInteger(Achievements.ACH_SURVIVAL_RECORD + PlayerPrefs.GetString(GOpt.MAP));
+		scoreBoard_Survival.transform.FindChild("ScoreBoard_Record").GetComponent<SpriteText>().Text = "" + Achievements.RetrieveInteger(Achievements.ACH_SURVIVAL_RECORD + PlayerPrefs.GetString("MAP"));
 	}
 	
 	public void RefreshScoreBoard()
