@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// First time choice: do you want to be quaeamy or bloodthirsty ^_^
+/// First time choice: do you want to be cute or bloodthirsty ^_^
 /// </summary>
 public class FirstTimeChooser : MonoBehaviour {
 
